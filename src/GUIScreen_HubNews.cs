@@ -80,7 +80,7 @@ public class GUIScreen_HubNews : GUIScreen
 	{
 		loadingTransition.SnapHide();
 
-		if (result == OnlineClient.Result.Success)
+		if (result == OnlineClient.Result.OK)
 		{
 			errorTransition.Hide();
 			var newsItems = OnlineManager.Instance.NewsItems;

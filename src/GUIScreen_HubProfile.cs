@@ -614,7 +614,7 @@ public class GUIScreen_HubProfile : GUIScreen
 				// friend lookup error does. InProgress counts as no error, so a pending request
 				// falls through to the no-friends state unless loading is set.
 				OnlineClient.Result error = (OnlineManager.Instance.IsLoggedIn) ? OnlineManager.Instance.LastFriendLookupError : OnlineManager.Instance.LastLoginError;
-				bool isError = (error != OnlineClient.Result.Successful && error != OnlineClient.Result.InProgress);
+				bool isError = (error != OnlineClient.Result.OK && error != OnlineClient.Result.InProgress);
 				
 				friendsTab.friendListTransition.SetVisible(false);
 				friendsTab.loadingTransition.SetVisible(loading);

@@ -260,7 +260,7 @@ public class GUIScreen_HubSupport : GUIScreen
                     if (m_submitSupportTicketTask.Status == OnlineTaskStatus.Finished)
                     {
                         sendingTransition.SnapHide();
-                        if (m_submitSupportTicketTask.LastResult == OnlineResult.Success)
+                        if (m_submitSupportTicketTask.LastResult == OnlineClient.Result.OK)
                         {
                             sentTransition.Show();
                             m_stateMachine.SetState(State.Sent, false);

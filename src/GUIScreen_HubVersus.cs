@@ -202,7 +202,7 @@ public class GUIScreen_HubVersus : GUIScreen
 	{
 		// Entering a match requires the server to be idle and the client ready to connect. The
 		// host, join and server-click paths all check this.
-		return Singleton<NetServer>.Instance.State == NetServerState.Idle &&
+		return Singleton<NetServer>.Instance.State == NetState.None &&
 			Singleton<NetClient>.Instance.IsReadyToConnect;
 	}
 

@@ -43,7 +43,7 @@ public class GUITitleNotification_Collection : GUITitleNotification {
 		
 		// Returns the first locked item that is new or discounted, in set order; each entry is
 		// assumed to be an Item_Collection.
-		for (int i = 0; i < itemSet.items.Count; i++) {
+		for (int i = 0; i < itemSet.items.Length; i++) {
 			var item = itemSet.items[i] as Item_Collection;
 			if (!item.Unlocked) {
                 

@@ -45,7 +45,7 @@ public class Mission_Credits : Mission
         get { return false; }
     }
 
-    public virtual bool AllowStuntPoints
+    public override bool AllowStuntPoints
     {
         get { return false; }
     }
@@ -186,13 +186,13 @@ public class Mission_Credits : Mission
                 }
                 
                 // Calculate height
-                float h1, h2;
+                float h1 = 0f, h2 = 0f;
                 // Needs ground at the far side of the entry's radius; the height is the mean of
                 // the two samples, so with h1 10 and h2 14 the entry sits at 12 plus heightOffset.
                 // h1's return value is not checked.
-                if (Singleton<PhysicsManager>.Instance.GetGroundHeight(spawnPos + entry.radius, out h2))
+                if (Singleton<PhysicsManager>.Instance.GetGroundHeight(spawnPos + entry.radius, ref h2))
                 {
-                    Singleton<PhysicsManager>.Instance.GetGroundHeight(spawnPos, out h1);
+                    Singleton<PhysicsManager>.Instance.GetGroundHeight(spawnPos, ref h1);
                     
                     // Calculate spawn position and rotation
                     Quaternion spawnRot = Quaternion.identity;

@@ -83,7 +83,7 @@ public class NetDiscoveryImpl_TNet : NetDiscoveryImpl
 		m_udpSocket.Stop();
 	}
 
-	private void Destroy()
+	private void OnDestroy()
 	{
 		m_udpSocket.Stop();
 	}

@@ -89,7 +89,7 @@ public abstract class OnlineAccount : MonoBehaviour
   {
     // InProgress doubles as the "no error" state. ClearError, Unlink and HandleDeauthenticate all
     // reset to it rather than to Success.
-    get { return !m_isProcessing && (m_lastResult != OnlineClient.Result.Success && m_lastResult != OnlineClient.Result.InProgress || !string.IsNullOrEmpty( m_lastAuthFailReason )); }
+    get { return !m_isProcessing && (m_lastResult != OnlineClient.Result.OK && m_lastResult != OnlineClient.Result.InProgress || !string.IsNullOrEmpty( m_lastAuthFailReason )); }
   }
 
   public bool IsAuthenticated { get { return m_isAuthenticated; } }
@@ -231,7 +231,7 @@ public abstract class OnlineAccount : MonoBehaviour
   private void OnLinkAccountTaskFinished( OnlineTask task )
   {
     m_lastResult = task.LastResult;
-    if ( task.LastResult == OnlineClient.Result.Success )
+    if ( task.LastResult == OnlineClient.Result.OK )
     {
       var taskLinkAccount = (OnlineTask_LinkAccount)task;
       // A Success result with no player still leaves the account unlinked, but m_lastResult

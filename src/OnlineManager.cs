@@ -533,7 +533,7 @@ public class OnlineManager : MonoBehaviour
             {
                 if (account != it && it.IsAuthenticated)
                 {
-                    it.Link(isTest: true);
+                    it.Unlink();
                 }
             }
 

@@ -495,7 +495,7 @@ public class SaveGame
 	{
 		OnlineTask_SubmitHighScore onlineTask = OnlineManager.Instance.FindTask<OnlineTask_SubmitHighScore>(t => t.MissionId == missionId);
 		
-		if (onlineTask != null && onlineTask.Status == OnlineTask.State.Pending)
+		if (onlineTask != null && onlineTask.Status == OnlineTaskStatus.Waiting)
 		{
 			// Update pending task
 			onlineTask.Score = entry.Score;
@@ -647,7 +647,7 @@ public class SaveGame
 		
 		if (onlineTask != null)
 		{
-			if (onlineTask.Status == OnlineTask.State.Pending)
+			if (onlineTask.Status == OnlineTaskStatus.Waiting)
 			{
 				// Update pending task
 				onlineTask.Rating = mission.Rating;
@@ -1307,7 +1307,7 @@ public class SaveGame
 		if (transaction.tokens < 0 && m_tokens + transaction.tokens < 0)
 			return false;
 		
-		if (transaction.itemCount < 0 & GetItem(transaction.itemName).Count + transaction.itemCount < 0)
+		if (transaction.itemCount < 0 && GetItem(transaction.itemName).Count + transaction.itemCount < 0)
 			return false;
 
 		m_coins += transaction.coins;

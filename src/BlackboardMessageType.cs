@@ -1,0 +1,5 @@
+public enum BlackboardMessageType
+{
+	Speech,
+	PowerupUsed,
+}

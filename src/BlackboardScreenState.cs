@@ -1,0 +1,12 @@
+public enum BlackboardScreenState
+{
+	None,
+	Lobby,
+	Countdown,
+	Loading,
+	Game,
+	Pause,
+	Challenge,
+	Points,
+	Podium,
+}

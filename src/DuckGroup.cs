@@ -1,0 +1,9 @@
+/// <summary>
+/// Channels whose volume can be lowered by duck requests.
+/// </summary>
+public enum DuckGroup
+{
+	World,
+	UI,
+	VO,
+}

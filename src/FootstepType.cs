@@ -1,0 +1,7 @@
+/// <summary>
+/// Surface a footstep animation event lands on.
+/// </summary>
+public enum FootstepType
+{
+	Default,
+}

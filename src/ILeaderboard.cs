@@ -1,0 +1,11 @@
+/// <summary>
+/// A list of scores, best first under its Sorting: the save game's own, or one of the server's.
+/// </summary>
+public interface ILeaderboard
+{
+	LeaderboardUnits Units { get; }
+	LeaderboardSorting Sorting { get; }
+	int EntryCount { get; }
+
+	ILeaderboardEntry GetEntry(int index);
+}

@@ -1,0 +1,28 @@
+/// <summary>
+/// A consumable second chance: bought with coins up to maxCount, used up when a run is revived.
+/// </summary>
+public class Item_Booster : Item
+{
+	public int maxCount = 3;
+
+	public int CurrentCount
+	{
+		get { return Count; }
+	}
+
+	public bool CanUse
+	{
+		get { return IsAvailable; }
+	}
+
+	public override bool Purchasable
+	{
+		get { return CurrentCount < maxCount && CurrentCost > 0; }
+	}
+
+	public void Use()
+	{
+		SaveGameManager.ConsumeItem(name, 1);
+		MarkUsed();
+	}
+}

@@ -1,0 +1,5 @@
+public enum LeaderboardScope
+{
+	Friends,
+	Global,
+}

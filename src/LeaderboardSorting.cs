@@ -1,0 +1,5 @@
+public enum LeaderboardSorting
+{
+	Descending,
+	Ascending,
+}

@@ -1,0 +1,5 @@
+public enum LeaderboardUnits
+{
+	Point,
+	Metre,
+}

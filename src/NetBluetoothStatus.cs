@@ -1,0 +1,6 @@
+public enum NetBluetoothStatus
+{
+	Unsupported,
+	Disabled,
+	Enabled,
+}

@@ -1,0 +1,6 @@
+public enum NetCommType
+{
+	None,
+	WiFi,
+	Multipeer,
+}

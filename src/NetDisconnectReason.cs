@@ -1,0 +1,10 @@
+public enum NetDisconnectReason
+{
+	UserInitiated,
+	Requested,
+	ConnectionFailed,
+	ConnectionLost,
+	ServerShutdown,
+	WrongVersion,
+	PlayerIDTaken,
+}

@@ -1,0 +1,5 @@
+public enum NetRejectConnectionReason : byte
+{
+	WrongVersion,
+	PlayerIDTaken,
+}

@@ -1,0 +1,7 @@
+public enum NetState
+{
+	None,
+	Starting,
+	Ready,
+	Stopping,
+}

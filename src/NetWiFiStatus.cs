@@ -1,0 +1,5 @@
+public enum NetWiFiStatus
+{
+	Disconnected,
+	Connected,
+}

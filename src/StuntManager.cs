@@ -1,0 +1,87 @@
+using UnityEngine;
+
+/// <summary>
+/// Counts the run's tricks and the combo they build; a combo ends when the player crashes. The
+/// best combo is kept in the save game for each difficulty.
+/// </summary>
+public class StuntManager : Singleton<StuntManager>
+{
+	public int minCombo = 2;
+	public int maxComboForFill = 20;
+
+	private int m_combo;
+	private int m_maxComboThisRun;
+	private int m_trickCount;
+
+	public int Combo
+	{
+		get { return m_combo; }
+	}
+
+	public int MinCombo
+	{
+		get { return minCombo; }
+	}
+
+	public int TrickCount
+	{
+		get { return m_trickCount; }
+	}
+
+	public int MaxComboThisRun
+	{
+		get { return m_maxComboThisRun; }
+	}
+
+	private string MaxComboKey
+	{
+		get { return "max_combo_" + Singleton<RankManager>.Instance.CurrentDifficulty.ToString().ToLower(); }
+	}
+
+	/// <summary>
+	/// The best combo on the current difficulty.
+	/// </summary>
+	public int MaxCombo
+	{
+		get { return SaveGameManager.GetProperty(MaxComboKey); }
+	}
+
+	public float MaxComboFillRatio
+	{
+		get { return Mathf.Clamp01((float)(MaxCombo - minCombo) / Mathf.Max(1, maxComboForFill - minCombo)); }
+	}
+
+	public void ResetRun()
+	{
+		m_combo = 0;
+		m_maxComboThisRun = 0;
+		m_trickCount = 0;
+	}
+
+	/// <summary>
+	/// A trick landed: the combo grows, when the mission counts stunts.
+	/// </summary>
+	public void AddTrick()
+	{
+		if (!Mission.Instance || !Mission.Instance.AllowStuntPoints)
+		{
+			return;
+		}
+
+		m_trickCount++;
+		m_combo++;
+		if (m_combo > m_maxComboThisRun)
+		{
+			m_maxComboThisRun = m_combo;
+		}
+		if (m_combo > MaxCombo)
+		{
+			SaveGameManager.SetProperty(MaxComboKey, m_combo);
+		}
+	}
+
+	public void BreakCombo()
+	{
+		m_combo = 0;
+	}
+}

@@ -1,0 +1,259 @@
+// Stand-in for Unity's 2D physics: ray casts against the 2D colliders in the scene (triggers too; a ray that
+// starts inside a box or circle hits it at once, as in Unity); bodies move by their velocity under gravity.
+// There is no contact solver and no collision messages.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum ForceMode2D
+	{
+		Force = 0,
+		Impulse = 1
+	}
+
+	public struct RaycastHit2D
+	{
+		public Vector2 point { get; set; }
+		public Vector2 normal { get; set; }
+		public float distance { get; set; }
+		public Collider2D collider { get; internal set; }
+		public Rigidbody2D rigidbody { get { return (object)collider != null ? collider.attachedRigidbody : null; } }
+
+		public static implicit operator bool(RaycastHit2D hit) { return (object)hit.collider != null; }
+	}
+
+	//-------------------------------------------------------------------------
+	public class Collider2D : Behaviour
+	{
+		internal static readonly List<Collider2D> s_all = new List<Collider2D>();
+
+		private bool m_isTrigger;
+		private Vector2 m_offset;
+
+		public bool isTrigger { get { return m_isTrigger; } set { m_isTrigger = value; } }
+		public Vector2 offset { get { return m_offset; } set { m_offset = value; } }
+		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+
+		internal override void EngineRegister(bool add)
+		{
+			if (add) { s_all.Add(this); }
+			else { Engine.RemoveRef(s_all, this); }
+		}
+
+		internal Vector2 World(Vector2 local) { return transform.TransformPoint(local + m_offset); }
+
+		// The outline in world space, as a line through the points.
+		internal virtual List<Vector2> Outline() { return new List<Vector2>(); }
+
+		// The nearest crossing of the ray (a unit direction) with this collider within the distance.
+		internal virtual bool Raycast(Vector2 origin, Vector2 dir, float distance, out float t, out Vector2 normal)
+		{
+			t = float.PositiveInfinity;
+			normal = Vector2.zero;
+			List<Vector2> o = Outline();
+			for (int i = 0; i + 1 < o.Count; i++)
+			{
+				float s;
+				if (RaySegment(origin, dir, o[i], o[i + 1], out s) && s <= distance && s < t)
+				{
+					t = s;
+					Vector2 edge = o[i + 1] - o[i];
+					normal = new Vector2(-edge.y, edge.x).normalized;
+					if (Vector2.Dot(normal, dir) > 0f) { normal = -normal; }
+				}
+			}
+			return t <= distance;
+		}
+
+		private static bool RaySegment(Vector2 origin, Vector2 dir, Vector2 a, Vector2 b, out float t)
+		{
+			t = 0f;
+			Vector2 e = b - a;
+			float denom = dir.x * e.y - dir.y * e.x;
+			if (Mathf.Abs(denom) < 1e-12f) { return false; }
+			Vector2 w = a - origin;
+			t = (w.x * e.y - w.y * e.x) / denom;
+			float s = (w.x * dir.y - w.y * dir.x) / denom;
+			return t >= 0f && s >= 0f && s <= 1f;
+		}
+	}
+
+	public sealed class BoxCollider2D : Collider2D
+	{
+		private Vector2 m_size = Vector2.one;
+
+		public Vector2 size { get { return m_size; } set { m_size = value; } }
+
+		internal override List<Vector2> Outline()
+		{
+			Vector2 h = m_size * 0.5f;
+			return new List<Vector2>
+			{
+				World(new Vector2(-h.x, -h.y)), World(new Vector2(h.x, -h.y)), World(new Vector2(h.x, h.y)),
+				World(new Vector2(-h.x, h.y)), World(new Vector2(-h.x, -h.y))
+			};
+		}
+
+		internal override bool Raycast(Vector2 origin, Vector2 dir, float distance, out float t, out Vector2 normal)
+		{
+			Vector3 local = transform.InverseTransformPoint(origin) - (Vector3)offset;
+			if (Mathf.Abs(local.x) <= m_size.x * 0.5f && Mathf.Abs(local.y) <= m_size.y * 0.5f)
+			{
+				t = 0f;
+				normal = -dir;
+				return true;
+			}
+			return base.Raycast(origin, dir, distance, out t, out normal);
+		}
+	}
+
+	public sealed class CircleCollider2D : Collider2D
+	{
+		private float m_radius = 0.5f;
+
+		public float radius { get { return m_radius; } set { m_radius = value; } }
+
+		internal override bool Raycast(Vector2 origin, Vector2 dir, float distance, out float t, out Vector2 normal)
+		{
+			Vector2 c = World(Vector2.zero);
+			Vector3 s = transform.lossyScale;
+			float r = m_radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
+			Vector2 m = origin - c;
+			t = 0f;
+			normal = -dir;
+			if (m.sqrMagnitude <= r * r) { return true; }
+			float b = Vector2.Dot(m, dir);
+			float disc = b * b - (m.sqrMagnitude - r * r);
+			if (b > 0f || disc < 0f) { return false; }
+			t = -b - Mathf.Sqrt(disc);
+			normal = (origin + dir * t - c).normalized;
+			return t <= distance;
+		}
+	}
+
+	public sealed class EdgeCollider2D : Collider2D
+	{
+		private Vector2[] m_points = new Vector2[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+
+		public Vector2[] points { get { return (Vector2[])m_points.Clone(); } set { m_points = (Vector2[])value.Clone(); } }
+
+		internal override List<Vector2> Outline()
+		{
+			List<Vector2> o = new List<Vector2>();
+			foreach (Vector2 p in m_points) { o.Add(World(p)); }
+			return o;
+		}
+	}
+
+	//-------------------------------------------------------------------------
+	public sealed class Rigidbody2D : Component
+	{
+		internal static readonly List<Rigidbody2D> s_all = new List<Rigidbody2D>();
+
+		private Vector2 m_velocity;
+		private float m_mass = 1f;
+		private float m_gravityScale = 1f;
+		private bool m_simulated = true;
+		private bool m_isKinematic;
+		[NonSerialized] private Vector2 m_force;
+
+		internal override void EngineRegister(bool add)
+		{
+			if (add) { s_all.Add(this); }
+			else { Engine.RemoveRef(s_all, this); }
+		}
+
+		public Vector2 velocity { get { return m_velocity; } set { m_velocity = value; } }
+		public float mass { get { return m_mass; } set { m_mass = Mathf.Max(value, 0.0001f); } }
+		public float gravityScale { get { return m_gravityScale; } set { m_gravityScale = value; } }
+		public bool simulated { get { return m_simulated; } set { m_simulated = value; } }
+		public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
+
+		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
+
+		public void AddForce(Vector2 force, ForceMode2D mode)
+		{
+			if (m_isKinematic) { return; }
+			if (mode == ForceMode2D.Impulse) { m_velocity += force / m_mass; }
+			else { m_force += force; }
+		}
+
+		internal void Simulate(float dt)
+		{
+			if (!m_simulated || !gameObject.activeInHierarchy) { return; }
+			if (!m_isKinematic)
+			{
+				m_velocity += (Physics2D.gravity * m_gravityScale + m_force / m_mass) * dt;
+			}
+			m_force = Vector2.zero;
+			Vector3 p = transform.position;
+			transform.position = new Vector3(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt, p.z);
+		}
+	}
+
+	//-------------------------------------------------------------------------
+	public static class Physics2D
+	{
+		public const int DefaultRaycastLayers = ~(1 << 2);
+
+		private static readonly Vector2 DefaultGravity = new Vector2(0f, -9.81f);
+
+		public static Vector2 gravity { get; set; } = DefaultGravity;
+
+		internal static void Reset()
+		{
+			gravity = DefaultGravity;
+			Collider2D.s_all.Clear();
+			Rigidbody2D.s_all.Clear();
+		}
+
+		internal static void Simulate(float dt)
+		{
+			foreach (Rigidbody2D body in Rigidbody2D.s_all.ToArray())
+			{
+				if (!body.m_destroyed) { body.Simulate(dt); }
+			}
+		}
+
+		public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance)
+		{
+			return RaycastNonAlloc(origin, direction, results, distance, DefaultRaycastLayers, Mathf.NegativeInfinity, Mathf.Infinity);
+		}
+
+		public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
+		{
+			return RaycastNonAlloc(origin, direction, results, distance, layerMask, Mathf.NegativeInfinity, Mathf.Infinity);
+		}
+
+		// Hits sorted by distance, one per collider; colliders whose z is outside [minDepth, maxDepth] are skipped.
+		public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask, float minDepth, float maxDepth)
+		{
+			List<RaycastHit2D> hits = new List<RaycastHit2D>();
+			Vector2 dir = direction.normalized;
+			if (dir == Vector2.zero) { return 0; }
+			foreach (Collider2D c in Collider2D.s_all)
+			{
+				if (c.m_destroyed || !c.enabled || !c.gameObject.activeInHierarchy) { continue; }
+				if (((1 << c.gameObject.layer) & layerMask) == 0) { continue; }
+				float z = c.transform.position.z;
+				if (z < minDepth || z > maxDepth) { continue; }
+				float t;
+				Vector2 normal;
+				if (c.Raycast(origin, dir, distance, out t, out normal))
+				{
+					RaycastHit2D hit = new RaycastHit2D();
+					hit.point = origin + dir * t;
+					hit.normal = normal;
+					hit.distance = t;
+					hit.collider = c;
+					hits.Add(hit);
+				}
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			int count = Math.Min(hits.Count, results.Length);
+			for (int i = 0; i < count; i++) { results[i] = hits[i]; }
+			return count;
+		}
+	}
+}
