@@ -52,6 +52,7 @@ public class Challenge : MonoBehaviour, IObjective
 	private bool m_isLive;
 	private bool m_isPersistent;
 	private int m_startValue;
+	private int m_runBaseline;
 	private int m_value;
 
 	//-------------------------------------------------------------------------
@@ -162,13 +163,14 @@ public class Challenge : MonoBehaviour, IObjective
 	}
 
 	/// <summary>
-	/// Starts counting on a live copy.
+	/// Starts counting on a live copy, from what the run has done so far.
 	/// </summary>
 	public void Begin(bool isPersistent)
 	{
 		m_isLive = true;
 		m_isPersistent = isPersistent;
 		m_startValue = isPersistent && isCumulative ? SaveGameManager.GetChallengeValue(name) : 0;
+		m_runBaseline = Mission.Instance && requirement != Requirement.Combo ? MeasureRun(Mission.Instance) : 0;
 		m_value = m_startValue;
 	}
 
@@ -183,7 +185,7 @@ public class Challenge : MonoBehaviour, IObjective
 		case Requirement.Coins:
 			return mission.CoinCount;
 		case Requirement.Combo:
-			return Singleton<StuntManager>.Instance.MaxComboThisRun;
+			return Singleton<StuntManager>.Instance.Combo;
 		case Requirement.Tricks:
 			return Singleton<StuntManager>.Instance.TrickCount;
 		case Requirement.Time:
@@ -200,7 +202,7 @@ public class Challenge : MonoBehaviour, IObjective
 			return;
 		}
 
-		int value = Mathf.Min(m_startValue + MeasureRun(mission), targetValue);
+		int value = Mathf.Min(m_startValue + MeasureRun(mission) - m_runBaseline, targetValue);
 		if (value <= m_value)
 		{
 			return;

@@ -51,7 +51,7 @@ public class GUIElement_TitleAccount : GUIElement_Base
 
 	void Update()
 	{
-		if (m_account != null)
+		if (m_account)
 		{
 			UpdateState();
 		}

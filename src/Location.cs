@@ -127,17 +127,19 @@ public class Location : MonoBehaviour
 			return;
 		}
 
+		// The threat needs ground too, ahead of it and behind it.
 		float focusX = GetFocusX();
-		while (m_nextChunkPosition.x < focusX + terrainSettings.spawnAheadDistance)
-		{
-			SpawnChunk();
-		}
-
-		// The threat needs ground too, so chunks go only once behind both.
+		float aheadX = focusX;
 		float behindX = focusX;
 		if (m_threat)
 		{
+			aheadX = Mathf.Max(aheadX, m_threat.transform.position.x);
 			behindX = Mathf.Min(behindX, m_threat.transform.position.x);
+		}
+
+		while (m_nextChunkPosition.x < aheadX + terrainSettings.spawnAheadDistance)
+		{
+			SpawnChunk();
 		}
 		while (m_chunks.Count > 1 && m_chunks[0].EndX < behindX - terrainSettings.cullBehindDistance)
 		{

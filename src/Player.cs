@@ -38,7 +38,7 @@ public class Player : MonoBehaviour
 	public float maxSpeed = 60f;
 	public float groundAcceleration = 10f;
 	public float jumpSpeed = 12f;
-	public float liftAcceleration = 8f;
+	public float liftAcceleration = 4f;
 
 	[Header("Tricks")]
 	public float trickDuration = 0.6f;
@@ -76,7 +76,7 @@ public class Player : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The flame power-up burning on the player, if any; set by the power-up.
+	/// The flame power-up on the player, if any: one on the prefab, or set by the power-up.
 	/// </summary>
 	public FlamePowerup FlamePowerup
 	{
@@ -267,6 +267,7 @@ public class Player : MonoBehaviour
 	protected virtual void Awake()
 	{
 		m_actor = GetComponent<Actor>();
+		FlamePowerup = GetComponentInChildren<FlamePowerup>();
 	}
 
 	private void Update()

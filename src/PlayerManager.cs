@@ -65,8 +65,9 @@ public static class PlayerManager
 			return null;
 		}
 
+		// Back on the ground plane, wherever the threat had carried it.
 		Vector3 oldPosition = player.transform.position;
-		Vector3 position = oldPosition;
+		Vector3 position = new Vector3(oldPosition.x, oldPosition.y, 0f);
 		if (Location.Instance)
 		{
 			position.x += Location.Instance.spawnSettings.playerReviveDistance;

@@ -10,7 +10,6 @@ public class StuntManager : Singleton<StuntManager>
 	public int maxComboForFill = 20;
 
 	private int m_combo;
-	private int m_maxComboThisRun;
 	private int m_trickCount;
 
 	public int Combo
@@ -26,11 +25,6 @@ public class StuntManager : Singleton<StuntManager>
 	public int TrickCount
 	{
 		get { return m_trickCount; }
-	}
-
-	public int MaxComboThisRun
-	{
-		get { return m_maxComboThisRun; }
 	}
 
 	private string MaxComboKey
@@ -54,7 +48,6 @@ public class StuntManager : Singleton<StuntManager>
 	public void ResetRun()
 	{
 		m_combo = 0;
-		m_maxComboThisRun = 0;
 		m_trickCount = 0;
 	}
 
@@ -70,10 +63,6 @@ public class StuntManager : Singleton<StuntManager>
 
 		m_trickCount++;
 		m_combo++;
-		if (m_combo > m_maxComboThisRun)
-		{
-			m_maxComboThisRun = m_combo;
-		}
 		if (m_combo > MaxCombo)
 		{
 			SaveGameManager.SetProperty(MaxComboKey, m_combo);

@@ -23,8 +23,9 @@ public class TrickShotManager : Singleton<TrickShotManager>
 		GUIScreen_GamePhoto.PhotoCancelled += OnPhotoCancelled;
 	}
 
-	private void OnDestroy()
+	protected override void OnDestroy()
 	{
+		base.OnDestroy();
 		GUIScreen_GamePhoto.PhotoTaken -= OnPhotoTaken;
 		GUIScreen_GamePhoto.PhotoCancelled -= OnPhotoCancelled;
 	}

@@ -1,5 +1,4 @@
 // Stand-in for Unity's coroutine types: what a coroutine may yield, and the handle StartCoroutine returns.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -62,7 +61,7 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntilTime; } }
 	}
 
-	// A scene load, finished at the end of the frame.
+	// A scene load or unload; a load is done at the end of the frame.
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_isDone;

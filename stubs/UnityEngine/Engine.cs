@@ -112,7 +112,7 @@ namespace UnityEngine
 		}
 
 		// GameObject.Find: a name, or a path of names ("a/b/c"; "/a/b" starts at a root). Active objects only.
-		internal static GameObject FindByPath(string path, bool firstMatchOnly)
+		internal static GameObject FindByPath(string path)
 		{
 			if (string.IsNullOrEmpty(path)) { return null; }
 			bool fromRoot = path[0] == '/';
@@ -123,7 +123,6 @@ namespace UnityEngine
 				if (fromRoot && (object)go.m_transform.m_parent != null) { continue; }
 				GameObject found = Descend(go, parts, 1);
 				if ((object)found != null) { return found; }
-				if (firstMatchOnly) { return null; }
 			}
 			return null;
 		}
@@ -178,7 +177,8 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void RefreshHierarchy(GameObject go)
+		// A child that is inactive itself can't have changed, unless the changes waited for a scene build (all).
+		internal static void RefreshHierarchy(GameObject go, bool all = false)
 		{
 			if (go.m_destroyed) { return; }
 			foreach (Component c in go.m_components.ToArray())
@@ -187,7 +187,7 @@ namespace UnityEngine
 			}
 			foreach (Transform child in go.m_transform.m_children.ToArray())
 			{
-				if (child.m_gameObject.m_activeSelf) { RefreshHierarchy(child.m_gameObject); }
+				if (all || child.m_gameObject.m_activeSelf) { RefreshHierarchy(child.m_gameObject, all); }
 			}
 		}
 
@@ -646,7 +646,7 @@ namespace UnityEngine
 			}
 			if (s_sleeping == 0)
 			{
-				foreach (GameObject root in s_roots.ToArray()) { RefreshHierarchy(root); }
+				foreach (GameObject root in s_roots.ToArray()) { RefreshHierarchy(root, true); }
 			}
 		}
 

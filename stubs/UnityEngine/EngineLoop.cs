@@ -34,8 +34,8 @@ namespace UnityEngine
 		// Loads a scene now, as the first scene or a test's: everything else goes (but DontDestroyOnLoad objects).
 		public static void LoadScene(string name) { Engine.LoadScene(name, false); }
 
-		// A fresh world: every object destroyed (OnDisable and OnDestroy run), time, input, random, screen
-		// and the engine's statics reset; PlayerPrefs read again from the data folder.
+		// A fresh world: every object destroyed (OnDisable and OnDestroy run), time, input, random and the
+		// engine's statics reset; PlayerPrefs read again from the data folder.
 		// SceneBuilder and AssetLoader stay.
 		public static void Reset()
 		{
@@ -85,7 +85,7 @@ namespace UnityEngine
 		// An active object by a path of names from a root ("UI Root/Camera/Title/GoButton"), or by a name.
 		public static GameObject Find(string path)
 		{
-			return Engine.FindByPath(path.StartsWith("/") || !path.Contains("/") ? path : "/" + path, false);
+			return Engine.FindByPath(path.StartsWith("/") || !path.Contains("/") ? path : "/" + path);
 		}
 
 		// The path of names from the root, as Find takes it.
@@ -105,7 +105,7 @@ namespace UnityEngine
 		public static void PressButton(string buttonName) { Input.PressButton(buttonName); }
 
 		// One finger on the screen (pixels from the bottom left): Began, Moved or Stationary while held, Ended the
-		// frame after it is lifted. The mouse follows it.
+		// frame after it is lifted.
 		public static void SetTouch(bool held, Vector2 position) { Input.SetFinger(held, position); }
 	}
 }

@@ -209,7 +209,7 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		public static GameObject Find(string name)
 		{
-			return Engine.FindByPath(name, false);
+			return Engine.FindByPath(name);
 		}
 
 	}
