@@ -25,6 +25,7 @@ public class GUIScreenManager : Singleton<GUIScreenManager>
 	private List<GUIScreen> m_stack = new List<GUIScreen>();
 	private ReadOnlyCollection<GUIScreen> m_readOnlyStack;
 
+	private int m_changeFrame = -1;
 	private int m_fallThroughPressCount;
 	private Vector2 m_dragDelta;
 	private bool m_hasSentGesture;
@@ -184,20 +185,36 @@ public class GUIScreenManager : Singleton<GUIScreenManager>
 			{
 				previousTop.Close();
 			}
-			if (top)
-			{
-				top.Open();
-			}
 			foreach (GUIPiece piece in m_pieces)
 			{
 				piece.UpdateAutoShow(top);
 			}
+			m_changeFrame = Time.frameCount;
 		}
 
 		if (StackChanged != null)
 		{
 			StackChanged();
 		}
+	}
+
+	// The new top opens on a later frame than the change, once the screen it replaces has closed,
+	// so what was set going with the change (a location's scene loading, say) is there when it opens.
+	private void OpenTopWhenClosed()
+	{
+		GUIScreen top = CurrentScreen;
+		if (!top || top.IsOpen || Time.frameCount == m_changeFrame)
+		{
+			return;
+		}
+		foreach (GUIScreen screen in m_screens)
+		{
+			if (screen.IsTransitioning)
+			{
+				return;
+			}
+		}
+		top.Open();
 	}
 
 	//--- NGUI fall-through events ---
@@ -275,6 +292,7 @@ public class GUIScreenManager : Singleton<GUIScreenManager>
 		{
 			m_screens[i].UpdateTransition();
 		}
+		OpenTopWhenClosed();
 
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{

@@ -314,7 +314,7 @@ public class Mission : Item
 		m_state = State.Idle;
 
 		// A mission on the location already loaded keeps it
-		if (sceneName != s_loadedSceneName)
+		if (sceneName != s_loadedSceneName || !Location.Instance)
 		{
 			if (!string.IsNullOrEmpty(s_loadedSceneName))
 			{

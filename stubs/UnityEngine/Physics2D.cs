@@ -63,7 +63,7 @@ namespace UnityEngine
 					if (Vector2.Dot(normal, dir) > 0f) { normal = -normal; }
 				}
 			}
-			return t <= distance;
+			return t <= distance && t < float.PositiveInfinity;
 		}
 
 		private static bool RaySegment(Vector2 origin, Vector2 dir, Vector2 a, Vector2 b, out float t)

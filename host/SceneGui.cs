@@ -1,0 +1,107 @@
+// The launcher scene's GUI: NGUI's root and camera, the screen manager with every screen and piece under it
+// (each an object named after its type), and what the screens need beyond blank widgets.
+using System;
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Scenes
+	{
+		// The element script of each list (GUIElementList.AddElement<T> / GetElementAt<T> at its callers).
+		private static readonly string[,] s_listElements =
+		{
+			{ "GUIScreen_Title.accountsList", "GUIElement_TitleAccount" },
+			{ "GUIScreen_HubSettings.accountsList", "GUIElement_TitleAccount" },
+			{ "GUIScreen_Rank.objectiveList", "GUIElement_RankUpObjective" },
+			{ "GUIScreen_Rank.currentStarsList", "GUIElement_CommonStar" },
+			{ "GUIScreen_GameDead.boosterList", "GUIElement_GameBooster" },
+			{ "GUIPiece_GameChallengeList.challengeList", "GUIElement_HubChallenge" },
+			{ "GUILeaderboard.entryList", "GUIElement_LeaderboardEntry" },
+			{ "GUILinkConflictPlayer.accountList", "GUIElement_AccountLinkConflictAccount" },
+			{ "GUIPlayerName.recentNamesList", "GUIElement_RecentPlayer" },
+			{ "GUIScreen_GameNetChallengeResult.playerList", "GUIElement_GameNetPlayerPoints" },
+			{ "GUIScreen_GameNetPodium.playerList", "GUIElement_GameNetPlayerPoints" },
+			{ "GUIPiece_GameNetPoints.playerList", "GUIElement_GameNetPlayerPoints" },
+			{ "GUIScreen_HubMainMissions.introMapOverlayList", "GUIElement_HubMainMissionOverlay" },
+			{ "GUIScreen_HubNews.newsItemList", "GUIElement_HubNewsItem" },
+			{ "GUIScreen_HubPhotos.photoList", "GUIElement_HubPhotoThumbnail" },
+			{ "ProfileTab.starsList", "GUIElement_CommonStar" },
+			{ "FriendsTab.friendList", "GUIElement_HubFriendsPlayer" },
+			{ "ChallengesTab.itemList", "GUIElement_HubItemProgress" },
+			{ "ChallengesTab.challengesList", "GUIElement_HubChallenge" },
+			{ "GUIScreen_HubShop.itemSetList", "GUIElement_ShopItemSet" },
+			{ "GUIScreen_HubShop.tabList", "GUIElement_ShopTab" },
+			{ "GUIElement_ShopItemSet.itemList", "GUIElement_ShopItem" },
+			{ "GUIShopItemPedestal.boosterCountList", "GUIElement_CommonToggleSprite" },
+			{ "GUIShopItemPedestal.statDetailsList", "GUIElement_ShopItemStat" },
+			{ "GUIScreen_HubSupport.categoryList", "GUIElement_HubSupportCategory" },
+			{ "GUIScreen_HubVersus.netAddressList", "GUIElement_NetAddress" },
+			{ "GUIScreen_HubVersus.serverList", "GUIElement_HubNetLobbyServer" },
+			{ "GUIScreen_HubVersus.playerList", "GUIElement_HubNetLobbyPlayer" },
+			{ "GUIScreen_HubVersus.missionList", "GUIElement_HubNetLobbyMission" },
+		};
+
+		private static GameObject BuildGui()
+		{
+			for (int i = 0; i < s_listElements.GetLength(0); i++)
+			{
+				Placeholders.ElementTypes[s_listElements[i, 0]] = typeof(GUIScreen).Assembly.GetType(s_listElements[i, 1], true);
+			}
+
+			GameObject root = new GameObject("UI Root");
+			root.AddComponent<UIRoot>();
+			GameObject uiCamera = new GameObject("Camera", typeof(Camera));
+			uiCamera.transform.SetParent(root.transform, false);
+			UICamera nguiCamera = uiCamera.AddComponent<UICamera>();
+
+			GUIScreenManager manager = Add<GUIScreenManager>("GUIScreenManager", uiCamera);
+			manager.uiCamera = nguiCamera;
+			foreach (Type type in typeof(GUIScreen).Assembly.GetTypes())
+			{
+				if (!type.IsAbstract && (type.IsSubclassOf(typeof(GUIScreen)) || type.IsSubclassOf(typeof(GUIPiece))))
+				{
+					GameObject go = new GameObject(type.Name);
+					go.transform.SetParent(manager.transform, false);
+					go.AddComponent(type);
+				}
+			}
+
+			GUIScreen_Game game = Screen<GUIScreen_Game>(manager);
+			Piece<GUIPiece_GameScore>(manager).autoShowScreens = new GUIScreen[] { game };
+			Piece<GUIPiece_GameCoinCount>(manager).autoShowScreens = new GUIScreen[] { game };
+			Piece<GUIPiece_GamePauseToggle>(manager).autoShowScreens = new GUIScreen[] { game };
+			Piece<GUIPiece_HubScreenTitle>(manager).gameObject.AddComponent<UIPanel>();
+
+			GUIScreen_Tutorials tutorials = Screen<GUIScreen_Tutorials>(manager);
+			tutorials.defaultSnowboard = FindData("equipment", "snowboard");
+			tutorials.defaultSkis = FindData("equipment", "skis");
+			tutorials.maleCostume = FindData("costume", "costume_male");
+			tutorials.maleAvatar = FindData("avatar", "avatar_male");
+			tutorials.femaleCostume = FindData("costume", "costume_female");
+			tutorials.femaleAvatar = FindData("avatar", "avatar_female");
+			return root;
+		}
+
+		// After the placeholders: a blank touch area gets the one drag setting GUITouchInteraction needs.
+		private static void FinishGui(GameObject gui)
+		{
+			foreach (GUITouchInteraction touch in gui.GetComponentsInChildren<GUITouchInteraction>(true))
+			{
+				if (touch.dragSettings.Count == 0)
+				{
+					touch.dragSettings.Add(new GUITouchInteraction.DragSettings { name = "default", dragX = new MomentumScalar(), dragY = new MomentumScalar() });
+				}
+			}
+		}
+
+		private static T Screen<T>(GUIScreenManager manager) where T : GUIScreen
+		{
+			return manager.GetComponentInChildren<T>(true);
+		}
+
+		private static T Piece<T>(GUIScreenManager manager) where T : GUIPiece
+		{
+			return manager.GetComponentInChildren<T>(true);
+		}
+	}
+}

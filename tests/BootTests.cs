@@ -1,0 +1,75 @@
+using System.Collections.Specialized;
+using System.IO;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+public class BootTests
+{
+	// The launcher's intro (3 s) and its longest wait for the server (10 s).
+	private const float LauncherSeconds = 3f + 10f;
+
+	[Fact]
+	public void NewSaveBootsToTheTutorialsLoggedIn()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.Boot();
+
+			Assert.True(world.RunUntilOpen<GUIScreen_Tutorials>(20f), Host.GameHost.Screens);
+			Assert.True(File.Exists(Path.Combine(world.DataDir, "savegame.dat")));
+			Assert.True(OnlineManager.Instance.IsLoggedIn);
+			Assert.Single(world.Server.Players);
+			Assert.True(world.Server.Players.ContainsKey(OnlineManager.Instance.Player.id));
+			JsonObject answer = world.Server.Handle("GET", "/savegame", new NameValueCollection(), OnlineClient.Instance.SessionToken, new JsonObject());
+			Assert.Equal("OK", (string)answer["result"]);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void SaveWithIntroShownBootsToTheTitle()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			PrepareIntroShownSave(world);
+			world.Boot();
+
+			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f), Host.GameHost.Screens);
+			Assert.Single(GUIScreenManager.ScreenStack);
+			Assert.Equal(Vector3.one, Title.Instance.pivot.localScale);
+			Assert.True(GUIPiece.Get<GUIPiece_CommonGoButton>().IsShowing);
+			Assert.True(OnlineManager.Instance.IsLoggedIn);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void WithNoServerTheBootReachesTheTitleOfflineInTime()
+	{
+		using (TestWorld world = new TestWorld(withServer: false))
+		{
+			PrepareIntroShownSave(world);
+			world.Boot("http://127.0.0.1:" + TestWorld.FreePort());
+
+			Assert.True(world.RunUntilOpen<GUIScreen_TitleLoad>(LauncherSeconds - 1f));
+			Assert.True(world.RunUntilOpen<GUIScreen_Title>(5f));
+			Assert.False(OnlineManager.Instance.IsLoggedIn);
+			Assert.Equal(OnlineClient.Result.CouldNotConnect, OnlineManager.Instance.LastLoginError);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	// A first boot, then the intro and the tutorials reached so far marked as seen in the save.
+	private static void PrepareIntroShownSave(TestWorld world)
+	{
+		world.Boot();
+		Assert.True(world.RunUntilOpen<GUIScreen_Tutorials>(20f));
+		GUIScreen.Get<GUIScreen_Tutorials>().HasShownIntro = true;
+		foreach (TutorialManager.PageSet pageSet in TutorialManager.Instance.GetPageSetsToShow())
+		{
+			TutorialManager.Instance.MarkPageSetViewed(pageSet);
+		}
+		SaveGameManager.Save();
+	}
+}
