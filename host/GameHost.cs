@@ -2,6 +2,7 @@
 // commands that stand in for the touch screen and the keys. Each change of the screen stack is printed.
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -21,7 +22,10 @@ namespace Host
 		public static bool Paced;
 
 		private const float SwipeDistance = 120f;
+		private const float PinchStart = 100f;
 		private static bool s_printsStack;
+		private static GameObject s_touched;
+		private static Vector2[] s_fingers = new Vector2[0];
 
 		/// <summary>
 		/// A fresh world running the launcher scene; serverUrl empty plays offline. The data folder is
@@ -90,7 +94,8 @@ namespace Host
 
 		/// <summary>
 		/// One command line: tap PATH, type PATH TEXT, press, release, swipe left|right|up|down, back,
-		/// frames N, screens.
+		/// button NAME (an Input button, e.g. Photo, down for a frame), touch PATH [FINGERS], move DX DY,
+		/// pinch D, untouch, frames N, screens.
 		/// </summary>
 		public static void Run(string line)
 		{
@@ -107,6 +112,11 @@ namespace Host
 				case "release": Press(false); break;
 				case "swipe": Swipe(argument); break;
 				case "back": EngineLoop.PressKey(KeyCode.Escape); break;
+				case "button": EngineLoop.PressButton(argument); break;
+				case "touch": Touch(argument); break;
+				case "move": Move(argument); break;
+				case "pinch": Pinch(float.Parse(argument, CultureInfo.InvariantCulture)); break;
+				case "untouch": Untouch(); break;
 				case "frames": Frames(int.Parse(argument)); break;
 				case "screens": Output.WriteLine(Screens); break;
 				default: Output.WriteLine("unknown command: " + line); break;
@@ -115,11 +125,12 @@ namespace Host
 
 		//---------------------------------------------------------------------
 		/// <summary>
-		/// An active object by its path of names, from a root or from any object named as its first part.
+		/// An active object by its path of names, from a root or from any object named as its first part; a later part
+		/// "name#N" is the N-th child of that name.
 		/// </summary>
 		public static GameObject Find(string path)
 		{
-			GameObject go = EngineLoop.Find(path);
+			GameObject go = path.Contains("#") ? FindNumbered(path) : EngineLoop.Find(path);
 			int slash = path.IndexOf('/');
 			if (!go && slash > 0)
 			{
@@ -130,6 +141,31 @@ namespace Host
 			if (!go)
 			{
 				Output.WriteLine("no active object: " + path);
+			}
+			return go;
+		}
+
+		// A path whose parts after the first may end in #N: the N-th active child of that name (a list's elements
+		// share their prefab's name).
+		private static GameObject FindNumbered(string path)
+		{
+			string[] parts = path.Split('/');
+			GameObject go = EngineLoop.Find(parts[0]);
+			for (int i = 1; i < parts.Length && go; i++)
+			{
+				int hash = parts[i].LastIndexOf('#');
+				string name = hash < 0 ? parts[i] : parts[i].Substring(0, hash);
+				int number = hash < 0 ? 1 : int.Parse(parts[i].Substring(hash + 1));
+				GameObject next = null;
+				foreach (Transform child in go.transform)
+				{
+					if (child.gameObject.activeInHierarchy && child.name == name && --number == 0)
+					{
+						next = child.gameObject;
+						break;
+					}
+				}
+				go = next;
 			}
 			return go;
 		}
@@ -154,7 +190,9 @@ namespace Host
 			UIInput input = go ? go.GetComponent<UIInput>() : null;
 			if (input)
 			{
+				// The player clears the field and types the text (none: the field is left empty).
 				input.isSelected = true;
+				input.value = "";
 				input.Insert(space < 0 ? "" : argument.Substring(space + 1));
 				input.Submit();
 			}
@@ -169,6 +207,63 @@ namespace Host
 		{
 			EngineLoop.SetTouch(pressed, new Vector2(UnityEngine.Screen.width * 0.5f, UnityEngine.Screen.height * 0.5f));
 			UICamera.Notify(UICamera.fallThrough, "OnPress", pressed);
+		}
+
+		// Fingers (one, or two a pinch apart) put down at the screen centre on the object at PATH: NGUI sends it
+		// OnPress. They stay down, moved by move and pinch (screen pixels), until untouch; frames between them
+		// let the game see the touches move.
+		private static void Touch(string argument)
+		{
+			int space = argument.LastIndexOf(' ');
+			int fingers;
+			if (space < 0 || !int.TryParse(argument.Substring(space + 1), out fingers))
+			{
+				fingers = 1;
+				space = argument.Length;
+			}
+			GameObject go = Find(argument.Substring(0, space));
+			if (go)
+			{
+				Vector2 centre = new Vector2(UnityEngine.Screen.width * 0.5f, UnityEngine.Screen.height * 0.5f);
+				Vector2 apart = new Vector2(PinchStart * 0.5f, 0f);
+				s_fingers = fingers > 1 ? new Vector2[] { centre - apart, centre + apart } : new Vector2[] { centre };
+				s_touched = go;
+				EngineLoop.SetTouches(s_fingers);
+				UICamera.Notify(go, "OnPress", true);
+			}
+		}
+
+		private static void Move(string argument)
+		{
+			string[] parts = argument.Split(' ');
+			Vector2 delta = new Vector2(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture));
+			for (int i = 0; i < s_fingers.Length; i++)
+			{
+				s_fingers[i] += delta;
+			}
+			EngineLoop.SetTouches(s_fingers);
+		}
+
+		// The two fingers of a touch move apart by the distance (together when negative).
+		private static void Pinch(float distance)
+		{
+			if (s_fingers.Length > 1)
+			{
+				s_fingers[0].x -= distance * 0.5f;
+				s_fingers[1].x += distance * 0.5f;
+				EngineLoop.SetTouches(s_fingers);
+			}
+		}
+
+		private static void Untouch()
+		{
+			s_fingers = new Vector2[0];
+			EngineLoop.SetTouches(s_fingers);
+			if (s_touched)
+			{
+				UICamera.Notify(s_touched, "OnPress", false);
+			}
+			s_touched = null;
 		}
 
 		private static void Swipe(string direction)

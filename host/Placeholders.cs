@@ -21,7 +21,7 @@ namespace Host
 		private static List<Component> s_unique;
 
 		/// <summary>
-		/// The element script of each GUIElementList ("GUIScreen_Title.accountsList"), for its element prefab.
+		/// The element script of each GUIElementList ("GUIScreen_Title.accountsList") or PrefabReference, for its prefab.
 		/// </summary>
 		public static readonly Dictionary<string, Type> ElementTypes = new Dictionary<string, Type>();
 
@@ -135,18 +135,26 @@ namespace Host
 				((GUITransition)component).autoShow = false;
 			}
 			Type elementType;
-			if (component is GUIElementList && ElementTypes.TryGetValue(owner.GetType().Name + "." + field.Name, out elementType))
+			if ((component is GUIElementList || component is PrefabReference) && ElementTypes.TryGetValue(owner.GetType().Name + "." + field.Name, out elementType))
 			{
-				// The list's element: a prefab with the element script and its widgets.
+				// The list's element (or the referenced prefab): a prefab with the element script and its widgets.
 				GameObject element = EngineLoop.CreatePrefab(field.Name + "Element");
 				FillObject(element.AddComponent(elementType), element, depth + 1);
-				((GUIElementList)component).elementPrefab = element;
+				if (component is PrefabReference)
+				{
+					((PrefabReference)component).prefab = element;
+				}
+				else
+				{
+					((GUIElementList)component).elementPrefab = element;
+				}
 			}
 			FillObject(component, go, depth + 1);
 			return component;
 		}
 
-		// A widget with a transition of the same name ("nextButton", "nextButtonTransition") sits under it.
+		// A widget with a transition of the same name ("nextButton", "nextButtonTransition") sits under it, and a
+		// button with a container of its name ("buyButton", "buyContainer") sits in that container.
 		private static Transform ParentFor(object owner, FieldInfo field, GameObject host, int depth)
 		{
 			FieldInfo transition = owner.GetType().GetField(field.Name + "Transition");
@@ -154,6 +162,16 @@ namespace Host
 			{
 				FillField(owner, transition, host, depth);
 				GUITransition linked = (GUITransition)transition.GetValue(owner);
+				if (linked)
+				{
+					return linked.transform;
+				}
+			}
+			FieldInfo container = field.Name.EndsWith("Button") ? owner.GetType().GetField(field.Name.Substring(0, field.Name.Length - 6) + "Container") : null;
+			if (container != null && container.FieldType == typeof(GameObject))
+			{
+				FillField(owner, container, host, depth);
+				GameObject linked = (GameObject)container.GetValue(owner);
 				if (linked)
 				{
 					return linked.transform;

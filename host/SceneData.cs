@@ -29,7 +29,6 @@ namespace Host
 			Item_Booster secondChance = NewItem<Item_Booster>("booster_second_chance", 100);
 			Item_Collection winter = NewItem<Item_Collection>("collection_winter", 0);
 			winter.productId = "collection_winter";
-			winter.items = new Item[] { avatarPenguin, costumeNinja };
 			avatarPenguin.collections = new Item_Collection[] { winter };
 			costumeNinja.collections = new Item_Collection[] { winter };
 			snowboard.challenges.Add(NewChallenge("snowboard_tricks_5", Challenge.Requirement.Tricks, 5));
@@ -44,6 +43,7 @@ namespace Host
 				NewItemSet("booster", false, secondChance),
 				NewItemSet("collection", false, winter),
 				NewItemSet("challenge_star", false, NewItem<Item_ChallengeStar>("challenge_star_1", 50), NewItem<Item_ChallengeStar>("challenge_star_2", 50), NewItem<Item_ChallengeStar>("challenge_star_3", 50)),
+				NewCoinPacks(),
 			};
 
 			Mission_Escape mountain = NewMission<Mission_Escape>("mission_mountain", "Location_Mountain", 0);
@@ -52,6 +52,9 @@ namespace Host
 			mountain.challenges.Add(NewChallenge("mountain_combo_3", Challenge.Requirement.Combo, 3));
 			Mission_Escape forest = NewMission<Mission_Escape>("mission_forest", "Location_Forest", 500);
 			forest.requirements.rank = 2;
+			// The winter collection holds the forest too: buying it opens that location.
+			winter.items = new Item[] { avatarPenguin, costumeNinja, forest };
+			forest.collections = new Item_Collection[] { winter };
 			forest.challenges.Add(NewChallenge("forest_distance_1500", Challenge.Requirement.Distance, 1500));
 			forest.challenges.Add(NewChallenge("forest_score_5000", Challenge.Requirement.Score, 5000));
 			foreach (Mission mission in new Mission[] { mountain, forest })
@@ -62,22 +65,26 @@ namespace Host
 
 			MissionManager missions = managers.GetComponentInChildren<MissionManager>();
 			missions.mainMissions = new List<Mission> { mountain, forest };
-			missions.eventMissions = new List<Mission> { NewMission<Mission_DistanceChallenge>("event_distance", "Location_Mountain", 0) };
-			missions.multiplayerMissions = new List<Mission_Multiplayer> { NewMission<Mission_MultiplayerChallengeAttack>("versus_mountain", "Location_Mountain", 0) };
+			BuildMapData(missions.mainMissions);
+			missions.multiplayerMissions = NewVersusMissions(winter);
 			missions.creditsMission = NewMission<Mission_Credits>("credits", "Location_Mountain", 0);
+			BuildRunModes(missions);
 
 			managers.GetComponentInChildren<RankManager>().ranks = new RankManager.Rank[]
 			{
-				NewRank("RANK_1", 3, NewReward("rank_2_coins", null, 100)),
-				NewRank("RANK_2", 4, NewReward("rank_3_booster", secondChance, 0)),
-				NewRank("RANK_3", 6, NewReward("rank_4_coins", null, 300)),
+				// A rank's rewards are given on reaching it.
+				NewRank("RANK_1", 3),
+				NewRank("RANK_2", 4, NewReward("rank_2_coins", null, 100), NewReward("rank_2_booster", secondChance, 0)),
+				NewRank("RANK_3", 6, NewReward("rank_3_coins", null, 300)),
+				NewRank("RANK_4", 8),
 			};
 
 			managers.GetComponentInChildren<TutorialManager>().pageSets = new TutorialManager.PageSet[]
 			{
 				NewPageSet("intro", 1, 0, TutorialButtonAction.None, "tutorial_intro_1", "tutorial_intro_2", "tutorial_intro_3"),
-				NewPageSet("map", 2, 0, TutorialButtonAction.ShowWorldMap, "tutorial_map_1"),
-				NewPageSet("boosters", 3, 0, TutorialButtonAction.ShowShopBoosters, "tutorial_boosters_1"),
+				// Unseen past rank 2, the map set is skipped.
+				NewPageSet("map", 2, 2, TutorialButtonAction.ShowWorldMap, "tutorial_map_1"),
+				NewPageSet("boosters", 3, 0, TutorialButtonAction.ShowShopBoosters, "tutorial_boosters_1", "tutorial_boosters_2"),
 			};
 
 			GiftManager gifts = managers.GetComponentInChildren<GiftManager>();

@@ -7,7 +7,8 @@ namespace Host
 {
 	public static partial class Scenes
 	{
-		// The element script of each list (GUIElementList.AddElement<T> / GetElementAt<T> at its callers).
+		// The element script of each list (GUIElementList.AddElement<T> / GetElementAt<T> at its callers) and of
+		// each PrefabReference (GetInstance<T>).
 		private static readonly string[,] s_listElements =
 		{
 			{ "GUIScreen_Title.accountsList", "GUIElement_TitleAccount" },
@@ -29,6 +30,11 @@ namespace Host
 			{ "FriendsTab.friendList", "GUIElement_HubFriendsPlayer" },
 			{ "ChallengesTab.itemList", "GUIElement_HubItemProgress" },
 			{ "ChallengesTab.challengesList", "GUIElement_HubChallenge" },
+			{ "GUIShopItemPedestal.starRef", "GUIElement_CommonStar" },
+			{ "ChallengesTab.starRef", "GUIElement_CommonStar" },
+			{ "InfoTab.starRef", "GUIElement_CommonStar" },
+			{ "LeaderboardsTab.leaderboardRef", "GUILeaderboard" },
+			{ "GUIElement_HubItemProgress.starRef", "GUIElement_CommonStar" },
 			{ "GUIScreen_HubShop.itemSetList", "GUIElement_ShopItemSet" },
 			{ "GUIScreen_HubShop.tabList", "GUIElement_ShopTab" },
 			{ "GUIElement_ShopItemSet.itemList", "GUIElement_ShopItem" },
@@ -49,9 +55,12 @@ namespace Host
 			}
 
 			GameObject root = new GameObject("UI Root");
-			root.AddComponent<UIRoot>();
+			UIRoot uiRoot = root.AddComponent<UIRoot>();
 			GameObject uiCamera = new GameObject("Camera", typeof(Camera));
 			uiCamera.transform.SetParent(root.transform, false);
+			// NGUI's camera: orthographic over the UI's height (the widgets sit in UI units, the root unscaled).
+			uiCamera.GetComponent<Camera>().orthographic = true;
+			uiCamera.GetComponent<Camera>().orthographicSize = uiRoot.manualHeight * 0.5f;
 			UICamera nguiCamera = uiCamera.AddComponent<UICamera>();
 
 			GUIScreenManager manager = Add<GUIScreenManager>("GUIScreenManager", uiCamera);
@@ -79,6 +88,11 @@ namespace Host
 			tutorials.maleAvatar = FindData("avatar", "avatar_male");
 			tutorials.femaleCostume = FindData("costume", "costume_female");
 			tutorials.femaleAvatar = FindData("avatar", "avatar_female");
+			BuildShop(manager);
+			BuildProfile(manager);
+			BuildPhotos(manager);
+			BuildHub(manager);
+			BuildOnlineGui(manager);
 			return root;
 		}
 
@@ -92,6 +106,8 @@ namespace Host
 					touch.dragSettings.Add(new GUITouchInteraction.DragSettings { name = "default", dragX = new MomentumScalar(), dragY = new MomentumScalar() });
 				}
 			}
+			FinishVersus(gui);
+			FinishRankAndTutorials(gui);
 		}
 
 		private static T Screen<T>(GUIScreenManager manager) where T : GUIScreen

@@ -21,6 +21,10 @@ namespace Host
 		{
 			EngineLoop.SceneBuilder = Build;
 			EngineLoop.AssetLoader = LoadAsset;
+			EngineLoop.Resetting -= ClearOnlineStatics;
+			EngineLoop.Resetting += ClearOnlineStatics;
+			EngineLoop.Resetting -= ClearGiftStatics;
+			EngineLoop.Resetting += ClearGiftStatics;
 		}
 
 		private static void Build(string sceneName)
@@ -38,6 +42,8 @@ namespace Host
 		private static void BuildLauncher()
 		{
 			GameObject managers = new GameObject("Managers");
+			// First, so that the others can send events from their Awake (the save game's load failures).
+			Add<AnalyticsManager_Unity>("AnalyticsManager", managers);
 			Add<GameManager>("GameManager", managers);
 			Add<SaveGameManager>("SaveGameManager", managers);
 			Add<BundleManager>("BundleManager", managers);
@@ -47,9 +53,10 @@ namespace Host
 			Add<ScreenshotManager>("ScreenshotManager", managers);
 			Add<SoundManager>("SoundManager", managers);
 			Add<CommentManager>("CommentManager", managers);
-			Add<AnalyticsManager_Unity>("AnalyticsManager", managers);
 			Add<NotificationManager_Android>("NotificationManager", managers);
-			Add<AdManager_Test>("AdManager", managers);
+			AdManager_Test ads = Add<AdManager_Test>("AdManager", managers);
+			// The offer wall's reward (the shop's Earn coins).
+			ads.testRewards = new AdManager_Test.TestReward[] { new AdManager_Test.TestReward { id = GiftManager.CoinsRewardName, amount = 100 } };
 			Add<StoreManager_None>("StoreManager", managers);
 			Add<SocialManager_None>("SocialManager", managers);
 			Add<LeaderboardManager>("LeaderboardManager", managers);
@@ -83,9 +90,11 @@ namespace Host
 			sky.AddComponent<SkyDome>();
 
 			BuildData(managers);
+			BuildAccounts(online);
 			GameObject gui = BuildGui();
 			Placeholders.Fill(managers, camera, gui, sky);
 			FinishGui(gui);
+			FinishGifts(managers, gui);
 		}
 
 		//---------------------------------------------------------------------

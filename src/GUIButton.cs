@@ -3,8 +3,9 @@ using System;
 
 /// <summary>
 /// A button on NGUI's events. A click (NGUI's OnClick) updates the toggle state first and then calls
-/// Clicked, unless the button is disabled. The theme gives the sprite, content offset, tint and
-/// label look for the current state.
+/// Clicked. A disabled button only looks disabled: its click still comes, and the handler tells the
+/// player why (out of coins, players not ready). The theme gives the sprite, content offset, tint
+/// and label look for the current state.
 /// </summary>
 public class GUIButton : MonoBehaviour
 {
@@ -113,11 +114,6 @@ public class GUIButton : MonoBehaviour
 	//--- NGUI events ---
 	void OnClick()
 	{
-		if (m_isDisabled)
-		{
-			return;
-		}
-
 		if (toggleMode == ToggleMode.Toggle)
 		{
 			m_isSelected = !m_isSelected;

@@ -23,11 +23,6 @@ public class GUIElement_ShopItemSet : GUIElement_Base
 		itemList.ClearElements();
 		foreach (Item item in itemSet.items)
 		{
-			if (!item.IsAvailable && !item.Unlocked)
-			{
-				continue;
-			}
-
 			GUIElement_ShopItem itemElement = itemList.AddElement<GUIElement_ShopItem>();
 			itemElement.Item = item;
 			itemElement.IsEquipped = itemSet.canEquipItems && (itemSet.EquippedItem == item);

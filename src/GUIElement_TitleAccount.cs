@@ -39,6 +39,11 @@ public class GUIElement_TitleAccount : GUIElement_Base
 
 	private void OnLinkButtonClicked(GUIButton button)
 	{
+		if (button.IsDisabled)
+		{
+			return;
+		}
+
 		if (m_account.IsLinked)
 		{
 			m_account.Unlink();

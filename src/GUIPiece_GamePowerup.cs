@@ -17,6 +17,11 @@ public class GUIPiece_GamePowerup : GUIPiece
 
 	private void OnButtonClicked(GUIButton button)
 	{
+		if (button.IsDisabled)
+		{
+			return;
+		}
+
 		ClientBlackboard blackboard = Singleton<NetClient>.Instance.ClientBlackboard;
 		BlackboardPlayer localPlayer = blackboard.GetLocalPlayer();
 		BlackboardPlayer target = null;

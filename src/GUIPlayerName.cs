@@ -86,11 +86,11 @@ public class GUIPlayerName : MonoBehaviour
 	{
 		if (button.IsSelected)
 		{
-			// The Start methods return early while editing, so any other active edit must be
-			// stopped first.
+			// The Start methods return early while editing, so the name edit (the only other one)
+			// must be stopped first.
 			if (m_isEditing)
 			{
-				StopEditing();
+				StopEditingName();
 			}
 			StartEditingAvatar();
 		}
@@ -103,7 +103,7 @@ public class GUIPlayerName : MonoBehaviour
 	private void OnAvatarClicked(GUIButton button)
 	{
 		GUIElement_HubPlayerAvatar avatarElement = m_avatars.Find(a => a.button == button);
-		if (avatarElement != SaveGameManager.LocalPlayerAvatar)
+		if (avatarElement.Avatar != SaveGameManager.LocalPlayerAvatar)
 		{
 			SaveGameManager.LocalPlayerAvatar = avatarElement.Avatar;
 

@@ -268,17 +268,18 @@ public class GUIScreenManager : Singleton<GUIScreenManager>
 		m_screens.AddRange(GetComponentsInChildren<GUIScreen>(true));
 		m_pieces.AddRange(GetComponentsInChildren<GUIPiece>(true));
 
-		// Every screen starts closed.
-		foreach (GUIScreen screen in m_screens)
-		{
-			screen.gameObject.SetActive(false);
-		}
-
 		UICamera.fallThrough = gameObject;
 	}
 
 	void Start()
 	{
+		// Every screen starts closed, once each has woken with the scene (GUIScreen_Rating counts runs from
+		// its Awake).
+		foreach (GUIScreen screen in m_screens)
+		{
+			screen.gameObject.SetActive(false);
+		}
+
 		GUIScreen_Launcher launcher = GUIScreen.Get<GUIScreen_Launcher>();
 		if (launcher)
 		{

@@ -938,6 +938,7 @@ public class GUIScreen_HubMainMissions : GUIScreen
                 if (!m_musicIsLoaded && m_musicTrackBundles != null && BundleManager.Instance.IsLoaded(m_musicTrackBundles))
                 {
                     SoundManager.Instance.PlayMusic(music, true);
+                    m_musicIsLoaded = true;
                 }
 
                 UpdateMapCameraOffset();

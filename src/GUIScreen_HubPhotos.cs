@@ -162,7 +162,7 @@ public class GUIScreen_HubPhotos : GUIScreen
 
 				// A load already in flight is cancelled before starting the new one.
 				case State.LoadingPhoto:
-					ScreenshotManager.Instance.UnloadImage(photo, thumbnail.ScreenshotId);
+					ScreenshotManager.Instance.UnloadImage(photo, photoList.GetElementAt<GUIElement_HubPhotoThumbnail>(m_selectedIndex).ScreenshotId);
 					m_selectedIndex = index;
 					LoadPhoto();
 					break;

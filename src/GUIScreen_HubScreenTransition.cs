@@ -20,7 +20,7 @@ public class GUIScreen_HubScreenTransition : GUIScreen
 	/// </summary>
 	public bool TransitionTo(GUIScreen screen, string backgroundName, bool resetStack = false, bool withBlink = false)
 	{
-		if (IsOpen)
+		if (GUIScreenManager.IsScreenInStack(this))
 		{
 			return false;
 		}

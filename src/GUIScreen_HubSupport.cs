@@ -270,7 +270,7 @@ public class GUIScreen_HubSupport : GUIScreen
                         else
                         {
                             failedTransition.Show();
-                            failedReasonLabel.text = OnlineClient.GetDisplayErrorMessage(m_submitSupportTicketTask.LastResult);
+                            failedReasonLabel.text = GUIUtils.GetTermTranslation(OnlineClient.GetDisplayErrorMessage(m_submitSupportTicketTask.LastResult));
                             m_stateMachine.SetState(State.Failed, false);
                         }
                     }

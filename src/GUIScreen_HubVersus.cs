@@ -840,7 +840,7 @@ public class GUIScreen_HubVersus : GUIScreen
 		{
 			return;
 		}
-		if (!m_countdownActive && !m_isPokeMuted && Singleton<NetClient>.Instance.IsConnected)
+		if (Singleton<NetClient>.Instance.ClientBlackboard.ScreenState != BlackboardScreenState.Countdown && !m_isPokeMuted && Singleton<NetClient>.Instance.IsConnected)
 		{
 			var elem = playerList.FindElement<GUIElement_HubNetLobbyPlayer>(p => p.button == button);
 			if (elem)

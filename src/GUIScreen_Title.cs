@@ -68,7 +68,9 @@ public class GUIScreen_Title : GUIScreen {
 		m_activeNotifications.Clear();
 		GUIPiece.Get<GUIPiece_CommonGoButton>().button.Clicked += OnGoButtonClicked;
 		MissionManager.Instance.EventsLoaded += OnEventsLoaded;
+		MissionManager.Instance.LoadEvents();
 		OnlineManager.Instance.NewsItemsLoaded += OnNewsItemsChanged;
+		OnlineManager.Instance.LoadNews();
 		
 		GUIPiece.Get<GUIPiece_CommonGoButton>().Show();
 		

@@ -14,8 +14,7 @@ public class GUIWorldHubAnchor : MonoBehaviour
 	//--- Methods ---
 	private void OnButtonClicked(GUIButton button)
 	{
-		GUIScreen_Title title = GUIScreen.Get<GUIScreen_Title>();
-		if (title.enableWorldHub && title.IsOpen && !GUIScreenManager.IsBlocked)
+		if (GUIScreen.Get<GUIScreen_Title>().enableWorldHub)
 		{
 			GUIScreen.Get<GUIScreen_Hub>().TransitionFromTitle(null, string.Empty);
 		}

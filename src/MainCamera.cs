@@ -122,6 +122,11 @@ public class MainCamera : Singleton<MainCamera>
 		for (int i = screens.Count - 1; i >= 0; i--)
 		{
 			GUIScreen screen = screens[i];
+			// A screen pushed on top opens on a later frame; it drives the camera once it is open.
+			if (i == screens.Count - 1 && !screen.IsOpen)
+			{
+				continue;
+			}
 			bool isDriving = (screen == m_drivingScreen);
 			float elapsedTime = isDriving ? m_drivingElapsedTime + Time.unscaledDeltaTime : 0f;
 			CameraTarget initialTarget = isDriving ? m_initialTarget : m_target;

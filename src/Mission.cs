@@ -326,6 +326,11 @@ public class Mission : Item
 			}
 			s_loadedSceneName = sceneName;
 		}
+		else
+		{
+			// The location the last mission played on starts again from its beginning
+			Location.Instance.Reload();
+		}
 
 		Subscribe(true);
 		CreateStartingMount();

@@ -288,10 +288,9 @@ public class MissionManager : Singleton<MissionManager>
                     string eventsData = File.ReadAllText(filepath, System.Text.Encoding.UTF8);
                     Hashtable ht = eventsData.hashtableFromJson();
                     DateTime date = ht.GetDate("date");
-                    // The stored date is the UtcNow value while this subtracts local Now, so the
-                    // age shifts by the device's UTC offset. With 24 hours, a copy aged 23 hours
+                    // The stored date is a UtcNow value. With 24 hours, a copy aged 23 hours
                     // loads and one aged 25 clears Events.
-                    TimeSpan dt = DateTime.Now - date;
+                    TimeSpan dt = DateTime.UtcNow - date;
                     // Is the event data recent enough?
                     if (dt.TotalHours <= offlineEventExpiryHours)
                     {

@@ -274,7 +274,7 @@ public class Mission_MultiplayerChallengeAttack : Mission_Multiplayer
             m_activeChallenge = InstantiateChallenge(newChallenge, false);
             if (newChallenge == finalChallenge)
             {
-                Location.Instance.SpawnThreat(CurrentDistance + finalChallengeThreatOffset);
+                Location.Instance.SpawnThreat(StartPos.x + CurrentDistance + finalChallengeThreatOffset);
             }
 
             GUIPiece.Get<GUIPiece_GameNetChallenge>().ShowChallenge(m_activeChallenge);

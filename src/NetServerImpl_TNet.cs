@@ -77,9 +77,7 @@ public class NetServerImpl_TNet : NetServerImpl
 			return;
 		}
 
-		Announce(DiscoverRemove);
-		m_udpSocket.Stop();
-
+		// the game's sockets close first: when the whole scene goes, the announce's managers may be gone already
 		m_listener.Stop();
 		m_listener = null;
 
@@ -88,6 +86,9 @@ public class NetServerImpl_TNet : NetServerImpl
 			connection.tcp.Disconnect();
 		}
 		m_connections.Clear();
+
+		Announce(DiscoverRemove);
+		m_udpSocket.Stop();
 	}
 
 	public override void Send(NetMessageType messageType, NetMessageRecipient recipients, object[] args)

@@ -108,6 +108,6 @@ public class NotificationManager_Android : NotificationManager
 		GoogleCloudMessagingManager.unregistrationSucceededEvent += OnRemoteUnregistrationSucceeded;
 		GoogleCloudMessagingManager.unregistrationFailedEvent += OnRemoteUnregistrationFailed;
 		
-		GoogleCloudMessaging.register( "YOUR_GCM_PROJECT_NUMBER" );
+		GoogleCloudMessaging.register( projectNumber );
 	}
 }

@@ -1248,12 +1248,12 @@ public class SaveGame
 		}
 		catch (ZlibException be)
 		{
-			AnalyticsManager.SendEvent("save_game_load_fail_zip", new object[] { be.ToString() });
+			AnalyticsManager.SendEvent("save_game_load_fail_zip", new object[] { "error", be.ToString() });
 			return false;
 		}
 		catch (System.Exception e)
 		{
-			AnalyticsManager.SendEvent("save_game_load_fail", new object[] { e.ToString() });
+			AnalyticsManager.SendEvent("save_game_load_fail", new object[] { "error", e.ToString() });
 			return false;
 		}
 	}

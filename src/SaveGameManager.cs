@@ -167,6 +167,15 @@ public class SaveGameManager : Singleton<SaveGameManager>
 			saveGame.ApplyLocalChanges(Current);
 		}
 
+		// A reward given on either copy (its transaction is in the merged save) is no longer pending
+		foreach (SaveGamePendingReward pendingReward in saveGame.GetPendingRewards().ToArray())
+		{
+			if (saveGame.HasTransaction(pendingReward.transactionId))
+			{
+				saveGame.RemovePendingReward(pendingReward.transactionId);
+			}
+		}
+
 		if (OnlineManager.Instance.Player != null)
 		{
 			saveGame.SetId(OnlineManager.Instance.Player.id);
@@ -174,6 +183,11 @@ public class SaveGameManager : Singleton<SaveGameManager>
 
 		upload |= saveGame.IsModified;
 		s_saveGame = saveGame;
+		// The rank is rebuilt from the save game now current (another player's after an id conflict)
+		if (RankManager.Instance)
+		{
+			RankManager.Instance.Load();
+		}
 
 		// Always written, so the file holds what came from the server
 		saveGame.AddExternalModification();
@@ -257,7 +271,16 @@ public class SaveGameManager : Singleton<SaveGameManager>
 	//-------------------------------------------------------------------------
 	public static void AddFriend(string playerId, string playerName)		{ Current.AddFriend(playerId, playerName); }
 	public static void RemoveFriend(string playerId)						{ Current.RemoveFriend(playerId); }
-	public static void AddRecentPlayerName(string playerName)				{ Current.AddRecentPlayerName(playerName); }
+	/// <summary>
+	/// An empty name is not listed: it stands for the default name.
+	/// </summary>
+	public static void AddRecentPlayerName(string playerName)
+	{
+		if (!string.IsNullOrEmpty(playerName))
+		{
+			Current.AddRecentPlayerName(playerName);
+		}
+	}
 	public static void MarkNewsItemViewed(string newsItemId)				{ Current.MarkNewsItemViewed(newsItemId); }
 
 	public static bool HasPendingRewards()									{ return Current.HasPendingRewards(); }
@@ -287,6 +310,20 @@ public class SaveGameManager : Singleton<SaveGameManager>
 		{
 			OnlineManager.Instance.LoggedIn += OnLoggedIn;
 		}
+	}
+
+	// An app in the background may be ended without notice
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			Save();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		Save();
 	}
 
 	protected override void OnDestroy()

@@ -843,7 +843,7 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
 
     while (true)
     {
-      string imagePath = GetImageFullPath(screenshotId);
+      string imagePath = BaseScreenshotPath + GetImageName(screenshotId);
       var screenshot = m_screenshots.Find(s => { return s.screenshotId == screenshotId; });
       if (screenshot == null && !File.Exists(imagePath))
       {

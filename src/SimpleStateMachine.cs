@@ -13,6 +13,7 @@ public class SimpleStateMachine<T>
 	public event Action<T, float, float> StateUpdated;
 
 	private T m_state;
+	private bool m_hasState;
 	private float m_stateStartRealTime;
 	private float m_stateStartGameTime;
 
@@ -22,18 +23,19 @@ public class SimpleStateMachine<T>
 
 	/// <summary>
 	/// Setting the current state again does nothing unless forced; forcing exits and re-enters it
-	/// and restarts its times.
+	/// and restarts its times. The first state set always enters (there is none to exit).
 	/// </summary>
 	public void SetState(T state, bool force = false)
 	{
-		if (!force && EqualityComparer<T>.Default.Equals(state, m_state))
+		if (!force && m_hasState && EqualityComparer<T>.Default.Equals(state, m_state))
 			return;
 
 		T previousState = m_state;
-		if (StateExited != null)
+		if (StateExited != null && m_hasState)
 		{
 			StateExited(previousState, state);
 		}
+		m_hasState = true;
 
 		m_state = state;
 		m_stateStartRealTime = Time.realtimeSinceStartup;

@@ -1,19 +1,42 @@
 /// <summary>
 /// Opens the photo screen during a run and closes it again when the photo is taken or
-/// cancelled, which resumes the run.
+/// cancelled, which resumes the run. The player's photo pauses the run with the camera controls;
+/// an automatic one is taken without them when a combo reaches automaticPhotoCombo, once a combo.
 /// </summary>
 public class TrickShotManager : Singleton<TrickShotManager>
 {
+	public int automaticPhotoCombo = 5;
+
+	private bool m_hasTakenComboPhoto;
+
 	public void TakePauseTrickShot()
+	{
+		OpenPhotoScreen(false);
+	}
+
+	private bool OpenPhotoScreen(bool automatic)
 	{
 		GUIScreen_GamePhoto photoScreen = GUIScreen.Get<GUIScreen_GamePhoto>();
 		if (photoScreen.IsOpen || GUIScreenManager.IsBlocked)
 		{
-			return;
+			return false;
 		}
 
-		photoScreen.IsAutomaticPhoto = false;
+		photoScreen.IsAutomaticPhoto = automatic;
 		GUIScreenManager.PushScreen(photoScreen);
+		return true;
+	}
+
+	void Update()
+	{
+		if (Singleton<StuntManager>.Instance.Combo < automaticPhotoCombo)
+		{
+			m_hasTakenComboPhoto = false;
+		}
+		else if (!m_hasTakenComboPhoto && Mission.Instance && Mission.Instance.AllowPhotos && GUIScreen.Get<GUIScreen_Game>().IsOpen)
+		{
+			m_hasTakenComboPhoto = OpenPhotoScreen(true);
+		}
 	}
 
 	protected override void Awake()

@@ -18,6 +18,7 @@ public sealed class TestWorld : IDisposable
 {
 	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	public readonly GameServer.Server Server;
+	public readonly GameServer.ServerData ServerData = new GameServer.ServerData();
 	public readonly string ServerUrl = "";
 
 	private readonly Thread m_serverThread;
@@ -29,7 +30,7 @@ public sealed class TestWorld : IDisposable
 		GameHost.Paced = false;
 		if (withServer)
 		{
-			Server = new GameServer.Server(FreePort(), new GameServer.ServerData(), TextWriter.Null);
+			Server = new GameServer.Server(FreePort(), ServerData, TextWriter.Null);
 			Server.Start();
 			m_serverThread = new Thread(Server.Run) { IsBackground = true };
 			m_serverThread.Start();
@@ -38,11 +39,12 @@ public sealed class TestWorld : IDisposable
 	}
 
 	/// <summary>
-	/// A fresh world running the launcher scene, online with this world's server (if any) or with the
-	/// given address.
+	/// A fresh world running the launcher scene on this world's data folder, online with this world's
+	/// server (if any) or with the given address.
 	/// </summary>
 	public void Boot(string serverUrl = null)
 	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		GameHost.Boot(serverUrl ?? ServerUrl);
 	}
 
@@ -52,6 +54,33 @@ public sealed class TestWorld : IDisposable
 	public bool RunUntilOpen<T>(float seconds) where T : GUIScreen
 	{
 		return GameHost.FramesUntil(() => GUIScreenManager.CurrentScreen is T && GUIScreenManager.CurrentScreen.IsOpen, (int)(seconds * 60f));
+	}
+
+	/// <summary>
+	/// Boots to the title screen on a save that has shown the intro and the tutorials reached so far.
+	/// </summary>
+	public void BootToTitle(string serverUrl = null)
+	{
+		Boot(serverUrl);
+		Assert.True(RunUntilOpen<GUIScreen_Tutorials>(20f), GameHost.Screens);
+		GUIScreen.Get<GUIScreen_Tutorials>().HasShownIntro = true;
+		foreach (TutorialManager.PageSet pageSet in TutorialManager.Instance.GetPageSetsToShow())
+		{
+			TutorialManager.Instance.MarkPageSetViewed(pageSet);
+		}
+		SaveGameManager.Save();
+		Boot(serverUrl);
+		Assert.True(RunUntilOpen<GUIScreen_Title>(20f), GameHost.Screens);
+	}
+
+	/// <summary>
+	/// From the title: taps Go and runs until the player rides with the game screen open.
+	/// </summary>
+	public void StartRun()
+	{
+		GameHost.Run("tap GUIPiece_CommonGoButton/button");
+		Assert.True(RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
+		Assert.True(Player.Instance);
 	}
 
 	public static int FreePort()

@@ -12,6 +12,11 @@ namespace MitaTra
 		public static event Action<string> Granted;
 		public static event Action<string> Denied;
 
+		static AndroidPermission()
+		{
+			UnityEngine.EngineLoop.Resetting += () => { Granted = null; Denied = null; };
+		}
+
 		public static bool IsGranted(string permission)
 		{
 			return true;

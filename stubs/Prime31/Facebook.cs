@@ -23,6 +23,11 @@ namespace Prime31
 		public static event Action<P31Error> loginFailedEvent;
 		public static event Action<P31Error> graphRequestFailedEvent;
 
+		static FacebookManager()
+		{
+			EngineLoop.Resetting += () => { sessionOpenedEvent = null; loginFailedEvent = null; graphRequestFailedEvent = null; };
+		}
+
 		internal static void RaiseSessionOpened() { if (sessionOpenedEvent != null) sessionOpenedEvent(); }
 		internal static void RaiseLoginFailed(P31Error error) { if (loginFailedEvent != null) loginFailedEvent(error); }
 	}

@@ -1,6 +1,7 @@
 // Stand-in for Prime31's Google Cloud Messaging plug-in (push notifications): registering succeeds
 // on the next frame with a registration id made from the sender id and this device's data folder;
-// no push ever arrives, so a check finds none.
+// no push ever arrives. A check for notifications finds the one the app was brought to the front
+// from (Prime31StandIn.OpenedNotification), once, and reports it on the next frame.
 #pragma warning disable 0067 // events the plug-in would raise and this stand-in never does
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ namespace Prime31
 		public static event Action<string> unregistrationFailedEvent;
 
 		internal static void RaiseRegistrationSucceeded(string registrationId) { if (registrationSucceededEvent != null) registrationSucceededEvent(registrationId); }
+		internal static void RaiseNotificationReceived(Dictionary<string, object> data) { if (notificationReceivedEvent != null) notificationReceivedEvent(data); }
 	}
 
 	public static class GoogleCloudMessaging
@@ -29,6 +31,15 @@ namespace Prime31
 			Prime31StandIn.Post(() => GoogleCloudMessagingManager.RaiseRegistrationSucceeded(registrationId));
 		}
 
-		public static void checkForNotifications() {}
+		public static void checkForNotifications()
+		{
+			Dictionary<string, object> data = Prime31StandIn.OpenedNotification;
+			Prime31StandIn.OpenedNotification = null;
+			if (data != null)
+			{
+				Debug.Log("[GCM] opened from a notification: " + string.Join(", ", data));
+				Prime31StandIn.Post(() => GoogleCloudMessagingManager.RaiseNotificationReceived(data));
+			}
+		}
 	}
 }

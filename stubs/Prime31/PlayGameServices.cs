@@ -1,6 +1,7 @@
 // Stand-in for Prime31's Google Play Game Services plug-in: sign-in answers with the local user
 // named by the setting GOOGLE_PLAY_USER, or is cancelled without one. Achievements, scores and
-// events are printed and reported as sent; there are no quests. Results come on the next frame.
+// events are printed and reported as sent (achievements and scores fail while signed out); there
+// are no quests. Results come on the next frame.
 #pragma warning disable 0067 // events the plug-in would raise and this stand-in never does
 using System;
 using System.Collections.Generic;
@@ -55,10 +56,22 @@ namespace Prime31
 		public static event Action<GPGQuest> questCompletedEvent;
 		public static event Action<GPGQuestMilestone> questClaimedRewardsForQuestMilestoneEvent;
 
+		static GPGManager()
+		{
+			EngineLoop.Resetting += () =>
+			{
+				authenticationSucceededEvent = null; authenticationFailedEvent = null; userSignedOutEvent = null; licenseCheckFailedEvent = null;
+				unlockAchievementSucceededEvent = null; unlockAchievementFailedEvent = null; submitScoreSucceededEvent = null; submitScoreFailedEvent = null;
+				allQuestsLoadedEvent = null; questListLauncherAcceptedQuestEvent = null; questCompletedEvent = null; questClaimedRewardsForQuestMilestoneEvent = null;
+			};
+		}
+
 		internal static void RaiseAuthenticationSucceeded(string userId) { if (authenticationSucceededEvent != null) authenticationSucceededEvent(userId); }
 		internal static void RaiseAuthenticationFailed(string error) { if (authenticationFailedEvent != null) authenticationFailedEvent(error); }
 		internal static void RaiseUnlockAchievementSucceeded(string id) { if (unlockAchievementSucceededEvent != null) unlockAchievementSucceededEvent(id, true); }
 		internal static void RaiseSubmitScoreSucceeded(string id) { if (submitScoreSucceededEvent != null) submitScoreSucceededEvent(id, new Dictionary<string, object>()); }
+		internal static void RaiseUnlockAchievementFailed(string id) { if (unlockAchievementFailedEvent != null) unlockAchievementFailedEvent(id, "not signed in"); }
+		internal static void RaiseSubmitScoreFailed(string id) { if (submitScoreFailedEvent != null) submitScoreFailedEvent(id, "not signed in"); }
 		internal static void RaiseAllQuestsLoaded() { if (allQuestsLoadedEvent != null) allQuestsLoadedEvent(new List<GPGQuest>()); }
 	}
 
@@ -107,12 +120,22 @@ namespace Prime31
 
 		public static void unlockAchievement(string achievementId, bool showsCompletionNotification)
 		{
+			if (s_user == null)
+			{
+				Prime31StandIn.Post(() => GPGManager.RaiseUnlockAchievementFailed(achievementId));
+				return;
+			}
 			Debug.Log("[GPG] unlock achievement " + achievementId);
 			Prime31StandIn.Post(() => GPGManager.RaiseUnlockAchievementSucceeded(achievementId));
 		}
 
 		public static void submitScore(string leaderboardId, long score, string scoreTag)
 		{
+			if (s_user == null)
+			{
+				Prime31StandIn.Post(() => GPGManager.RaiseSubmitScoreFailed(leaderboardId));
+				return;
+			}
 			Debug.Log(string.Format("[GPG] submit score {0} to {1}", score, leaderboardId));
 			Prime31StandIn.Post(() => GPGManager.RaiseSubmitScoreSucceeded(leaderboardId));
 		}

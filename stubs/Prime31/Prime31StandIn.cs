@@ -1,6 +1,6 @@
 // Support for the Prime31 stand-ins (not a Prime31 type): the local users that sign-in answers
-// with, from the settings FACEBOOK_USER and GOOGLE_PLAY_USER, and a queue that raises the plug-ins'
-// result events on the next frame, as the native side would.
+// with, from the settings FACEBOOK_USER and GOOGLE_PLAY_USER, the notification the app is opened from,
+// and a queue that raises the plug-ins' result events on the next frame, as the native side would.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,6 +12,10 @@ namespace P31
 		static Prime31StandIn s_instance;
 
 		List<Action> m_pending = new List<Action>();
+
+		/// <summary>The data of the notification the app is brought to the front from (a test sets it); the next
+		/// check for notifications takes it.</summary>
+		public static Dictionary<string, object> OpenedNotification;
 
 		public static string FacebookUser { get { return Setting("FACEBOOK_USER"); } }
 		public static string GooglePlayUser { get { return Setting("GOOGLE_PLAY_USER"); } }

@@ -107,5 +107,8 @@ namespace UnityEngine
 		// One finger on the screen (pixels from the bottom left): Began, Moved or Stationary while held, Ended the
 		// frame after it is lifted.
 		public static void SetTouch(bool held, Vector2 position) { Input.SetFinger(held, position); }
+
+		// The fingers now on the screen (none = all lifted); a finger keeps its place in the array.
+		public static void SetTouches(Vector2[] positions) { Input.SetFingers(positions); }
 	}
 }

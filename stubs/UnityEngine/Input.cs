@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input: keys, virtual buttons and one finger on the touch screen, as the host sets them
+// Stand-in for Unity's Input: keys, virtual buttons and fingers on the touch screen, as the host sets them
 // through EngineLoop. A key or button is down for one frame, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -72,10 +72,8 @@ namespace UnityEngine
 
 		private static readonly States s_keys = new States();
 		private static readonly States s_buttons = new States();
-		private static bool s_fingerHeld;
-		private static Vector2 s_fingerPosition;
-		private static bool s_fingerWasDown;
-		private static Vector2 s_lastFingerPosition;
+		private static Vector2[] s_fingers = new Vector2[0];
+		private static Vector2[] s_lastFingers = new Vector2[0];
 		private static Touch[] s_touches = new Touch[0];
 
 		public static int touchCount { get { return s_touches.Length; } }
@@ -131,39 +129,43 @@ namespace UnityEngine
 
 		internal static void SetFinger(bool held, Vector2 position)
 		{
-			s_fingerHeld = held;
-			s_fingerPosition = position;
+			SetFingers(held ? new Vector2[] { position } : new Vector2[0]);
+		}
+
+		internal static void SetFingers(Vector2[] positions)
+		{
+			s_fingers = (Vector2[])positions.Clone();
 		}
 
 		internal static void BeginFrame()
 		{
 			s_keys.BeginFrame();
 			s_buttons.BeginFrame();
-			if (s_fingerHeld || s_fingerWasDown)
+			// A lifted finger is seen once more, Ended where it was.
+			s_touches = new Touch[Math.Max(s_fingers.Length, s_lastFingers.Length)];
+			for (int i = 0; i < s_touches.Length; i++)
 			{
-				Touch t = new Touch();
-				t.position = s_fingerPosition;
-				if (!s_fingerHeld) { t.phase = TouchPhase.Ended; }
-				else if (!s_fingerWasDown) { t.phase = TouchPhase.Began; }
-				else { t.phase = s_fingerPosition == s_lastFingerPosition ? TouchPhase.Stationary : TouchPhase.Moved; }
-				s_touches = new Touch[] { t };
+				if (i >= s_fingers.Length)
+				{
+					s_touches[i].position = s_lastFingers[i];
+					s_touches[i].phase = TouchPhase.Ended;
+				}
+				else
+				{
+					s_touches[i].position = s_fingers[i];
+					if (i >= s_lastFingers.Length) { s_touches[i].phase = TouchPhase.Began; }
+					else { s_touches[i].phase = s_fingers[i] == s_lastFingers[i] ? TouchPhase.Stationary : TouchPhase.Moved; }
+				}
 			}
-			else
-			{
-				s_touches = new Touch[0];
-			}
-			s_fingerWasDown = s_fingerHeld;
-			s_lastFingerPosition = s_fingerPosition;
+			s_lastFingers = s_fingers;
 		}
 
 		internal static void Reset()
 		{
 			s_keys.Clear();
 			s_buttons.Clear();
-			s_fingerHeld = false;
-			s_fingerWasDown = false;
-			s_fingerPosition = Vector2.zero;
-			s_lastFingerPosition = Vector2.zero;
+			s_fingers = new Vector2[0];
+			s_lastFingers = new Vector2[0];
 			s_touches = new Touch[0];
 		}
 	}

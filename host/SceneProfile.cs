@@ -1,0 +1,45 @@
+// The profile's scene wiring: each tab's button and panel under its own name, the difficulty hints, the
+// combo gauge's fill renderers, and the player's name and avatar editor (GUIPlayerName) on the profile
+// tab, its name input wired to it as the inspector does.
+using UnityEngine;
+
+namespace Host
+{
+	public static partial class Scenes
+	{
+		private static void BuildProfile(GUIScreenManager manager)
+		{
+			GUIScreen_HubProfile profile = Screen<GUIScreen_HubProfile>(manager);
+			ProfileTab(profile, profile.profileTab, "profile", "PROFILE_TITLE");
+			ProfileTab(profile, profile.friendsTab, "friends", "FRIENDS_TITLE");
+			ProfileTab(profile, profile.challengesTab, "challenges", "CHALLENGES_TITLE");
+			profile.profileTab.difficultyHintTransitions = new GUITransition[] { Dialog(profile, "difficultyHint") };
+			profile.profileTab.hardDifficultyTransitions = new GUITransition[] { Dialog(profile, "hardDifficultyBadge") };
+			profile.profileTab.comboFillRenderers = new Renderer[3];
+			for (int i = 0; i < profile.profileTab.comboFillRenderers.Length; i++)
+			{
+				profile.profileTab.comboFillRenderers[i] = Add<MeshRenderer>("comboFill" + i, profile.gameObject);
+			}
+
+			GUIPlayerName playerName = Add<GUIPlayerName>("playerName", profile.profileTab.transition.gameObject);
+			playerName.avatarEditButton = Add<GUIButton>("avatarEditButton", playerName.gameObject);
+			playerName.avatarEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
+			playerName.nameEditButton = Add<GUIButton>("nameEditButton", playerName.gameObject);
+			playerName.nameEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
+			playerName.nameInput = Add<UIInput>("nameInput", playerName.gameObject);
+			playerName.nameInput.gameObject.AddComponent<GUINameInputValidator>();
+			playerName.nameInput.onChange.Add(new EventDelegate(playerName, "OnNameInputModified"));
+			playerName.nameInput.onSubmit.Add(new EventDelegate(playerName, "OnNameInputSubmitted"));
+			UIEventTrigger trigger = playerName.nameInput.gameObject.AddComponent<UIEventTrigger>();
+			trigger.onSelect.Add(new EventDelegate(playerName, "OnNameInputSelected"));
+			trigger.onDeselect.Add(new EventDelegate(playerName, "OnNameInputDeselected"));
+		}
+
+		private static void ProfileTab(GUIScreen_HubProfile profile, GUIScreen_HubProfile.Tab tab, string name, string title)
+		{
+			tab.title = title;
+			tab.tabButton = Add<GUIButton>(name + "TabButton", profile.gameObject);
+			tab.transition = Dialog(profile, name + "Tab");
+		}
+	}
+}

@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using Host;
+using UnityEngine;
+using Xunit;
+
+// A run on the first location (Mission_Escape): from Go on the title to its end, the second chance, the restart.
+public class RunTests
+{
+	private const string Booster = "booster_second_chance";
+	private const string BoosterButton = "tap GUIScreen_GameDead/boosterList/boosterListElement(Clone)/button";
+
+	[Fact]
+	public void ARunFromGoEndsWithItsScoreAndCoinsKept()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			GameHost.Run("tap GUIPiece_CommonGoButton/button");
+			Assert.True(GameHost.FramesUntil(() => Threat.Instance, 600));
+			Mission mission = Mission.Instance;
+			Assert.Equal(mission.StartPos.x - 200f, Threat.Instance.transform.position.x, 0);
+			List<string> challenges = new List<string>();
+			foreach (Challenge challenge in mission.GetComponentsInChildren<Challenge>())
+			{
+				challenges.Add(challenge.name);
+			}
+			Assert.Equal(new[] { "snowboard_tricks_5", "mountain_distance_500", "mountain_coins_20" }, challenges);
+
+			Assert.True(world.RunUntilOpen<GUIScreen_GameDead>(120f), GameHost.Screens);
+			GameHost.Frames(30);
+			Assert.InRange(Time.timeScale, 0.2f, 0.9f);
+			Assert.True(world.RunUntilOpen<GUIScreen_Rank>(10f), GameHost.Screens);
+			Assert.False(mission.HasUsedSecondChance);
+			// Easy: a point a unit, and 10 a coin, times a combo of at least 1.
+			int expected = Mathf.FloorToInt(mission.CurrentDistance) + 10 * mission.CoinCount;
+			Assert.InRange(mission.Score, expected - 1, expected + 1);
+			Assert.True(mission.CoinCount > 0);
+			Assert.Equal(mission.CoinCount, SaveGameManager.Coins);
+			Assert.Equal(mission.Score, SaveGameManager.GetLeaderboard("mission_mountain").GetEntry(0).Score);
+			Assert.True(GameHost.FramesUntil(() => world.Server.Scores.ContainsKey("mission_mountain"), 60));
+			Assert.Equal(mission.Score, world.Server.Scores["mission_mountain"][0].Value);
+			Assert.Equal(500, SaveGameManager.GetChallengeValue("mountain_distance_500"));
+			Assert.Equal(20, SaveGameManager.GetChallengeValue("mountain_coins_20"));
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void LiftAndSwipeMakeATrickAndBackPausesTheRun()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			GameHost.Frames(60);
+			float groundY = Player.Instance.transform.position.y;
+			GameHost.Run("press");
+			GameHost.Frames(10);
+			GameHost.Run("release");
+			Assert.True(Player.Instance.transform.position.y > groundY + 1f);
+			GameHost.Run("swipe left");
+			GameHost.Frames(60);
+			Assert.Equal(1, StuntManager.Instance.TrickCount);
+			Assert.Equal(1, StuntManager.Instance.Combo);
+
+			GameHost.Run("back");
+			Assert.True(world.RunUntilOpen<GUIScreen_GamePause>(2f), GameHost.Screens);
+			float x = Player.Instance.transform.position.x;
+			GameHost.Frames(120);
+			Assert.Equal(x, Player.Instance.transform.position.x);
+			Assert.Null(Object.FindObjectOfType<GUIScreen_GameDead>());
+			GameHost.Run("tap GUIScreen_GamePause/resumeButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(2f), GameHost.Screens);
+			GameHost.Frames(60);
+			Assert.True(Player.Instance.transform.position.x > x + 5f);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void AnOwnedBoosterRevivesThePlayerAndIsUsedUp()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			SaveGameManager.BuyItem(0, Booster, 1);
+			world.StartRun();
+			RunUntilSecondChanceOffered(world);
+
+			GameHost.Run(BoosterButton);
+			Assert.Equal(Player.Instance.transform.position.x - 100f, Threat.Instance.transform.position.x, 0);
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(2f), GameHost.Screens);
+			Assert.False(Player.Instance.IsDead);
+			Assert.True(Mission.Instance.HasUsedSecondChance);
+			Assert.Equal(0, SaveGameManager.GetItem(Booster).Count);
+			// Caught again, there is no second chance left: the run ends.
+			Assert.True(world.RunUntilOpen<GUIScreen_GameDead>(120f), GameHost.Screens);
+			Assert.False(GameHost.FramesUntil(() => GUIScreen.Get<GUIScreen_GameDead>().secondChanceTransition.IsShowing, 120));
+			Assert.True(world.RunUntilOpen<GUIScreen_Rank>(10f), GameHost.Screens);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void ABoosterBoughtOnTheDeadScreenCostsItsCoins()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			SaveGameManager.AddCoins(150);
+			ItemManager.Instance.FindItem(Booster).IsNew = false;
+			world.StartRun();
+			RunUntilSecondChanceOffered(world);
+			int coins = SaveGameManager.Coins;
+			Assert.Equal(150 + Mission.Instance.CoinCount, coins);
+
+			GameHost.Run(BoosterButton);
+			Assert.False(GUIScreen.Get<GUIScreen_GameDead>().buyBoosterButton.IsDisabled);
+			GameHost.Run("tap GUIScreen_GameDead/buyBoosterButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(2f), GameHost.Screens);
+			Assert.False(Player.Instance.IsDead);
+			Assert.Equal(coins - 100, SaveGameManager.Coins);
+			Assert.Equal(0, SaveGameManager.GetItem(Booster).Count);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void WithTooFewCoinsBuyingIsRefusedAndAVideoEarnsTheBooster()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			Object.FindObjectOfType<AdManager_Test>().testCanShowVideo = true;
+			ItemManager.Instance.FindItem(Booster).IsNew = false;
+			world.StartRun();
+			RunUntilSecondChanceOffered(world);
+			int coins = SaveGameManager.Coins;
+			Assert.True(coins < 100);
+
+			GameHost.Run(BoosterButton);
+			Assert.True(GUIScreen.Get<GUIScreen_GameDead>().buyBoosterButton.IsDisabled);
+			GameHost.Run("tap GUIScreen_GameDead/buyBoosterButton");
+			GameHost.Frames(30);
+			Assert.True(GUIScreen.Get<GUIScreen_GameDead>().IsOpen);
+			Assert.Equal(coins, SaveGameManager.Coins);
+
+			GameHost.Run("tap GUIScreen_GameDead/watchVideoButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
+			Assert.False(Player.Instance.IsDead);
+			Assert.Equal(coins, SaveGameManager.Coins);
+			Assert.Equal(0, SaveGameManager.GetItem(Booster).Count);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void RestartAfterTheEndBeginsANewRun()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			Assert.True(world.RunUntilOpen<GUIScreen_Rank>(130f), GameHost.Screens);
+			GUIButton restart = GUIScreen.Get<GUIScreen_Rank>().restartButton;
+			Assert.True(GameHost.FramesUntil(() => restart.gameObject.activeInHierarchy, 60 * 60));
+
+			GameHost.Run("tap restartButtonTransition/restartButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_GameRestart>(2f), GameHost.Screens);
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
+			Assert.True(Mission.Instance.IsRunning);
+			Assert.InRange(Mission.Instance.CurrentDistance, 0f, 30f);
+			Assert.InRange(Mission.Instance.Score, 0, 30);
+			Assert.Equal(1, Mission.OverallRunCount);
+			Assert.True(Threat.Instance.transform.position.x < Player.Instance.transform.position.x - 100f);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	// Runs until the threat has caught the player and the dead screen offers its boosters.
+	private static void RunUntilSecondChanceOffered(TestWorld world)
+	{
+		Assert.True(world.RunUntilOpen<GUIScreen_GameDead>(120f), GameHost.Screens);
+		GUIScreen_GameDead dead = GUIScreen.Get<GUIScreen_GameDead>();
+		Assert.True(GameHost.FramesUntil(() => dead.secondChanceTransition.IsShowing, 120));
+		Assert.Equal(1, dead.boosterList.ElementCount);
+	}
+}
