@@ -1,5 +1,5 @@
 // Versus: the multiplayer missions with their challenge rounds, the lobby's texts and poke lines, a speech
-// bubble on each lobby player, and NetManager's texts for each way a connection ends.
+// bubble on each lobby player, the match's power-up, and NetManager's texts for each way a connection ends.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,7 +28,6 @@ namespace Host
 				mission.challenges.Add(NewChallenge(prefix + "tricks_2", Challenge.Requirement.Tricks, 2));
 				mission.finalChallenge = NewChallenge(prefix + "survive_10", Challenge.Requirement.Time, 10);
 				mission.challenges.Add(mission.finalChallenge);
-				mission.gameDuration = 60f;
 				foreach (Challenge challenge in mission.challenges)
 				{
 					challenge.multiplayerRequirements.activeDuration = 20f;

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Versus (local multiplayer): one copy of the game in this process, other players as raw connections
-/// speaking the game's net messages, and two copies as host processes (VersusCopies).
+/// speaking the game's net messages, and two copies as host processes (Copy).
 /// </summary>
 public class VersusTests : IDisposable
 {
@@ -164,7 +164,16 @@ public class VersusTests : IDisposable
 			// A poke from the other copy shows on its slot here; a poke from here reaches it.
 			other.Send(NetMessageType.SendSpeech, 102, 0, "MP_SPEECH_POKE_PLAYER", "Player");
 			Assert.True(Until(() => slot.GetComponent<GUISpeechBubble>().speechLabel.text == "MP_SPEECH_POKE_PLAYER"));
-			slot.button.Clicked(slot.button);
+			int number = 1;
+			foreach (Transform child in slot.transform.parent)
+			{
+				if (child == slot.transform)
+				{
+					break;
+				}
+				number += child.gameObject.activeInHierarchy && child.name == slot.name ? 1 : 0;
+			}
+			GameHost.Run("tap GUIScreen_HubVersus/playerList/" + slot.name + "#" + number + "/button");
 			Assert.True(Until(() => other.Blackboard().GetPlayer(102).messages.Exists(m => m.type == BlackboardMessageType.Speech
 				&& m.dataInt == NetManager.Instance.LocalPlayerUID && m.dataString == "MP_SPEECH_POKE_PLAYER" && m.extraDataString == "Raw")));
 			Assert.Equal(0, EngineLoop.ErrorCount);
