@@ -28,7 +28,7 @@ public class GiftsTests
 
 			GameHost.Run("tap GUITitleNotification_Gift/transition/button");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubGift>(5f), GameHost.Screens);
-			string output = Capture(() =>
+			string output = TestWorld.Capture(() =>
 			{
 				GameHost.Run("tap GUIScreen_HubGift/videoButton");
 				Assert.True(world.RunUntilOpen<GUIScreen_Title>(15f), GameHost.Screens);
@@ -103,7 +103,7 @@ public class GiftsTests
 		{
 			world.ServerData.Config["ads"] = JsonNode.Parse("{\"queue\":[\"ua\"],\"manager_config\":{\"ua\":{\"cycle_cap\":1,\"session_cap\":1}}}");
 			PrepareSave(world, 3, null);
-			string output = Capture(() => BootToTitle(world));
+			string output = TestWorld.Capture(() => BootToTitle(world));
 
 			Assert.Contains("video_start zone_id=title", output);
 			GameHost.Frames(60);
@@ -119,7 +119,7 @@ public class GiftsTests
 		{
 			world.ServerData.Config["ads"] = JsonNode.Parse("{\"ignored_zones\":[\"title\"]}");
 			PrepareSave(world, 3, null);
-			string output = Capture(() => BootToTitle(world));
+			string output = TestWorld.Capture(() => BootToTitle(world));
 
 			Assert.DoesNotContain("zone_id=title", output);
 			GameHost.Frames(60);
@@ -159,7 +159,7 @@ public class GiftsTests
 			PlayAndQuit(world);
 			Assert.True(world.RunUntilOpen<GUIScreen_Rating>(20f), GameHost.Screens);
 
-			string output = Capture(() => GameHost.Run("tap GUIScreen_Rating/okayButton"));
+			string output = TestWorld.Capture(() => GameHost.Run("tap GUIScreen_Rating/okayButton"));
 			Assert.Contains("OpenURL " + StoreManager.Instance.storeUrl, output);
 			Assert.Equal(1, SaveGameManager.GetProperty("last_rated_version"));
 			PlayAndQuit(world);
@@ -208,22 +208,5 @@ public class GiftsTests
 	{
 		world.Boot();
 		Assert.True(world.RunUntilOpen<GUIScreen_Title>(30f), GameHost.Screens);
-	}
-
-	// What the stand-ins print while the action runs (analytics events, opened URLs).
-	private static string Capture(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return output.ToString();
 	}
 }

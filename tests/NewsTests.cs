@@ -97,15 +97,15 @@ public class NewsTests
 		{
 			world.Boot();
 			GameHost.Frames(10);
-			string log = CaptureLog(() => NotificationManager.ScheduleLocalNotification("daily_gift", 3600, "GIFT_TITLE", "GIFT_TEXT", "icon_gift", new System.Collections.Hashtable { { "url", "game://shop/booster/booster_second_chance" } }));
+			string log = TestWorld.CaptureLog(() => NotificationManager.ScheduleLocalNotification("daily_gift", 3600, "GIFT_TITLE", "GIFT_TEXT", "icon_gift", new System.Collections.Hashtable { { "url", "game://shop/booster/booster_second_chance" } }));
 			int id = PlayerPrefs.GetInt("daily_gift");
 			Assert.Contains("notification " + id + " in 3600 s: \"GIFT_TITLE\" / \"GIFT_TEXT\" data {\"url\":\"game://shop/booster/booster_second_chance\"}", log);
 
 			EngineLoop.Shutdown();
 			world.Boot();
 			GameHost.Frames(10);
-			Assert.Contains("cancel notification " + id, CaptureLog(() => NotificationManager.ClearLocalNotification("daily_gift")));
-			Assert.Contains("cancel all notifications", CaptureLog(NotificationManager.ClearAllLocalNotifications));
+			Assert.Contains("cancel notification " + id, TestWorld.CaptureLog(() => NotificationManager.ClearLocalNotification("daily_gift")));
+			Assert.Contains("cancel all notifications", TestWorld.CaptureLog(NotificationManager.ClearAllLocalNotifications));
 		}
 	}
 
@@ -132,7 +132,7 @@ public class NewsTests
 		using (TestWorld world = new TestWorld())
 		{
 			world.BootToTitle();
-			string output = Capture(() =>
+			string output = TestWorld.Capture(() =>
 			{
 				OpenFromNotification("game://support/general");
 				Assert.True(world.RunUntilOpen<GUIScreen_HubSupport>(5f), GameHost.Screens);
@@ -158,7 +158,7 @@ public class NewsTests
 		{
 			Directory.CreateDirectory(world.DataDir);
 			File.WriteAllText(Path.Combine(world.DataDir, "savegame.dat"), "not a save");
-			string output = Capture(() =>
+			string output = TestWorld.Capture(() =>
 			{
 				world.Boot();
 				GameHost.Frames(10);
@@ -187,39 +187,5 @@ public class NewsTests
 		EngineLoop.SetPaused(true);
 		Prime31StandIn.OpenedNotification = new Dictionary<string, object> { { "url", url } };
 		EngineLoop.SetPaused(false);
-	}
-
-	// What the stand-ins print while the action runs: analytics events and opened URLs, or (CaptureLog) the
-	// engine's log.
-	private static string Capture(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return output.ToString();
-	}
-
-	private static string CaptureLog(Action action)
-	{
-		TextWriter console = Console.Error;
-		StringWriter output = new StringWriter();
-		Console.SetError(output);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetError(console);
-		}
-		return output.ToString();
 	}
 }

@@ -105,4 +105,38 @@ public sealed class TestWorld : IDisposable
 			Directory.Delete(DataDir, true);
 		}
 	}
+
+	// What the stand-ins print while the action runs: analytics events and opened URLs, or (CaptureLog) the
+	// engine's log.
+	public static string Capture(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return output.ToString();
+	}
+
+	public static string CaptureLog(Action action)
+	{
+		TextWriter console = Console.Error;
+		StringWriter output = new StringWriter();
+		Console.SetError(output);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetError(console);
+		}
+		return output.ToString();
+	}
 }
