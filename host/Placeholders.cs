@@ -16,7 +16,7 @@ namespace Host
 		private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		// Game objects that are data (set by the scene's data code or left empty), never made blank.
-		private static readonly Type[] s_dataTypes = { typeof(Item), typeof(ItemSet), typeof(Reward), typeof(Challenge), typeof(MissionMedal), typeof(Player), typeof(Threat), typeof(StartingMount), typeof(Location) };
+		private static readonly Type[] s_dataTypes = { typeof(Item), typeof(Reward), typeof(Challenge), typeof(Player), typeof(Threat) };
 
 		private static List<Component> s_unique;
 

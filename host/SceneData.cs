@@ -144,7 +144,6 @@ namespace Host
 			MissionStartingMount mount = new GameObject("mount_penguin").AddComponent<MissionStartingMount>();
 			mount.transform.SetParent(mission.transform, false);
 			mount.mission = mission;
-			mount.displayName = "STARTING_MOUNT_PENGUIN";
 			mount.startingMountName = StartingMountAsset;
 			mission.startingMounts.Add(mount);
 			mission.musicTracks.Add(new MusicTrack { displayName = "MUSIC_" + name.ToUpperInvariant(), bundles = new Bundle[0] });

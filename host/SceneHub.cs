@@ -58,7 +58,6 @@ namespace Host
 				MissionStartingMount mount = new GameObject("mount_sled").AddComponent<MissionStartingMount>();
 				mount.transform.SetParent(mission.transform, false);
 				mount.mission = mission;
-				mount.displayName = "STARTING_MOUNT_SLED";
 				mount.requiredStars = 2;
 				mount.startingMountName = StartingMountAsset;
 				mission.startingMounts.Add(mount);

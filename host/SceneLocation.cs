@@ -44,7 +44,6 @@ namespace Host
 			s_playerPrefab.deadPrefab = NewRider<Player_Dead>("Player_Dead");
 
 			StartingMount mount = NewData<StartingMount>(StartingMountAsset);
-			mount.displayName = "STARTING_MOUNT_PENGUIN";
 			mount.playerPrefab = s_playerPrefab;
 			mount.npc = new GameObject("npc_penguin");
 			mount.npc.transform.SetParent(s_data.transform, false);

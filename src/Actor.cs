@@ -20,7 +20,6 @@ public class Actor : MonoBehaviour
 		public float normalSpeed;
 		public Vector2 relativeVelocity;
 		public Vector3 position;
-		public Collider2D collider;
 	}
 
 	[Serializable]
@@ -104,7 +103,6 @@ public class Actor : MonoBehaviour
 			m_contactInfo.normalSpeed = normalSpeed;
 			m_contactInfo.relativeVelocity = velocity;
 			m_contactInfo.position = hit.point;
-			m_contactInfo.collider = hit.collider;
 
 			CollisionHandler handler = hit.collider.GetComponent<CollisionHandler>();
 			if (handler && !handler.CollisionTest(this, m_contactInfo))

@@ -16,7 +16,6 @@ public abstract class Blackboard : MonoBehaviour
 	protected int m_countdownCancelPlayerUID;
 	protected bool m_enablePowerups;
 	protected string m_challengeName = string.Empty;
-	protected bool m_isFinalChallenge;
 	protected int m_maxPoints;
 
 	public List<BlackboardPlayer> Players
@@ -57,16 +56,6 @@ public abstract class Blackboard : MonoBehaviour
 	public bool HasChallenge
 	{
 		get { return !string.IsNullOrEmpty(m_challengeName); }
-	}
-
-	public bool IsFinalChallenge
-	{
-		get { return m_isFinalChallenge; }
-	}
-
-	public int MaxPoints
-	{
-		get { return m_maxPoints; }
 	}
 
 	/// <summary>
@@ -126,7 +115,6 @@ public abstract class Blackboard : MonoBehaviour
 		m_countdownCancelPlayerUID = 0;
 		m_enablePowerups = false;
 		m_challengeName = string.Empty;
-		m_isFinalChallenge = false;
 		m_maxPoints = 0;
 	}
 
@@ -142,7 +130,6 @@ public abstract class Blackboard : MonoBehaviour
 			writer.Write(m_countdownCancelPlayerUID);
 			writer.Write(m_enablePowerups);
 			writer.Write(m_challengeName ?? string.Empty);
-			writer.Write(m_isFinalChallenge);
 			writer.Write(m_maxPoints);
 
 			writer.Write(m_players.Count);
@@ -168,7 +155,6 @@ public abstract class Blackboard : MonoBehaviour
 			m_countdownCancelPlayerUID = reader.ReadInt32();
 			m_enablePowerups = reader.ReadBoolean();
 			m_challengeName = reader.ReadString();
-			m_isFinalChallenge = reader.ReadBoolean();
 			m_maxPoints = reader.ReadInt32();
 
 			m_players.Clear();

@@ -5,5 +5,4 @@
 [System.Serializable]
 public class Bundle
 {
-	public string name;
 }

@@ -117,16 +117,6 @@ public class Challenge : MonoBehaviour, IObjective
 		get { return string.Format(GUIUtils.GetTermTranslation(description), targetValue); }
 	}
 
-	public int Score
-	{
-		get { return targetValue; }
-	}
-
-	public LeaderboardUnits ScoreUnits
-	{
-		get { return requirement == Requirement.Distance ? LeaderboardUnits.Metre : LeaderboardUnits.Point; }
-	}
-
 	public int RewardStars
 	{
 		get { return rewardStars; }

@@ -22,19 +22,9 @@ public class ClientBlackboard : Blackboard
 	//-------------------------------------------------------------------------
 	// Requests to the server
 	//-------------------------------------------------------------------------
-	public void SetPlayerDisplayName(string displayName)
-	{
-		Send(NetMessageType.SetPlayerDisplayName, LocalPlayerUID, displayName);
-	}
-
 	public void SetPlayerOnlinePlayerId(string onlinePlayerId)
 	{
 		Send(NetMessageType.SetPlayerOnlinePlayerId, LocalPlayerUID, onlinePlayerId);
-	}
-
-	public void SetPlayerAvatarName(string avatarName)
-	{
-		Send(NetMessageType.SetPlayerAvatarName, LocalPlayerUID, avatarName);
 	}
 
 	public void SetPlayerState(BlackboardPlayer.State state)
@@ -45,11 +35,6 @@ public class ClientBlackboard : Blackboard
 	public void SetMission(string missionName)
 	{
 		Send(NetMessageType.SetMission, LocalPlayerUID, missionName);
-	}
-
-	public void VoteForMission(string missionName)
-	{
-		Send(NetMessageType.VoteForMission, LocalPlayerUID, missionName);
 	}
 
 	public void SetMissionUnlocked(string missionName)
@@ -70,16 +55,6 @@ public class ClientBlackboard : Blackboard
 	public void SetChallengeComplete(string challengeName)
 	{
 		Send(NetMessageType.ChallengeComplete, LocalPlayerUID, challengeName);
-	}
-
-	public void AddPoints(int points)
-	{
-		Send(NetMessageType.AddPoints, LocalPlayerUID, points);
-	}
-
-	public void PickUpPowerup(string powerupName)
-	{
-		Send(NetMessageType.PowerupPickedUp, LocalPlayerUID, powerupName);
 	}
 
 	public void UsePowerup(int targetPlayerUID)

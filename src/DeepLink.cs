@@ -6,23 +6,15 @@
 public abstract class DeepLink
 {
 	private string m_url;
-	private OnlineNewsItem m_newsItem;
 
-	protected DeepLink(string url, OnlineNewsItem newsItem)
+	protected DeepLink(string url)
 	{
 		m_url = url;
-		m_newsItem = newsItem;
 	}
 
 	public string Url
 	{
 		get { return m_url; }
-	}
-
-	// The news item the link came with, or null
-	public OnlineNewsItem NewsItem
-	{
-		get { return m_newsItem; }
 	}
 
 	// Whether the link's data is well formed
@@ -41,18 +33,18 @@ public abstract class DeepLink
 	//-------------------------------------------------------------------------
 	public static DeepLink CreateFromUrl(string url)
 	{
-		return Create(url, null);
+		return Create(url);
 	}
 
 	public static DeepLink CreateFromNewsLink(OnlineNewsItem newsItem, string url)
 	{
-		return Create(url, newsItem);
+		return Create(url);
 	}
 
 	/// <summary>
 	/// Null for an empty url or an unknown kind of link.
 	/// </summary>
-	private static DeepLink Create(string url, OnlineNewsItem newsItem)
+	private static DeepLink Create(string url)
 	{
 		if (string.IsNullOrEmpty(url))
 		{
@@ -60,7 +52,7 @@ public abstract class DeepLink
 		}
 		if (url.StartsWith("http://") || url.StartsWith("https://"))
 		{
-			return new DeepLink_Web(url, newsItem);
+			return new DeepLink_Web(url);
 		}
 
 		int schemeEnd = url.IndexOf("://");
@@ -76,11 +68,11 @@ public abstract class DeepLink
 		switch (kind)
 		{
 			case "support":
-				return new DeepLink_Support(url, newsItem, data);
+				return new DeepLink_Support(url, data);
 			case "map":
-				return new DeepLink_Map(url, newsItem, data);
+				return new DeepLink_Map(url, data);
 			case "shop":
-				return new DeepLink_Shop(url, newsItem, data);
+				return new DeepLink_Shop(url, data);
 			default:
 				return null;
 		}

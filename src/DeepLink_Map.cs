@@ -5,7 +5,7 @@ public class DeepLink_Map : DeepLink
 {
 	private string m_missionId;
 
-	public DeepLink_Map(string url, OnlineNewsItem newsItem, string missionId) : base(url, newsItem)
+	public DeepLink_Map(string url, string missionId) : base(url)
 	{
 		m_missionId = missionId;
 	}

@@ -6,7 +6,7 @@ public class DeepLink_Shop : DeepLink
 	private string m_itemSetName = string.Empty;
 	private string m_itemName = string.Empty;
 
-	public DeepLink_Shop(string url, OnlineNewsItem newsItem, string data) : base(url, newsItem)
+	public DeepLink_Shop(string url, string data) : base(url)
 	{
 		int separator = data.IndexOf('/');
 		if (separator >= 0)

@@ -6,7 +6,7 @@ public class DeepLink_Support : DeepLink
 {
 	private string m_data;
 
-	public DeepLink_Support(string url, OnlineNewsItem newsItem, string data) : base(url, newsItem)
+	public DeepLink_Support(string url, string data) : base(url)
 	{
 		m_data = data;
 	}

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class DeepLink_Web : DeepLink
 {
-	public DeepLink_Web(string url, OnlineNewsItem newsItem) : base(url, newsItem)
+	public DeepLink_Web(string url) : base(url)
 	{
 	}
 

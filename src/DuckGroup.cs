@@ -4,6 +4,4 @@
 public enum DuckGroup
 {
 	World,
-	UI,
-	VO,
 }

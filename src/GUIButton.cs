@@ -28,10 +28,7 @@ public class GUIButton : MonoBehaviour
 	[Serializable]
 	public class Navigation
 	{
-		public GameObject up;
 		public GameObject down;
-		public GameObject left;
-		public GameObject right;
 	}
 
 	public Action<GUIButton> Clicked;

@@ -86,8 +86,8 @@ public class GUIPlayerName : MonoBehaviour
 	{
 		if (button.IsSelected)
 		{
-			// The Start methods return early while editing, so the name edit (the only other one)
-			// must be stopped first.
+			// The Start methods return early while editing, so any other active edit must be
+			// stopped first.
 			if (m_isEditing)
 			{
 				StopEditingName();

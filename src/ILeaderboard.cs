@@ -3,9 +3,4 @@
 /// </summary>
 public interface ILeaderboard
 {
-	LeaderboardUnits Units { get; }
-	LeaderboardSorting Sorting { get; }
-	int EntryCount { get; }
-
-	ILeaderboardEntry GetEntry(int index);
 }

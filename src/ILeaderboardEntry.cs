@@ -6,5 +6,4 @@ public interface ILeaderboardEntry
 	string PlayerName { get; }
 	int Score { get; }
 	Difficulty Difficulty { get; }
-	MissionMedal Medal { get; }
 }

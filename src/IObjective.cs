@@ -6,8 +6,6 @@ public interface IObjective
 {
 	string IconName { get; }
 	string Description { get; }
-	int Score { get; }
-	LeaderboardUnits ScoreUnits { get; }
 	int RewardStars { get; }
 	Reward Reward { get; }
 	bool IsComplete { get; }

@@ -25,25 +25,6 @@ public class LeaderboardGroup
 	}
 
 	//-------------------------------------------------------------------------
-	// Properties
-	//-------------------------------------------------------------------------
-	public string MissionId
-	{
-		get { return m_missionId; }
-	}
-
-	public Mission Mission
-	{
-		get { return m_mission; }
-	}
-
-	// Null until the player has a score
-	public ILeaderboardEntry PersonalBest
-	{
-		get { return m_personalBest; }
-	}
-
-	//-------------------------------------------------------------------------
 	// Public methods
 	//-------------------------------------------------------------------------
 	public OnlineLeaderboard GetOnlineLeaderboard(LeaderboardScope scope)

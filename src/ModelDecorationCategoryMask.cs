@@ -6,7 +6,5 @@ using System;
 [Flags]
 public enum ModelDecorationCategoryMask
 {
-	None = 0,
 	Effects = 1,
-	All = ~0,
 }

@@ -1,6 +1,4 @@
 public enum NetBluetoothStatus
 {
 	Unsupported,
-	Disabled,
-	Enabled,
 }

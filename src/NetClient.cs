@@ -36,11 +36,6 @@ public class NetClient : Singleton<NetClient>
 		get { return m_clientBlackboard; }
 	}
 
-	public NetState State
-	{
-		get { return m_state; }
-	}
-
 	/// <summary>
 	/// True once the server has accepted us.
 	/// </summary>

@@ -30,11 +30,6 @@ public class NetMsgRouter
 		}
 	}
 
-	public bool HasHandler(NetMessageType messageType)
-	{
-		return m_handlers.ContainsKey(messageType);
-	}
-
 	public bool Route(object target, NetMessageType messageType, object[] args)
 	{
 		MethodInfo method;

@@ -30,10 +30,6 @@ public class NetServerImpl_TNet : NetServerImpl
 	private List<Connection> m_connections = new List<Connection>();
 	private float m_lastAnnounceTime;
 
-	public NetServerImpl_TNet()
-	{
-	}
-
 	public override NetCommType CommType
 	{
 		get { return NetCommType.WiFi; }

@@ -1,5 +1,4 @@
 public enum NetWiFiStatus
 {
-	Disconnected,
 	Connected,
 }

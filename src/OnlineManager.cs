@@ -791,7 +791,6 @@ public class OnlineManager : MonoBehaviour
         {
             // If a player is in both lists, the account friend takes priority
             // - it may have more player data particularly given full account linking will be required to show it in UI
-            // A friend removed from the save since the last lookup stays out.
             if (m_allFriendPlayers.Find(f => f.id == saveGameFriend.id) == null && SaveGameManager.Friends.Exists(f => f.id == saveGameFriend.id))
             {
                 m_allFriendPlayers.Add(saveGameFriend);

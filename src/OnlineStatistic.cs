@@ -42,12 +42,4 @@ public abstract class OnlineStatistic : MonoBehaviour
 
 	public abstract void DoLoad();
 	public abstract void DoUnload();
-
-	protected void HandleIncremented(int amount)
-	{
-		if (Incremented != null)
-		{
-			Incremented(this, amount);
-		}
-	}
 }

@@ -3,11 +3,5 @@
 /// </summary>
 public static class RandomUtils
 {
-	private static int s_initialSeed;
-
-	public static int InitialSeed
-	{
-		get { return s_initialSeed; }
-		set { s_initialSeed = value; }
-	}
+	public static int InitialSeed;
 }

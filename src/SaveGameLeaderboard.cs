@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// The local player's best scores on a mission, best first.
 /// </summary>
-public class SaveGameLeaderboard : ILeaderboard, ISaveGameRecord<SaveGameLeaderboard>
+public class SaveGameLeaderboard : ISaveGameRecord<SaveGameLeaderboard>
 {
 	public const int MaxEntries = 10;
 

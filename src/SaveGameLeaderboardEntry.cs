@@ -51,11 +51,6 @@ public class SaveGameLeaderboardEntry : ILeaderboardEntry, ISaveGameRecord<SaveG
 		get { return SaveGameManager.LocalPlayerName; }
 	}
 
-	public MissionMedal Medal
-	{
-		get { return null; }
-	}
-
 	public Hashtable ToHashtable()
 	{
 		Hashtable data = new Hashtable();

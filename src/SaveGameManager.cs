@@ -206,11 +206,9 @@ public class SaveGameManager : Singleton<SaveGameManager>
 	// Properties and strings
 	//-------------------------------------------------------------------------
 	public static int GetProperty(string key)								{ return Current.GetProperty(key); }
-	public static int GetProperty(string key, int defaultValue)				{ return Current.GetProperty(key, defaultValue); }
 	public static void SetProperty(string key, int value)					{ Current.SetProperty(key, value); }
 
 	public static string GetString(string key)								{ return Current.GetString(key); }
-	public static string GetString(string key, string defaultValue)			{ return Current.GetString(key, defaultValue); }
 	public static void SetString(string key, string value)					{ Current.SetString(key, value); }
 
 	// Profile strings are the save game's strings
@@ -221,7 +219,6 @@ public class SaveGameManager : Singleton<SaveGameManager>
 	// Coins, items and challenges
 	//-------------------------------------------------------------------------
 	public static void AddCoins(int coins, string transactionId = "")		{ Current.AddCoins(coins, transactionId); }
-	public static void RemoveCoins(int coins)								{ Current.RemoveCoins(coins); }
 	public static bool HasTransaction(string transactionId)					{ return Current.HasTransaction(transactionId); }
 	public static string GenerateUniqueTransactionId(string prefix = "")	{ return Current.GenerateUniqueTransactionId(prefix); }
 
@@ -235,8 +232,6 @@ public class SaveGameManager : Singleton<SaveGameManager>
 
 	public static int GetChallengeValue(string challengeName)				{ return Current.GetChallengeValue(challengeName); }
 	public static void SetChallengeValue(string challengeName, int value)	{ Current.SetChallengeValue(challengeName, value); }
-	public static bool GetChallengeIsNew(string challengeName)				{ return Current.GetChallengeIsNew(challengeName); }
-	public static void SetChallengeIsNew(string challengeName, bool isNew)	{ Current.SetChallengeIsNew(challengeName, isNew); }
 	public static bool GetChallengeIsFinalised(string challengeName)		{ return Current.GetChallengeIsFinalised(challengeName); }
 	public static void SetChallengeIsFinalised(string challengeName, bool isFinalised) { Current.SetChallengeIsFinalised(challengeName, isFinalised); }
 
@@ -252,12 +247,9 @@ public class SaveGameManager : Singleton<SaveGameManager>
 	public static bool AddLeaderboardEntry(string missionId, SaveGameLeaderboardEntry entry) { return Current.AddLeaderboardEntry(missionId, entry); }
 	public static void SetHighScoreSubmitted(string missionId, int score)	{ Current.SetHighScoreSubmitted(missionId, score); }
 
-	public static int GetMissionRating(string missionId)					{ return Current.GetMissionRating(missionId); }
-	public static void SetMissionRating(string missionId, int rating)		{ Current.SetMissionRating(missionId, rating); }
 	public static void SetMissionRatingSubmitted(string missionId, int rating) { Current.SetMissionRatingSubmitted(missionId, rating); }
 
 	public static void UpdateBestDistance(string missionId, int distance)	{ Current.UpdateBestDistance(missionId, distance); }
-	public static int GetBestDistance(string missionId)						{ return Current.GetBestDistance(missionId); }
 
 	public static SaveGameMedal CreateMedal(string missionId, string medalId) { return Current.CreateMedal(missionId, medalId); }
 	public static bool GetMedalIsFinalised(string missionId, string medalId) { return Current.GetMedalIsFinalised(missionId, medalId); }

@@ -404,7 +404,6 @@ public class ServerBlackboard : Blackboard
 		m_challengeName = challengeName;
 		m_challengeDuration = activeDuration;
 		m_challengeFailOnComplete = failOnComplete;
-		m_isFinalChallenge = isFinal;
 		m_challengeStartTime = Time.realtimeSinceStartup;
 
 		foreach (BlackboardPlayer player in m_players)
@@ -482,7 +481,6 @@ public class ServerBlackboard : Blackboard
 		m_challengeName = string.Empty;
 		m_challengeDuration = 0f;
 		m_challengeFailOnComplete = false;
-		m_isFinalChallenge = false;
 	}
 
 	private int ClampPoints(int points)

@@ -17,7 +17,6 @@ public class SoundManager : Singleton<SoundManager>
 
 	private Dictionary<SoundGroup, AudioSource> m_sources = new Dictionary<SoundGroup, AudioSource>();
 	private Dictionary<DuckGroup, Dictionary<string, float>> m_duckRequests = new Dictionary<DuckGroup, Dictionary<string, float>>();
-	private HashSet<string> m_musicLowpassRequests = new HashSet<string>();
 	private AudioSource m_musicSource;
 	private Sound m_currentMusic;
 	private float m_musicVolumeScale = 1f;
@@ -73,16 +72,11 @@ public class SoundManager : Singleton<SoundManager>
 		m_musicSource.volume = (m_currentMusic ? m_currentMusic.volume : 1f) * musicVolume * m_musicVolumeScale;
 	}
 
+	/// <summary>
+	/// The music plays through no filter here, so there is nothing to switch.
+	/// </summary>
 	public void SetMusicLowpass(string requester, bool on)
 	{
-		if (on)
-		{
-			m_musicLowpassRequests.Add(requester);
-		}
-		else
-		{
-			m_musicLowpassRequests.Remove(requester);
-		}
 	}
 
 	/// <summary>

@@ -16,33 +16,22 @@ public class StoreManager : Singleton<StoreManager>
 	public Action OnRestoreTransactionsSucceeded;
 	public Action<string> OnRestoreTransactionsFailed;
 
-	private Dictionary<string, string> m_productPrices = new Dictionary<string, string>();
-	private Dictionary<string, string> m_productCurrencies = new Dictionary<string, string>();
-
 	//-------------------------------------------------------------------------
 	// Products
 	//-------------------------------------------------------------------------
 	public bool HasProduct(string productId)
 	{
-		return !string.IsNullOrEmpty(productId) && m_productPrices.ContainsKey(productId);
+		return false;
 	}
 
 	public string GetProductPrice(string productId)
 	{
-		string price;
-		return productId != null && m_productPrices.TryGetValue(productId, out price) ? price : string.Empty;
+		return string.Empty;
 	}
 
 	public string GetProductCurrency(string productId)
 	{
-		string currency;
-		return productId != null && m_productCurrencies.TryGetValue(productId, out currency) ? currency : string.Empty;
-	}
-
-	protected void AddProduct(string productId, string price, string currency)
-	{
-		m_productPrices[productId] = price;
-		m_productCurrencies[productId] = currency;
+		return string.Empty;
 	}
 
 	public virtual void LoadProducts(List<Item_Product> products)

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// The store where no platform store is: it lists no products and every purchase fails, unpaid (only a
 /// test can make it answer paid).
@@ -7,14 +5,6 @@ using System.Collections.Generic;
 /// </summary>
 public class StoreManager_None : StoreManager
 {
-	public StoreManager_None()
-	{
-	}
-
-	public override void LoadProducts(List<Item_Product> products)
-	{
-	}
-
 	/// <summary>
 	/// Set only by a test's own call: purchases then succeed at once, as a paying store's would.
 	/// </summary>

@@ -44,11 +44,6 @@ public class TornadoDebris
 		m_launchAngle = tornado.liftLaunchAxisAngle.GetRandomValue();
 	}
 
-	public ThreatDestroyable Target
-	{
-		get { return m_destroyable; }
-	}
-
 	//--- Methods ---
 	/// <summary>
 	/// Returns false once the debris is gone.

@@ -76,11 +76,14 @@ public class AccountsTests
 	}
 
 	[Fact]
-	public void AnAccountOfAnotherPlayerAsksWhichToKeepAndTheOtherPlayersSaveReplacesTheLocalOnce()
+	public void AnAccountOfAnotherPlayerAsksWhichToKeepTheOtherPlayersSaveReplacesTheLocalOnceAndBothDevicesThenMerge()
 	{
 		using (TestWorld first = new TestWorld())
 		{
 			string firstPlayer = FirstDeviceWithProgress(first);
+			// Not yet uploaded: merged into the first device's next download.
+			SaveGameManager.AddCoins(50);
+			SaveGameManager.Save();
 			using (TestWorld second = new TestWorld(withServer: false))
 			{
 				second.BootToTitle(first.ServerUrl);
@@ -117,7 +120,20 @@ public class AccountsTests
 				Assert.Single(screens.ToString().Split('\n'), l => l.EndsWith("> GUIScreen_SaveGameConflict"));
 				Assert.Equal(secondPlayer, first.Server.Players.Keys.Single(id => id != firstPlayer));
 				Assert.Equal(0, EngineLoop.ErrorCount);
+
+				SaveGameManager.AddCoins(30);
+				SaveGameManager.BuyItem(100, "booster_second_chance", 1);
+				SaveGameManager.Save();
+				second.Boot(first.ServerUrl);
+				Assert.True(second.RunUntilOpen<GUIScreen_Title>(20f));
+				Assert.Equal(330, SaveGameManager.Coins);
 			}
+
+			first.Boot();
+			Assert.True(first.RunUntilOpen<GUIScreen_Title>(20f));
+			Assert.Equal(380, SaveGameManager.Coins);
+			Assert.Equal(2, SaveGameManager.GetItem("booster_second_chance").Count);
+			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 
@@ -164,39 +180,6 @@ public class AccountsTests
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
 			Assert.True(OnlineAccount.Instances[0].IsLinked);
 			Assert.Contains(world.Server.Players[OnlineManager.Instance.Player.id].Accounts, a => a.Id == "tester");
-		}
-	}
-
-	[Fact]
-	public void ProgressOfOnePlayerOnTwoDevicesMergesThroughTheCloud()
-	{
-		using (TestWorld first = new TestWorld())
-		{
-			FirstDeviceWithProgress(first);
-			SaveGameManager.AddCoins(50);
-			SaveGameManager.Save();
-			using (TestWorld second = new TestWorld(withServer: false))
-			{
-				second.BootToTitle(first.ServerUrl);
-				LinkTestAccount();
-				Assert.True(second.RunUntilOpen<GUIScreen_AccountLinkConflict>(5f));
-				GameHost.Run("tap GUIScreen_AccountLinkConflict/conflictPlayer/button");
-				Assert.True(second.RunUntilOpen<GUIScreen_SaveGameConflict>(5f));
-				Assert.True(second.RunUntilOpen<GUIScreen_Title>(20f));
-				SaveGameManager.AddCoins(30);
-				SaveGameManager.BuyItem(100, "booster_second_chance", 1);
-				SaveGameManager.Save();
-
-				second.Boot(first.ServerUrl);
-				Assert.True(second.RunUntilOpen<GUIScreen_Title>(20f));
-				Assert.Equal(330, SaveGameManager.Coins);
-			}
-
-			first.Boot();
-			Assert.True(first.RunUntilOpen<GUIScreen_Title>(20f));
-			Assert.Equal(380, SaveGameManager.Coins);
-			Assert.Equal(2, SaveGameManager.GetItem("booster_second_chance").Count);
-			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 

@@ -32,10 +32,8 @@ public class BootTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
-			PrepareIntroShownSave(world);
-			world.Boot();
+			world.BootToTitle();
 
-			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f), Host.GameHost.Screens);
 			Assert.Single(GUIScreenManager.ScreenStack);
 			Assert.Equal(Vector3.one, Title.Instance.pivot.localScale);
 			Assert.True(GUIPiece.Get<GUIPiece_CommonGoButton>().IsShowing);
@@ -49,7 +47,7 @@ public class BootTests
 	{
 		using (TestWorld world = new TestWorld(withServer: false))
 		{
-			PrepareIntroShownSave(world);
+			world.PrepareIntroShownSave();
 			world.Boot("http://127.0.0.1:" + TestWorld.FreePort());
 
 			Assert.True(world.RunUntilOpen<GUIScreen_TitleLoad>(LauncherSeconds - 1f));
@@ -58,18 +56,5 @@ public class BootTests
 			Assert.Equal(OnlineClient.Result.CouldNotConnect, OnlineManager.Instance.LastLoginError);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
-	}
-
-	// A first boot, then the intro and the tutorials reached so far marked as seen in the save.
-	private static void PrepareIntroShownSave(TestWorld world)
-	{
-		world.Boot();
-		Assert.True(world.RunUntilOpen<GUIScreen_Tutorials>(20f));
-		GUIScreen.Get<GUIScreen_Tutorials>().HasShownIntro = true;
-		foreach (TutorialManager.PageSet pageSet in TutorialManager.Instance.GetPageSetsToShow())
-		{
-			TutorialManager.Instance.MarkPageSetViewed(pageSet);
-		}
-		SaveGameManager.Save();
 	}
 }

@@ -1,11 +1,10 @@
 using System;
-using System.IO;
 using System.Text.Json.Nodes;
 using Host;
 using UnityEngine;
 using Xunit;
 
-// Gifts, ads, the offer wall and the rating prompt.
+// Gifts, ads and the rating prompt.
 public class GiftsTests
 {
 	private const string Booster = "booster_second_chance";
@@ -72,31 +71,6 @@ public class GiftsTests
 	}
 
 	[Fact]
-	public void TheOfferWallsRewardIsHandedToTheGiftScreen()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			PrepareSave(world, 0, null);
-			BootToTitle(world);
-			int coins = SaveGameManager.Coins;
-			GameHost.Run("tap GUIWorldHubAnchor/button");
-			GameHost.Frames(60);
-			GameHost.Run("tap GUIScreen_Hub/shopButton");
-			Assert.True(world.RunUntilOpen<GUIScreen_HubShop>(5f), GameHost.Screens);
-			GameHost.Run("tap tabList/tabListElement(Clone)#2/button");
-			GameHost.Frames(60);
-
-			GameHost.Run("tap earnCoinsButton");
-			Assert.True(world.RunUntilOpen<GUIScreen_HubOffer>(5f), GameHost.Screens);
-			Assert.True(world.RunUntilOpen<GUIScreen_HubGift>(10f), GameHost.Screens);
-			Assert.True(world.RunUntilOpen<GUIScreen_HubShop>(10f), GameHost.Screens);
-			Assert.Equal(coins + 100, SaveGameManager.Coins);
-			Assert.False(AdManager.HasPendingRewards());
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
-
-	[Fact]
 	public void AnAdConfigWithASessionCapOfOneShowsOneAdAndThenNone()
 	{
 		using (TestWorld world = new TestWorld())
@@ -132,12 +106,7 @@ public class GiftsTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
-			PrepareSave(world, 13, null);
-			BootToTitle(world);
-			Assert.Equal(4, RankManager.Instance.CurrentRank);
-			PlayAndQuit(world);
-			PlayAndQuit(world);
-			Assert.True(world.RunUntilOpen<GUIScreen_Rating>(20f), GameHost.Screens);
+			OpenRatingPrompt(world);
 			GameHost.Run("tap GUIScreen_Rating/notNowButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(5f), GameHost.Screens);
 			Assert.Equal(20, SaveGameManager.GetProperty("runs_until_next_rating"));
@@ -153,12 +122,7 @@ public class GiftsTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
-			PrepareSave(world, 13, null);
-			BootToTitle(world);
-			PlayAndQuit(world);
-			PlayAndQuit(world);
-			Assert.True(world.RunUntilOpen<GUIScreen_Rating>(20f), GameHost.Screens);
-
+			OpenRatingPrompt(world);
 			string output = TestWorld.Capture(() => GameHost.Run("tap GUIScreen_Rating/okayButton"));
 			Assert.Contains("OpenURL " + StoreManager.Instance.storeUrl, output);
 			Assert.Equal(1, SaveGameManager.GetProperty("last_rated_version"));
@@ -168,6 +132,17 @@ public class GiftsTests
 	}
 
 	//-------------------------------------------------------------------------
+	// At rank 4 the prompt shows after the second run since the launch, not after the first.
+	private static void OpenRatingPrompt(TestWorld world)
+	{
+		PrepareSave(world, 13, null);
+		BootToTitle(world);
+		Assert.Equal(4, RankManager.Instance.CurrentRank);
+		PlayAndQuit(world);
+		PlayAndQuit(world);
+		Assert.True(world.RunUntilOpen<GUIScreen_Rating>(20f), GameHost.Screens);
+	}
+
 	// From the title: a run started and left at once through the pause screen.
 	private static void PlayAndQuit(TestWorld world)
 	{

@@ -1,5 +1,3 @@
-using System;
-using System.Text.Json.Nodes;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -47,23 +45,6 @@ public class HubTests
 
 			GameHost.Frames((int)(GUIScreen.Get<GUIScreen_Title>().hubHintShowDelay * 60f) + 2);
 			Assert.True(hint.activeSelf);
-		}
-	}
-
-	[Fact]
-	public void ANotificationOpensItsSubScreenOverTheHub()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.ServerData.News.Add(new JsonObject { ["news_id"] = "hello", ["posted_date"] = "2024-01-15", ["title"] = "Hello", ["message"] = "Hi" });
-			world.BootToTitle();
-			OnlineManager.Instance.LoadNews(true);
-			Assert.True(GameHost.FramesUntil(() => GUIScreen.Get<GUIScreen_HubNews>().HasNewNews, 60));
-
-			GameHost.Run("tap GUITitleNotification_News/transition/button");
-			Assert.True(world.RunUntilOpen<GUIScreen_HubNews>(2f), GameHost.Screens);
-			Assert.Equal(new GUIScreen[] { GUIScreen.Get<GUIScreen_Title>(), GUIScreen.Get<GUIScreen_Hub>(), GUIScreen.Get<GUIScreen_HubNews>() }, GUIScreenManager.ScreenStack);
-			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 

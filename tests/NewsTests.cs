@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -27,6 +26,7 @@ public class NewsTests
 
 			GameHost.Run("tap GUITitleNotification_News/transition/button");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubNews>(5f), GameHost.Screens);
+			Assert.Equal(new GUIScreen[] { GUIScreen.Get<GUIScreen_Title>(), GUIScreen.Get<GUIScreen_Hub>(), GUIScreen.Get<GUIScreen_HubNews>() }, GUIScreenManager.ScreenStack);
 			GameHost.Frames(30);
 			GUIElementList list = GUIScreen.Get<GUIScreen_HubNews>().newsItemList;
 			Assert.Equal(2, list.ElementCount);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Host;
 using UnityEngine;
@@ -119,19 +118,12 @@ public class PhotosTests
 			Assert.Equal(album.photoMaximiseZoom, album.photoTouchInteraction.zoom.defaultValue);
 
 			string imagePath = ScreenshotManager.Instance.GetImageFullPath(ids[0]);
-			TextWriter error = Console.Error;
-			StringWriter log = new StringWriter();
-			Console.SetError(log);
-			try
+			string log = TestWorld.CaptureLog(() =>
 			{
 				GameHost.Run("tap GUIScreen_HubPhotos/buttons/shareButton");
 				GameHost.Frames(120);
-			}
-			finally
-			{
-				Console.SetError(error);
-			}
-			Assert.Contains("[Etcetera] share \"SHARE_PHOTO_TITLE\" / \"SHARE_PHOTO_TEXT\" (SHARE_PHOTO_NATIVEPROMPT) image " + imagePath, log.ToString());
+			});
+			Assert.Contains("[Etcetera] share \"SHARE_PHOTO_TITLE\" / \"SHARE_PHOTO_TEXT\" (SHARE_PHOTO_NATIVEPROMPT) image " + imagePath, log);
 
 			GameHost.Run("tap GUIScreen_HubPhotos/buttons/deleteButton");
 			GameHost.Frames(30);
@@ -181,13 +173,15 @@ public class PhotosTests
 		using (TestWorld world = new TestWorld())
 		{
 			world.BootToTitle();
-			int now = TimeUtils.GetCurrentUnixTimestamp();
+			int first = TakeScreenshots(1)[0];
+			string firstPath = ScreenshotManager.Instance.GetImageFullPath(first);
+			int now = first + 1;
 			for (int id = now; id < now + 30; id++)
 			{
-				File.WriteAllText(Path.Combine(world.DataDir, "ski_safari_2_screenshot_" + id.ToString("D010") + ".jpg"), "left");
+				File.WriteAllText(firstPath.Replace(first.ToString("D010"), id.ToString("D010")), "left");
 			}
 			Assert.True(TakeScreenshots(1)[0] >= now + 30);
-			Assert.Equal("left", File.ReadAllText(Path.Combine(world.DataDir, "ski_safari_2_screenshot_" + now.ToString("D010") + ".jpg")));
+			Assert.Equal("left", File.ReadAllText(firstPath.Replace(first.ToString("D010"), now.ToString("D010"))));
 		}
 	}
 

@@ -112,7 +112,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void FriendsFoundOnTheServerAreListedAfterThePlayer()
+	public void FriendsFoundOnTheServerAreListedAfterThePlayerAndARemovedOneStaysRemoved()
 	{
 		using (TestWorld world = new TestWorld())
 		{
@@ -123,20 +123,7 @@ public class ProfileTests
 			Tap("tap friendsTabButton");
 			Assert.Equal(new string[] { "Player", "Amy", "Zed" }, FriendNames());
 			Assert.True(Profile.friendsTab.friendListTransition.IsShowing);
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
 
-	[Fact]
-	public void ARemovedFriendStaysRemovedAfterTheNextLookup()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.BootToTitle();
-			AddFriend(world, "zed", "Zed");
-			AddFriend(world, "amy", "Amy");
-			OpenProfile(world);
-			Tap("tap friendsTabButton");
 			Tap("tap friendList/friendListElement(Clone)#" + Row("Zed") + "/selectToggleButton");
 			Tap("tap friendList/friendListElement(Clone)#" + Row("Zed") + "/removeButton");
 			Assert.Equal(new string[] { "Player", "Amy" }, FriendNames());

@@ -1,36 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
 
+// The rank screen, reached by a restart on a save with a new best score.
 public class RankTests
 {
-	[Fact]
-	public void ARunThatMeetsObjectivesEndsOnTheRankScreenAndRestartBeginsANewRun()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.BootToTitle();
-			world.StartRun();
-			Assert.True(world.RunUntilOpen<GUIScreen_Rank>(120f), GameHost.Screens);
-			GUIScreen_Rank rank = WaitForRankScreenToFinish();
-
-			Assert.Empty(ChallengeManager.Instance.GetAllUnfinalisedObjectives());
-			Assert.True(ChallengeManager.Instance.FinalisedStars > 0);
-			// The preview: the next run's challenges, then the next medal to win.
-			List<Challenge> challenges = Mission.Instance.GenerateChallengeList();
-			Assert.Equal(challenges.Count + 1, rank.objectiveList.ElementCount);
-			Assert.Same(challenges[0], Objective(rank, 0));
-			Assert.Same(Mission.Instance.GetNextTargetMedal(), Objective(rank, challenges.Count));
-
-			GameHost.Run("tap GUIScreen_Rank/restartButtonTransition/restartButton");
-			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
-
 	[Fact]
 	public void ACompletedMedalBecomesOneStarThatIsNotCountedAgainAfterARestart()
 	{
@@ -59,23 +33,16 @@ public class RankTests
 	{
 		using (TestWorld world = new TestWorld())
 		{
-			TextWriter stdout = Console.Out;
-			StringWriter output = new StringWriter();
-			Console.SetOut(output);
-			try
+			// Three medals: rank 1's three stars.
+			string output = TestWorld.Capture(() =>
 			{
-				// Three medals: rank 1's three stars.
 				world.BootToTitle();
 				BootWithBestScore(world, 25000);
 				WaitForRankScreenToFinish();
-			}
-			finally
-			{
-				Console.SetOut(stdout);
-			}
+			});
 			Assert.Equal(2, RankManager.Instance.CurrentRank);
 			Assert.Equal(0, RankManager.Instance.StarsForCurrentRank);
-			Assert.Single(output.ToString().Split('\n'), line => line.Trim() == "Analytics event rank_up rank=Rank02");
+			Assert.Single(output.Split('\n'), line => line.Trim() == "Analytics event rank_up rank=Rank02");
 			AssertRank2Rewards();
 
 			GameHost.Run("tap GUIScreen_Rank/homeButtonTransition/homeButton");
@@ -123,16 +90,11 @@ public class RankTests
 		Assert.True(world.RunUntilOpen<GUIScreen_Rank>(20f), GameHost.Screens);
 	}
 
-	private static GUIScreen_Rank WaitForRankScreenToFinish()
+	internal static GUIScreen_Rank WaitForRankScreenToFinish()
 	{
 		GUIScreen_Rank rank = GUIScreen.Get<GUIScreen_Rank>();
 		Assert.True(GameHost.FramesUntil(() => rank.homeButtonTransition.IsShowing, 60 * 60), GameHost.Screens);
 		return rank;
-	}
-
-	private static IObjective Objective(GUIScreen_Rank rank, int index)
-	{
-		return rank.objectiveList.GetElementAt<GUIElement_RankUpObjective>(index).Objective;
 	}
 
 	// Rank 2 gives 100 coins and a booster.

@@ -137,12 +137,7 @@ public class RunModeTests
 			Assert.Null(GameObject.Find("credit_entry(Clone)"));
 			Assert.Equal(ChallengeManager.Instance.TotalMaxStars, SaveGameManager.GetProperty(GUIScreen_TitleLoad.CreditsShownForStarsKey));
 
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			GameHost.Run("tap GUIScreen_GameCredits/legalButton");
-			Console.SetOut(console);
-			Assert.Equal("OpenURL http://game.example/legal?lang=en", printed.ToString().Trim());
+			Assert.Equal("OpenURL http://game.example/legal?lang=en", TestWorld.Capture(() => GameHost.Run("tap GUIScreen_GameCredits/legalButton")).Trim());
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f), GameHost.Screens);
 			Assert.Equal("mission_mountain", Mission.Instance.name);
 

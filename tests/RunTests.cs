@@ -3,14 +3,15 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// A run on the first location (Mission_Escape): from Go on the title to its end, the second chance, the restart.
+// A run on the first location (Mission_Escape): from Go on the title to its end and the rank screen, the second
+// chance, the restart.
 public class RunTests
 {
 	private const string Booster = "booster_second_chance";
 	private const string BoosterButton = "tap GUIScreen_GameDead/boosterList/boosterListElement(Clone)/button";
 
 	[Fact]
-	public void ARunFromGoEndsWithItsScoreAndCoinsKept()
+	public void ARunFromGoEndsWithItsScoreAndCoinsKeptOnTheRankScreenAndRestartBeginsANewRun()
 	{
 		using (TestWorld world = new TestWorld())
 		{
@@ -41,6 +42,24 @@ public class RunTests
 			Assert.Equal(mission.Score, world.Server.Scores["mission_mountain"][0].Value);
 			Assert.Equal(500, SaveGameManager.GetChallengeValue("mountain_distance_500"));
 			Assert.Equal(20, SaveGameManager.GetChallengeValue("mountain_coins_20"));
+
+			// The rank screen finalises the met objectives, then previews the next run's challenges and the next medal.
+			GUIScreen_Rank rank = RankTests.WaitForRankScreenToFinish();
+			Assert.Empty(ChallengeManager.Instance.GetAllUnfinalisedObjectives());
+			Assert.True(ChallengeManager.Instance.FinalisedStars > 0);
+			List<Challenge> next = mission.GenerateChallengeList();
+			Assert.Equal(next.Count + 1, rank.objectiveList.ElementCount);
+			Assert.Same(next[0], rank.objectiveList.GetElementAt<GUIElement_RankUpObjective>(0).Objective);
+			Assert.Same(mission.GetNextTargetMedal(), rank.objectiveList.GetElementAt<GUIElement_RankUpObjective>(next.Count).Objective);
+
+			GameHost.Run("tap GUIScreen_Rank/restartButtonTransition/restartButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_GameRestart>(2f), GameHost.Screens);
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
+			Assert.True(Mission.Instance.IsRunning);
+			Assert.InRange(Mission.Instance.CurrentDistance, 0f, 30f);
+			Assert.InRange(Mission.Instance.Score, 0, 30);
+			Assert.Equal(1, Mission.OverallRunCount);
+			Assert.True(Threat.Instance.transform.position.x < Player.Instance.transform.position.x - 100f);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
@@ -150,29 +169,6 @@ public class RunTests
 			Assert.False(Player.Instance.IsDead);
 			Assert.Equal(coins, SaveGameManager.Coins);
 			Assert.Equal(0, SaveGameManager.GetItem(Booster).Count);
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
-
-	[Fact]
-	public void RestartAfterTheEndBeginsANewRun()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.BootToTitle();
-			world.StartRun();
-			Assert.True(world.RunUntilOpen<GUIScreen_Rank>(130f), GameHost.Screens);
-			GUIButton restart = GUIScreen.Get<GUIScreen_Rank>().restartButton;
-			Assert.True(GameHost.FramesUntil(() => restart.gameObject.activeInHierarchy, 60 * 60));
-
-			GameHost.Run("tap restartButtonTransition/restartButton");
-			Assert.True(world.RunUntilOpen<GUIScreen_GameRestart>(2f), GameHost.Screens);
-			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
-			Assert.True(Mission.Instance.IsRunning);
-			Assert.InRange(Mission.Instance.CurrentDistance, 0f, 30f);
-			Assert.InRange(Mission.Instance.Score, 0, 30);
-			Assert.Equal(1, Mission.OverallRunCount);
-			Assert.True(Threat.Instance.transform.position.x < Player.Instance.transform.position.x - 100f);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}

@@ -57,9 +57,9 @@ public sealed class TestWorld : IDisposable
 	}
 
 	/// <summary>
-	/// Boots to the title screen on a save that has shown the intro and the tutorials reached so far.
+	/// A first boot, then the intro and the tutorials reached so far marked as seen in the save.
 	/// </summary>
-	public void BootToTitle(string serverUrl = null)
+	public void PrepareIntroShownSave(string serverUrl = null)
 	{
 		Boot(serverUrl);
 		Assert.True(RunUntilOpen<GUIScreen_Tutorials>(20f), GameHost.Screens);
@@ -69,6 +69,14 @@ public sealed class TestWorld : IDisposable
 			TutorialManager.Instance.MarkPageSetViewed(pageSet);
 		}
 		SaveGameManager.Save();
+	}
+
+	/// <summary>
+	/// Boots to the title screen on a save that has shown the intro and the tutorials reached so far.
+	/// </summary>
+	public void BootToTitle(string serverUrl = null)
+	{
+		PrepareIntroShownSave(serverUrl);
 		Boot(serverUrl);
 		Assert.True(RunUntilOpen<GUIScreen_Title>(20f), GameHost.Screens);
 	}

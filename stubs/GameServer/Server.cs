@@ -1,5 +1,5 @@
 // The game server stand-in's requests, answered from memory: one player per device, sessions,
-// scores, save games, support tickets, mission ratings, accounts and friends. Every answer is a
+// scores, save games, support tickets, accounts and friends. Every answer is a
 // JSON object with "result" (a name of the game's OnlineClient.Result).
 using System;
 using System.Collections.Generic;
@@ -61,7 +61,6 @@ namespace GameServer
 
 		public Dictionary<string, Player> Players { get; } = new Dictionary<string, Player>();
 		public Dictionary<string, List<Score>> Scores { get; } = new Dictionary<string, List<Score>>();
-		public Dictionary<string, Dictionary<string, int>> Ratings { get; } = new Dictionary<string, Dictionary<string, int>>();
 		public List<Ticket> Tickets { get; } = new List<Ticket>();
 
 		public string Url { get; }
@@ -182,7 +181,7 @@ namespace GameServer
 					case "POST /scores/submit": answer = SubmitScore(player, body); break;
 					case "GET /scores/list/global": answer = ListScores(player, query["lb_id"], false); break;
 					case "GET /scores/list/friends": answer = ListScores(player, query["lb_id"], true); break;
-					case "POST /missions/rating": answer = Rate(player, body); break;
+					case "POST /missions/rating": answer = Result("OK"); break;
 					case "POST /support/ticket": answer = SubmitTicket(player, body); break;
 					case "POST /friends/by_id": answer = FriendsById(player, body); break;
 					case "POST /friends/accounts": answer = FriendsByAccount(player, body); break;
@@ -270,11 +269,10 @@ namespace GameServer
 
 		private JsonObject ListScores(Player player, string lbId, bool friends)
 		{
-			bool ascending = lbId != null && m_data.AscendingLeaderboards.Contains(lbId);
 			var friendIds = FriendSet(player);
 			var scores = (lbId != null && Scores.TryGetValue(lbId, out var list)) ? list : new List<Score>();
 			var entries = new JsonArray();
-			foreach (var score in (ascending ? scores.OrderBy(s => s.Value) : scores.OrderByDescending(s => s.Value)))
+			foreach (var score in scores.OrderByDescending(s => s.Value))
 			{
 				if (friends && !friendIds.Contains(score.PlayerId))
 				{
@@ -290,20 +288,9 @@ namespace GameServer
 					["difficulty"] = score.Difficulty,
 				});
 			}
-			var answer = Result("OK", "sorting", ascending ? "ASC" : "DESC");
+			var answer = Result("OK", "sorting", "DESC");
 			answer["entries"] = entries;
 			return answer;
-		}
-
-		private JsonObject Rate(Player player, JsonObject body)
-		{
-			string missionId = Str(body, "mission_id");
-			if (!Ratings.TryGetValue(missionId, out var ratings))
-			{
-				Ratings[missionId] = ratings = new Dictionary<string, int>();
-			}
-			ratings[player.Id] = Int(body, "rating");
-			return Result("OK");
 		}
 
 		private JsonObject SubmitTicket(Player player, JsonObject body)
@@ -411,7 +398,7 @@ namespace GameServer
 		}
 
 		//-------------------------------------------------------------------------
-		// Helpers
+		// Players and answers
 		//-------------------------------------------------------------------------
 		private HashSet<string> FriendSet(Player player)
 		{

@@ -22,8 +22,6 @@ public abstract class AbstractGoTween
 	protected float m_elapsed;
 	protected Action<AbstractGoTween> m_onComplete;
 
-	public bool isComplete { get { return state == GoTweenState.Complete; } }
-
 	public void play()
 	{
 		state = GoTweenState.Running;
@@ -42,16 +40,6 @@ public abstract class AbstractGoTween
 		Rewind();
 		m_elapsed = skipDelay ? delay : 0f;
 		play();
-	}
-
-	/// <summary>Jumps to the end values and finishes, firing the complete handlers.</summary>
-	public void complete()
-	{
-		if (state == GoTweenState.Complete || state == GoTweenState.Destroyed)
-			return;
-		m_elapsed = delay + duration;
-		Advance(0f);
-		Finish();
 	}
 
 	public IEnumerator waitForCompletion()

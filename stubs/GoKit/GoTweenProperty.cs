@@ -25,8 +25,6 @@ internal class GoTweenProperty
 		m_isRelative = isRelative;
 	}
 
-	public bool IsPrepared { get { return m_info != null; } }
-
 	/// <summary>Reads the current value as the start; a from-tween starts at the given value instead.</summary>
 	public void Prepare(object target, bool isFrom)
 	{

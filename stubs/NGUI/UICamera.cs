@@ -9,7 +9,6 @@ public class UICamera : MonoBehaviour
 {
 	public enum ControlScheme
 	{
-		Mouse,
 		Touch,
 		Controller,
 	}
@@ -24,11 +23,11 @@ public class UICamera : MonoBehaviour
 			s_cameras.Clear();
 			s_selected = null;
 			fallThrough = null;
-			currentScheme = ControlScheme.Touch;
 		};
 	}
 
-	public static ControlScheme currentScheme { get; set; } = ControlScheme.Touch;
+	/// <summary>Input here is the touch screen's.</summary>
+	public static ControlScheme currentScheme { get { return ControlScheme.Touch; } }
 
 	/// <summary>Receives the events of touches that land on no widget.</summary>
 	public static GameObject fallThrough;

@@ -1,26 +1,7 @@
-// Stand-in for NGUI's UIDragScrollView: passes the presses and drags NGUI sends to its object on
-// to the scroll view above it.
+// Stand-in for NGUI's UIDragScrollView: drags would pass from its object to the scroll view above
+// it; no touch drags a scroll view here, so it does nothing.
 using UnityEngine;
 
 public class UIDragScrollView : MonoBehaviour
 {
-	public UIScrollView scrollView;
-
-	void Start()
-	{
-		if (!scrollView)
-			scrollView = GetComponentInParent<UIScrollView>();
-	}
-
-	void OnPress(bool pressed)
-	{
-		if (scrollView && enabled)
-			scrollView.Press(pressed);
-	}
-
-	void OnDrag(Vector2 delta)
-	{
-		if (scrollView && enabled)
-			scrollView.Drag(delta);
-	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for NGUI's UIInput: an editable text. Typed text (Insert) passes each character
-// through onValidate and the character limit; a changed value fires onChange, Submit fires
-// onSubmit, with UIInput.current set meanwhile. Selection is UICamera's selected object.
+// through onValidate; a changed value fires onChange, Submit fires onSubmit. Selection is
+// UICamera's selected object.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -10,11 +10,6 @@ public class UIInput : MonoBehaviour
 	/// <summary>Returns the character to add, or '\0' to drop it.</summary>
 	public delegate char OnValidate(string text, int charIndex, char addedChar);
 
-	public static UIInput current;
-
-	public UILabel label;
-	public string defaultText = "";
-	public int characterLimit;
 	public OnValidate onValidate;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
@@ -30,15 +25,13 @@ public class UIInput : MonoBehaviour
 			if (value == m_value)
 				return;
 			m_value = value;
-			UpdateLabel();
-			Fire(onChange);
+			EventDelegate.Execute(onChange);
 		}
 	}
 
 	public string text
 	{
 		get { return value; }
-		set { this.value = value; }
 	}
 
 	public bool isSelected
@@ -59,8 +52,6 @@ public class UIInput : MonoBehaviour
 		var result = new StringBuilder(m_value);
 		foreach (char typed in text)
 		{
-			if (characterLimit > 0 && result.Length >= characterLimit)
-				break;
 			char c = onValidate != null ? onValidate(result.ToString(), result.Length, typed) : typed;
 			if (c != '\0')
 				result.Append(c);
@@ -70,34 +61,6 @@ public class UIInput : MonoBehaviour
 
 	public void Submit()
 	{
-		Fire(onSubmit);
-	}
-
-	//---------------------------------------------------------------------------
-
-	void Fire(List<EventDelegate> list)
-	{
-		if (current != null)
-			return;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(list);
-		}
-		finally
-		{
-			current = null;
-		}
-	}
-
-	void UpdateLabel()
-	{
-		if (label)
-			label.text = string.IsNullOrEmpty(m_value) ? defaultText : m_value;
-	}
-
-	void Start()
-	{
-		UpdateLabel();
+		EventDelegate.Execute(onSubmit);
 	}
 }

@@ -10,17 +10,12 @@ public class UILabel : UIWidget
 	public enum Overflow
 	{
 		ShrinkContent,
-		ClampContent,
-		ResizeFreely,
 		ResizeHeight,
 	}
 
 	public enum Effect
 	{
 		None,
-		Shadow,
-		Outline,
-		Outline8,
 	}
 
 	[SerializeField] string m_text = "";
@@ -29,9 +24,6 @@ public class UILabel : UIWidget
 
 	public Effect effectStyle = Effect.None;
 	public Color effectColor = Color.black;
-	public bool applyGradient;
-	public Color gradientTop = Color.white;
-	public Color gradientBottom = new Color(0.7f, 0.7f, 0.7f);
 
 	Vector2 m_printedSize;
 
@@ -68,28 +60,19 @@ public class UILabel : UIWidget
 	void Layout()
 	{
 		int size = Mathf.Max(1, m_fontSize);
-		Vector2 printed = Measure(size, m_overflow == Overflow.ResizeFreely ? float.MaxValue : width);
+		Vector2 printed = Measure(size, width);
 
-		switch (m_overflow)
+		if (m_overflow == Overflow.ResizeHeight)
 		{
-			case Overflow.ResizeFreely:
-				SetWidthSilently(Mathf.CeilToInt(printed.x));
-				SetHeightSilently(Mathf.Max(size, Mathf.CeilToInt(printed.y)));
-				break;
-			case Overflow.ResizeHeight:
-				SetHeightSilently(Mathf.Max(size, Mathf.CeilToInt(printed.y)));
-				break;
-			case Overflow.ShrinkContent:
-				while (size > 1 && (printed.y > height || printed.x > width))
-				{
-					size--;
-					printed = Measure(size, width);
-				}
-				break;
-			case Overflow.ClampContent:
-				printed.x = Mathf.Min(printed.x, width);
-				printed.y = Mathf.Min(printed.y, Mathf.Floor(height / (float)size) * size);
-				break;
+			SetHeightSilently(Mathf.Max(size, Mathf.CeilToInt(printed.y)));
+		}
+		else
+		{
+			while (size > 1 && (printed.y > height || printed.x > width))
+			{
+				size--;
+				printed = Measure(size, width);
+			}
 		}
 		m_printedSize = printed;
 	}
@@ -100,7 +83,7 @@ public class UILabel : UIWidget
 			return Vector2.zero;
 
 		float advance = size * 0.5f;
-		int maxChars = maxWidth >= float.MaxValue ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt(maxWidth / advance));
+		int maxChars = Mathf.Max(1, Mathf.FloorToInt(maxWidth / advance));
 		int lines = 0;
 		int longest = 0;
 		foreach (string paragraph in m_text.Split('\n'))

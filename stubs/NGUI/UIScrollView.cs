@@ -1,39 +1,19 @@
-// Stand-in for NGUI's UIScrollView: moves its content under its panel's clip region. Moving the
-// view shifts its transform and the panel's clipOffset the opposite way, so the clip region stays
-// put on screen while the content slides. Drags (through UIDragScrollView) move it and leave
-// momentum, which glides on and dies away; the content is then sprung back within the clip region.
+// Stand-in for NGUI's UIScrollView: moves its content sideways under its panel's clip region.
+// Moving the view shifts its transform and the panel's clipOffset the opposite way, so the clip
+// region stays put on screen while the content slides. Momentum glides on and dies away; the
+// content is then sprung back within the clip region. No touch drags it here.
 using UnityEngine;
 
 [RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement
-	{
-		Horizontal,
-		Vertical,
-		Unrestricted,
-	}
-
-	public enum DragEffect
-	{
-		None,
-		Momentum,
-		MomentumAndSpring,
-	}
-
 	const float MomentumDampening = 9f;
 	const float SpringStrength = 13f;
-
-	public Movement movement = Movement.Horizontal;
-	public DragEffect dragEffect = DragEffect.MomentumAndSpring;
-	public bool restrictWithinPanel = true;
-	public float momentumAmount = 35f;
 
 	/// <summary>The distance, in world units, still to glide.</summary>
 	public Vector3 currentMomentum = Vector3.zero;
 
 	UIPanel m_panel;
-	bool m_isDragging;
 	Vector2 m_boundsMin;
 	Vector2 m_boundsMax;
 	bool m_springing;
@@ -49,10 +29,7 @@ public class UIScrollView : MonoBehaviour
 		}
 	}
 
-	public bool isDragging { get { return m_isDragging; } }
-
-	bool CanMoveX { get { return movement != Movement.Vertical; } }
-	bool CanMoveY { get { return movement != Movement.Horizontal; } }
+	public bool isDragging { get { return false; } }
 
 	public void InvalidateBounds() {}
 
@@ -61,28 +38,15 @@ public class UIScrollView : MonoBehaviour
 		SetDragAmount(0f, 0f, false);
 	}
 
-	/// <summary>0,0 puts the content's top left at the clip region's top left, 1,1 its bottom right at the bottom right.</summary>
+	/// <summary>0 puts the content's left at the clip region's left, 1 its right at the right.</summary>
 	public void SetDragAmount(float x, float y, bool updateScrollbars)
 	{
 		if (!panel || !UpdateBounds())
 			return;
 
 		StopMoving();
-		Vector2 center = panel.ClipCenter;
-		float halfW = panel.width * 0.5f;
-		float halfH = panel.height * 0.5f;
-		Vector3 shift = Vector3.zero;
-		if (CanMoveX)
-		{
-			float xMin = m_boundsMin.x + x * ((m_boundsMax.x - m_boundsMin.x) - panel.width);
-			shift.x = xMin - (center.x - halfW);
-		}
-		if (CanMoveY)
-		{
-			float yMax = m_boundsMax.y - y * ((m_boundsMax.y - m_boundsMin.y) - panel.height);
-			shift.y = yMax - (center.y + halfH);
-		}
-		MoveRelative(-shift);
+		float xMin = m_boundsMin.x + x * ((m_boundsMax.x - m_boundsMin.x) - panel.width);
+		MoveRelative(new Vector3((panel.clipOffset.x - panel.width * 0.5f) - xMin, 0f));
 	}
 
 	public void MoveRelative(Vector3 relative)
@@ -109,12 +73,8 @@ public class UIScrollView : MonoBehaviour
 		if (!panel || !UpdateBounds())
 			return false;
 
-		Vector2 center = panel.ClipCenter;
-		Vector3 offset = Vector3.zero;
-		if (CanMoveX)
-			offset.x = Constrain(m_boundsMin.x, m_boundsMax.x, center.x - panel.width * 0.5f, center.x + panel.width * 0.5f);
-		if (CanMoveY)
-			offset.y = Constrain(m_boundsMin.y, m_boundsMax.y, center.y - panel.height * 0.5f, center.y + panel.height * 0.5f);
+		float center = panel.clipOffset.x;
+		Vector3 offset = new Vector3(Constrain(m_boundsMin.x, m_boundsMax.x, center - panel.width * 0.5f, center + panel.width * 0.5f), 0f);
 		if (offset.sqrMagnitude < 0.0001f)
 			return false;
 
@@ -130,28 +90,6 @@ public class UIScrollView : MonoBehaviour
 			m_springing = true;
 		}
 		return true;
-	}
-
-	public void Press(bool pressed)
-	{
-		m_isDragging = pressed;
-		if (pressed)
-		{
-			StopMoving();
-		}
-		else if (currentMomentum.sqrMagnitude < 0.0001f && restrictWithinPanel && dragEffect == DragEffect.MomentumAndSpring)
-		{
-			RestrictWithinBounds(false);
-		}
-	}
-
-	/// <summary>A drag step, in the view's local units.</summary>
-	public void Drag(Vector2 delta)
-	{
-		Vector3 relative = new Vector3(CanMoveX ? delta.x : 0f, CanMoveY ? delta.y : 0f);
-		MoveRelative(relative);
-		if (dragEffect != DragEffect.None)
-			currentMomentum = (transform.TransformPoint(relative) - transform.TransformPoint(Vector3.zero)) * (momentumAmount * 0.01f);
 	}
 
 	//---------------------------------------------------------------------------
@@ -172,7 +110,7 @@ public class UIScrollView : MonoBehaviour
 				MoveRelative(remaining * (1f - Mathf.Exp(-SpringStrength * deltaTime)));
 			}
 		}
-		else if (!m_isDragging && currentMomentum != Vector3.zero)
+		else if (currentMomentum != Vector3.zero)
 		{
 			Vector3 step = currentMomentum * (1f - Mathf.Exp(-MomentumDampening * deltaTime));
 			currentMomentum -= step;
@@ -180,8 +118,7 @@ public class UIScrollView : MonoBehaviour
 			if (currentMomentum.sqrMagnitude < 0.0001f)
 			{
 				currentMomentum = Vector3.zero;
-				if (restrictWithinPanel && dragEffect == DragEffect.MomentumAndSpring)
-					RestrictWithinBounds(false);
+				RestrictWithinBounds(false);
 			}
 		}
 	}
@@ -204,6 +141,6 @@ public class UIScrollView : MonoBehaviour
 	// Measured afresh on each use, so content added since needs no invalidation.
 	bool UpdateBounds()
 	{
-		return NGUITools.CalculateRelativeBounds(transform, transform, false, out m_boundsMin, out m_boundsMax);
+		return NGUITools.CalculateRelativeBounds(transform, out m_boundsMin, out m_boundsMax);
 	}
 }

@@ -11,9 +11,6 @@ namespace Prime31
 {
 	public enum FacebookSessionLoginBehavior
 	{
-		SSO_With_Fallback,
-		SSO_Only,
-		Suppress_SSO,
 		SSO_And_FBApp,
 	}
 
@@ -103,7 +100,6 @@ namespace Prime31
 		public class Friend
 		{
 			public string id;
-			public string name;
 		}
 
 		public List<Friend> data = new List<Friend>();

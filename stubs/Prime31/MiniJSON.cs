@@ -146,9 +146,6 @@ public static class MiniJSON
 public static class MiniJsonExtensions
 {
 	public static string toJson(this Hashtable obj) { return MiniJSON.jsonEncode(obj); }
-	public static string toJson(this ArrayList obj) { return MiniJSON.jsonEncode(obj); }
-	public static string toJson(this IDictionary obj) { return MiniJSON.jsonEncode(obj); }
 
 	public static Hashtable hashtableFromJson(this string json) { return MiniJSON.jsonDecode(json) as Hashtable; }
-	public static ArrayList arrayListFromJson(this string json) { return MiniJSON.jsonDecode(json) as ArrayList; }
 }

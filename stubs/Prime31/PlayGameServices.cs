@@ -12,12 +12,7 @@ namespace Prime31
 {
 	public enum GPGQuestState
 	{
-		Upcoming,
 		Open,
-		Accepted,
-		Completed,
-		Expired,
-		Failed,
 	}
 
 	public class GPGQuestMilestone

@@ -93,11 +93,6 @@ namespace TNet
 			stage = Stage.NotConnected;
 		}
 
-		public bool SendTcpPacket(Buffer buffer)
-		{
-			return SendTcpPacket(buffer.ToArray());
-		}
-
 		public bool SendTcpPacket(byte[] data)
 		{
 			if (stage != Stage.Connected)

@@ -2,7 +2,6 @@
 // loop (no threads). A socket on a fixed port listens on every interface and shares the port
 // with other programs on the machine, so that each of them hears the broadcasts; a socket on
 // port 0 only speaks, from defaultNetworkInterface.
-using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -15,13 +14,6 @@ namespace TNet
 
 		private Socket m_socket;
 		private byte[] m_receiveBuffer = new byte[8192];
-
-		public bool isActive
-		{
-			get { return m_socket != null; }
-		}
-
-		public int listeningPort { get; private set; }
 
 		public bool Start(int port)
 		{
@@ -48,7 +40,6 @@ namespace TNet
 			}
 
 			m_socket = socket;
-			listeningPort = ((IPEndPoint)socket.LocalEndPoint).Port;
 			return true;
 		}
 
@@ -59,7 +50,6 @@ namespace TNet
 				m_socket.Close();
 				m_socket = null;
 			}
-			listeningPort = 0;
 		}
 
 		/// <summary>

@@ -8,19 +8,11 @@ namespace UnityEngine.Analytics
 {
 	public enum AnalyticsResult
 	{
-		Ok = 0,
-		NotInitialized = 1,
-		AnalyticsDisabled = 2,
-		TooManyItems = 3,
-		SizeLimitReached = 4,
-		TooManyRequests = 5,
-		InvalidData = 6,
-		UnsupportedPlatform = 7
+		Ok = 0
 	}
 
 	public static class Analytics
 	{
-
 		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
 		{
 			StringBuilder sb = new StringBuilder("Analytics event " + customEventName);
@@ -48,7 +40,6 @@ namespace UnityEngine.Advertisements
 	public enum ShowResult
 	{
 		Failed = 0,
-		Skipped = 1,
 		Finished = 2
 	}
 

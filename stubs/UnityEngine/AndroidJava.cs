@@ -12,31 +12,12 @@ namespace UnityEngine
 			m_className = className;
 		}
 
-		public void Call(string methodName, params object[] args) { Print(methodName, args); }
-
-		public T Call<T>(string methodName, params object[] args)
-		{
-			Print(methodName, args);
-			return default(T);
-		}
-
-		public void CallStatic(string methodName, params object[] args) { Print(methodName, args); }
-
-		public T CallStatic<T>(string methodName, params object[] args)
-		{
-			Print(methodName, args);
-			return default(T);
-		}
-
-		public T Get<T>(string fieldName) { return default(T); }
-		public T GetStatic<T>(string fieldName) { return default(T); }
-
-		public void Dispose() { }
-
-		private void Print(string methodName, object[] args)
+		public void CallStatic(string methodName, params object[] args)
 		{
 			Console.Error.WriteLine("Android call " + m_className + "." + methodName + "(" + string.Join(", ", args) + ")");
 		}
+
+		public void Dispose() { }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

@@ -25,33 +25,11 @@ namespace UnityEngine
 	//-------------------------------------------------------------------------
 	public sealed class ParticleSystem : Component
 	{
-		private bool m_emissionEnabled = true;
-		private bool m_playOnAwake = true;
-		[NonSerialized] private bool m_playing;
+		public bool enableEmission { get; set; }
 
-		public bool enableEmission { get { return m_emissionEnabled; } set { m_emissionEnabled = value; } }
-		public bool playOnAwake { get { return m_playOnAwake; } set { m_playOnAwake = value; } }
-		public bool isPlaying { get { return m_playing; } }
-
-		internal override void EngineEnable()
-		{
-			if (m_playOnAwake) { m_playing = true; }
-		}
-
-		internal override void EngineDisable() { m_playing = false; }
-
-		public void Play() { Play(true); }
-		public void Play(bool withChildren) { Each(withChildren, p => p.m_playing = true); }
-		public void Stop() { Stop(true); }
-		public void Stop(bool withChildren) { Each(withChildren, p => p.m_playing = false); }
-		public void Clear() { }
+		public void Play(bool withChildren) { }
+		public void Stop(bool withChildren) { }
 		public void Clear(bool withChildren) { }
-
-		private void Each(bool withChildren, Action<ParticleSystem> action)
-		{
-			if (!withChildren) { action(this); return; }
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) { action(p); }
-		}
 	}
 
 	public sealed class ParticleEmitter : Component

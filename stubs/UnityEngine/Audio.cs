@@ -6,17 +6,8 @@ namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		private float m_length;
-
-		public float length { get { return m_length; } }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			AudioClip clip = new AudioClip();
-			clip.name = name;
-			clip.m_length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-			return clip;
-		}
+		// No clip holds sound here.
+		public float length { get { return 0f; } }
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -24,14 +15,12 @@ namespace UnityEngine
 		private AudioClip m_clip;
 		private float m_volume = 1f;
 		private bool m_loop;
-		private bool m_playOnAwake = true;
 		[NonSerialized] private bool m_playing;
 		[NonSerialized] private double m_startTime;
 
 		public AudioClip clip { get { return m_clip; } set { m_clip = value; } }
 		public float volume { get { return m_volume; } set { m_volume = Mathf.Clamp01(value); } }
 		public bool loop { get { return m_loop; } set { m_loop = value; } }
-		public bool playOnAwake { get { return m_playOnAwake; } set { m_playOnAwake = value; } }
 
 		public bool isPlaying
 		{
@@ -45,7 +34,7 @@ namespace UnityEngine
 
 		internal override void EngineEnable()
 		{
-			if (m_playOnAwake && (object)m_clip != null) { Play(); }
+			if ((object)m_clip != null) { Play(); }
 		}
 
 		internal override void EngineDisable() { m_playing = false; }

@@ -9,12 +9,9 @@ namespace UnityEngine
 		private static readonly List<Camera> s_all = new List<Camera>();
 
 		private float m_fieldOfView = 60f;
-		private float m_nearClipPlane = 0.3f;
-		private float m_farClipPlane = 1000f;
 		private bool m_orthographic;
 		private float m_orthographicSize = 5f;
 		private Rect m_rect = new Rect(0f, 0f, 1f, 1f);
-		private float m_aspect = -1f;
 		private Color m_backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		private RenderTexture m_targetTexture;
 
@@ -39,13 +36,9 @@ namespace UnityEngine
 		}
 
 		public float fieldOfView { get { return m_fieldOfView; } set { m_fieldOfView = value; } }
-		public float nearClipPlane { get { return m_nearClipPlane; } set { m_nearClipPlane = value; } }
-		public float farClipPlane { get { return m_farClipPlane; } set { m_farClipPlane = value; } }
 		public bool orthographic { get { return m_orthographic; } set { m_orthographic = value; } }
 		public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
-		public Color backgroundColor { get { return m_backgroundColor; } set { m_backgroundColor = value; } }
 		public RenderTexture targetTexture { get { return m_targetTexture; } set { m_targetTexture = value; } }
-		public Rect rect { get { return m_rect; } set { m_rect = value; } }
 
 		public Rect pixelRect
 		{
@@ -67,11 +60,9 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_aspect > 0f) { return m_aspect; }
 				Rect r = pixelRect;
 				return r.height > 0f ? r.width / r.height : 1f;
 			}
-			set { m_aspect = value; }
 		}
 
 		public void Render()

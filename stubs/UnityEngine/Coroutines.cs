@@ -14,8 +14,6 @@ namespace UnityEngine
 		internal enum Wait { None, NextFrame, Seconds, FixedUpdate, EndOfFrame, Coroutine, Operation }
 
 		internal MonoBehaviour m_owner;
-		internal IEnumerator m_routine;
-		internal string m_methodName;
 		internal readonly List<IEnumerator> m_stack = new List<IEnumerator>();
 		internal Wait m_wait;
 		internal int m_resumeFrame;
@@ -50,15 +48,6 @@ namespace UnityEngine
 		public object Current { get { return null; } }
 		public bool MoveNext() { return keepWaiting; }
 		public void Reset() { }
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private readonly float m_WaitUntilTime;
-
-		public WaitForSecondsRealtime(float time) { m_WaitUntilTime = Time.realtimeSinceStartup + time; }
-
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntilTime; } }
 	}
 
 	// A scene load or unload; a load is done at the end of the frame.

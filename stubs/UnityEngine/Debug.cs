@@ -6,7 +6,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		internal static int s_errorCount;
-		internal static Exception s_lastException;
 
 		public static void Log(object message) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
@@ -20,7 +19,6 @@ namespace UnityEngine
 		public static void LogException(Exception exception)
 		{
 			s_errorCount++;
-			s_lastException = exception;
 			Write("Exception: ", exception);
 		}
 

@@ -13,14 +13,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string methodName;
 			public double time;
-			public float repeatRate;
-		}
-
-		private sealed class SceneLoad
-		{
-			public string name;
-			public bool additive;
-			public AsyncOperation operation;
 		}
 
 		private static readonly List<GameObject> s_roots = new List<GameObject>();
@@ -31,7 +23,7 @@ namespace UnityEngine
 		private static readonly List<Object> s_destroyQueue = new List<Object>();
 		private static readonly List<KeyValuePair<Object, double>> s_delayedDestroys = new List<KeyValuePair<Object, double>>();
 		private static readonly List<ScriptableObject> s_assets = new List<ScriptableObject>();
-		private static readonly List<SceneLoad> s_sceneLoads = new List<SceneLoad>();
+		private static readonly List<string> s_sceneLoads = new List<string>();
 		private static readonly List<Action> s_endOfFrameWork = new List<Action>();
 		private static int s_fixedStep;
 		private static bool s_inEndOfFrame;
@@ -173,7 +165,7 @@ namespace UnityEngine
 			}
 			if (!go.activeInHierarchy && c is MonoBehaviour)
 			{
-				StopCoroutines((MonoBehaviour)c, null, null, null);
+				StopCoroutines((MonoBehaviour)c);
 			}
 		}
 
@@ -298,7 +290,7 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		// Coroutines
 		//---------------------------------------------------------------------
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) { throw new ArgumentNullException("routine"); }
 			if (owner.m_destroyed || (object)owner.m_gameObject == null || !owner.m_gameObject.activeInHierarchy)
@@ -308,8 +300,6 @@ namespace UnityEngine
 			}
 			Coroutine co = new Coroutine();
 			co.m_owner = owner;
-			co.m_routine = routine;
-			co.m_methodName = methodName;
 			co.m_stack.Add(routine);
 			s_coroutines.Add(co);
 			Advance(co);
@@ -434,39 +424,29 @@ namespace UnityEngine
 			s_coroutines.RemoveAll(c => c.m_done);
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine handle, string methodName)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in s_coroutines.ToArray())
 			{
-				if (co.m_done || !ReferenceEquals(co.m_owner, owner)) { continue; }
-				if (routine != null && !ReferenceEquals(co.m_routine, routine)) { continue; }
-				if (handle != null && !ReferenceEquals(co, handle)) { continue; }
-				if (methodName != null && co.m_methodName != methodName) { continue; }
-				Finish(co);
+				if (!co.m_done && ReferenceEquals(co.m_owner, owner)) { Finish(co); }
 			}
 		}
 
 		//---------------------------------------------------------------------
 		// Invoke
 		//---------------------------------------------------------------------
-		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
+		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time)
 		{
 			InvokeEntry e = new InvokeEntry();
 			e.owner = owner;
 			e.methodName = methodName;
 			e.time = Time.s_time + time;
-			e.repeatRate = repeatRate;
 			s_invokes.Add(e);
 		}
 
 		internal static void CancelInvokes(MonoBehaviour owner, string methodName)
 		{
 			s_invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (methodName == null || e.methodName == methodName));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return s_invokes.Exists(e => ReferenceEquals(e.owner, owner) && (methodName == null || e.methodName == methodName));
 		}
 
 		private static void RunInvokes()
@@ -476,8 +456,7 @@ namespace UnityEngine
 				if (!s_invokes.Contains(e)) { continue; }
 				if (e.owner.m_destroyed) { s_invokes.Remove(e); continue; }
 				if (Time.s_time + 1e-5 < e.time) { continue; }
-				if (e.repeatRate > 0f) { e.time += e.repeatRate; }
-				else { s_invokes.Remove(e); }
+				s_invokes.Remove(e);
 				if (!Messages.Call(e.owner, e.methodName))
 				{
 					Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.methodName + " couldn't be called.");
@@ -581,7 +560,7 @@ namespace UnityEngine
 			MonoBehaviour mb = c as MonoBehaviour;
 			if ((object)mb != null)
 			{
-				StopCoroutines(mb, null, null, null);
+				StopCoroutines(mb);
 				CancelInvokes(mb, null);
 			}
 		}
@@ -589,24 +568,15 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		// Scenes
 		//---------------------------------------------------------------------
-		internal static AsyncOperation QueueSceneLoad(string name, bool additive)
-		{
-			SceneLoad load = new SceneLoad();
-			load.name = name;
-			load.additive = additive;
-			load.operation = new AsyncOperation();
-			s_sceneLoads.Add(load);
-			return load.operation;
-		}
+		internal static void QueueSceneLoad(string name) { s_sceneLoads.Add(name); }
 
 		private static void ProcessSceneLoads()
 		{
 			while (s_sceneLoads.Count > 0)
 			{
-				SceneLoad load = s_sceneLoads[0];
+				string name = s_sceneLoads[0];
 				s_sceneLoads.RemoveAt(0);
-				LoadScene(load.name, load.additive);
-				load.operation.Finish();
+				LoadScene(name, true);
 			}
 		}
 

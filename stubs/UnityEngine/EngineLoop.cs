@@ -19,17 +19,11 @@ namespace UnityEngine
 
 		public static float FrameDuration { get { return Time.FrameDuration; } }
 		public static int ErrorCount { get { return Debug.s_errorCount; } }
-		public static Exception LastException { get { return Debug.s_lastException; } }
 		public static bool QuitRequested { get { return Application.s_quitRequested; } }
 
 		// One frame of 1/60 s: Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys,
 		// scene loads, then the frame's web requests finish.
 		public static void Step() { Engine.Step(); }
-
-		public static void Step(int frames)
-		{
-			for (int i = 0; i < frames; i++) { Engine.Step(); }
-		}
 
 		// Loads a scene now, as the first scene or a test's: everything else goes (but DontDestroyOnLoad objects).
 		public static void LoadScene(string name) { Engine.LoadScene(name, false); }
@@ -50,7 +44,6 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			RenderTexture.active = null;
 			Debug.s_errorCount = 0;
-			Debug.s_lastException = null;
 		}
 
 		// The end of the program: OnApplicationQuit to every script on an active object.
@@ -88,20 +81,10 @@ namespace UnityEngine
 			return Engine.FindByPath(path.StartsWith("/") || !path.Contains("/") ? path : "/" + path);
 		}
 
-		// The path of names from the root, as Find takes it.
-		public static string PathOf(GameObject go)
-		{
-			string path = go.name;
-			for (Transform t = go.transform.parent; (object)t != null; t = t.parent) { path = t.name + "/" + path; }
-			return path;
-		}
-
 		//---------------------------------------------------------------------
-		// Input: what is held stays held until released; a press lasts one frame.
+		// Input: a press lasts one frame.
 		//---------------------------------------------------------------------
-		public static void SetKey(KeyCode key, bool held) { Input.SetKey(key, held); }
 		public static void PressKey(KeyCode key) { Input.PressKey(key); }
-		public static void SetButton(string buttonName, bool held) { Input.SetButton(buttonName, held); }
 		public static void PressButton(string buttonName) { Input.PressButton(buttonName); }
 
 		// One finger on the screen (pixels from the bottom left): Began, Moved or Stationary while held, Ended the

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions
 	{
-		RequireReceiver = 0,
 		DontRequireReceiver = 1
 	}
 
@@ -19,8 +18,6 @@ namespace UnityEngine
 		[NonSerialized] internal string m_scene;
 		[NonSerialized] private int m_layer;
 		[NonSerialized] private string m_tag = "Untagged";
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, true) { }
 
@@ -46,7 +43,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_transform; } }
-		public GameObject gameObject { get { return this; } }
 
 		public int layer
 		{
@@ -96,13 +92,10 @@ namespace UnityEngine
 			}
 			foreach (object attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				RequireComponent require = (RequireComponent)attribute;
-				foreach (Type required in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+				Type required = ((RequireComponent)attribute).m_Type0;
+				if (GetComponent(required) == null)
 				{
-					if (required != null && GetComponent(required) == null)
-					{
-						AddComponent(required);
-					}
+					AddComponent(required);
 				}
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -192,16 +185,10 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		// Messages
 		//---------------------------------------------------------------------
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
+		// Only DontRequireReceiver is ever asked for.
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			if (!Messages.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-			}
+			Messages.Send(this, methodName, value);
 		}
 
 		//---------------------------------------------------------------------

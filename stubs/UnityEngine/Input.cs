@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input: keys, virtual buttons and fingers on the touch screen, as the host sets them
-// through EngineLoop. A key or button is down for one frame, as in Unity.
+// Stand-in for Unity's Input: key and virtual button presses and fingers on the touch screen, as the host
+// sets them through EngineLoop. A pressed key or button is down for one frame, as in Unity.
 using System;
 using System.Collections.Generic;
 
@@ -22,48 +22,28 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
 		Escape = 27,
-		Space = 32,
-		Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-		Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-		A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-		N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-		Delete = 127,
-		UpArrow = 273,
-		DownArrow = 274,
-		RightArrow = 275,
-		LeftArrow = 276,
-		Menu = 319,
-		JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332, JoystickButton3 = 333,
-		JoystickButton4 = 334, JoystickButton5 = 335, JoystickButton6 = 336, JoystickButton7 = 337,
-		JoystickButton8 = 338, JoystickButton9 = 339
+		JoystickButton0 = 330
 	}
 
 	public static class Input
 	{
-		// Names held by the host, names pressed for one frame, and what the current and the last frame saw.
+		// Names pressed for the next frame, and what the current and the last frame saw.
 		private sealed class States
 		{
-			public readonly HashSet<string> held = new HashSet<string>();
-			public readonly HashSet<string> pulses = new HashSet<string>();
+			public HashSet<string> pulses = new HashSet<string>();
 			public HashSet<string> frame = new HashSet<string>();
 			public HashSet<string> lastFrame = new HashSet<string>();
 
 			public void BeginFrame()
 			{
 				lastFrame = frame;
-				frame = new HashSet<string>(held);
-				frame.UnionWith(pulses);
-				pulses.Clear();
+				frame = pulses;
+				pulses = new HashSet<string>();
 			}
 
 			public void Clear()
 			{
-				held.Clear();
 				pulses.Clear();
 				frame.Clear();
 				lastFrame.Clear();
@@ -79,51 +59,26 @@ namespace UnityEngine
 		public static int touchCount { get { return s_touches.Length; } }
 		public static Touch GetTouch(int index) { return s_touches[index]; }
 
-		public static bool GetKey(KeyCode key) { return s_keys.frame.Contains(key.ToString()); }
 		public static bool GetKeyDown(KeyCode key) { return Down(s_keys, key.ToString()); }
-		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
+		public static bool GetKey(string name) { return s_keys.frame.Contains(KeyFromName(name).ToString()); }
 
 		public static bool GetButton(string buttonName) { return s_buttons.frame.Contains(buttonName); }
 		public static bool GetButtonDown(string buttonName) { return Down(s_buttons, buttonName); }
 
 		private static bool Down(States s, string name) { return s.frame.Contains(name) && !s.lastFrame.Contains(name); }
 
-		// Unity's key names: "a", "1", "escape", "return", "up", "joystick button 0"...
+		// Unity's key names: "escape", "joystick button 0"...
 		private static KeyCode KeyFromName(string name)
 		{
-			string n = name.Trim().ToLowerInvariant();
-			if (n.Length == 1 && char.IsLetter(n[0])) { return (KeyCode)n[0]; }
-			if (n.Length == 1 && char.IsDigit(n[0])) { return KeyCode.Alpha0 + (n[0] - '0'); }
-			if (n.StartsWith("joystick button ")) { return KeyCode.JoystickButton0 + int.Parse(n.Substring(16)); }
-			switch (n)
-			{
-				case "up": return KeyCode.UpArrow;
-				case "down": return KeyCode.DownArrow;
-				case "left": return KeyCode.LeftArrow;
-				case "right": return KeyCode.RightArrow;
-			}
 			KeyCode key;
-			if (Enum.TryParse(n.Replace(" ", string.Empty), true, out key)) { return key; }
+			if (Enum.TryParse(name.Replace(" ", string.Empty), true, out key)) { return key; }
 			throw new ArgumentException("Input Key named: " + name + " is unknown");
 		}
 
 		//---------------------------------------------------------------------
 		// The host's side (through EngineLoop)
 		//---------------------------------------------------------------------
-		internal static void SetKey(KeyCode key, bool held)
-		{
-			if (held) { s_keys.held.Add(key.ToString()); }
-			else { s_keys.held.Remove(key.ToString()); }
-		}
-
 		internal static void PressKey(KeyCode key) { s_keys.pulses.Add(key.ToString()); }
-
-		internal static void SetButton(string name, bool held)
-		{
-			if (held) { s_buttons.held.Add(name); }
-			else { s_buttons.held.Remove(name); }
-		}
 
 		internal static void PressButton(string name) { s_buttons.pulses.Add(name); }
 

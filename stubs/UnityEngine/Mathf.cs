@@ -16,9 +16,7 @@ namespace UnityEngine
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Exp(float power) { return (float)Math.Exp(power); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static float Round(float f) { return (float)Math.Round(f); }
@@ -30,30 +28,6 @@ namespace UnityEngine
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
-
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0) { return 0f; }
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++) { if (values[i] < m) { m = values[i]; } }
-			return m;
-		}
-
-		public static int Min(params int[] values)
-		{
-			if (values.Length == 0) { return 0; }
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++) { if (values[i] < m) { m = values[i]; } }
-			return m;
-		}
-
-		public static float Max(params float[] values)
-		{
-			if (values.Length == 0) { return 0f; }
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++) { if (values[i] > m) { m = values[i]; } }
-			return m;
-		}
 
 		public static int Max(params int[] values)
 		{
@@ -84,7 +58,6 @@ namespace UnityEngine
 		}
 
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 
 		public static float LerpAngle(float a, float b, float t)
 		{

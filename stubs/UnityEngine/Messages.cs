@@ -44,12 +44,6 @@ namespace UnityEngine
 				|| t == typeof(Component) || t == typeof(Object) || t == typeof(object);
 		}
 
-		internal static bool Has(Object target, string name)
-		{
-			MethodInfo[] ms = Lookup(target.GetType(), name);
-			return ms[0] != null || ms[1] != null;
-		}
-
 		// Calls a message without arguments; a coroutine message (IEnumerator) is started as a coroutine.
 		internal static bool Call(Object target, string name)
 		{
@@ -86,10 +80,9 @@ namespace UnityEngine
 		}
 
 		// SendMessage: every script on an active object that has the method.
-		internal static bool Send(GameObject go, string name, object value)
+		internal static void Send(GameObject go, string name, object value)
 		{
-			if (!go.activeInHierarchy) { return false; }
-			bool received = false;
+			if (!go.activeInHierarchy) { return; }
 			foreach (Component c in go.m_components.ToArray())
 			{
 				if (!(c is MonoBehaviour) || c.m_destroyed) { continue; }
@@ -102,13 +95,7 @@ namespace UnityEngine
 				{
 					Run(c, ms[0], null);
 				}
-				else
-				{
-					continue;
-				}
-				received = true;
 			}
-			return received;
 		}
 
 		private static object Argument(MethodInfo m, object value)
@@ -134,7 +121,7 @@ namespace UnityEngine
 			MonoBehaviour mb = target as MonoBehaviour;
 			if (routine != null && (object)mb != null)
 			{
-				Engine.StartCoroutine(mb, routine, m.Name);
+				Engine.StartCoroutine(mb, routine);
 			}
 		}
 	}

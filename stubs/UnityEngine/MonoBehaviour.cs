@@ -30,10 +30,8 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return Engine.StartCoroutine(this, routine, null);
+			return Engine.StartCoroutine(this, routine);
 		}
-
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
@@ -43,28 +41,18 @@ namespace UnityEngine
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
-			return Engine.StartCoroutine(this, routine, methodName);
+			return Engine.StartCoroutine(this, routine);
 		}
 
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine, null, null); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, null, routine, null); }
-		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, null, null, methodName); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null, null); }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
 		//---------------------------------------------------------------------
 		// Invoke
 		//---------------------------------------------------------------------
-		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Engine.AddInvoke(this, methodName, time, repeatRate);
-		}
+		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
 
 		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName); }
-		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 	}
 
 	//-------------------------------------------------------------------------

@@ -88,27 +88,12 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		public static Object Instantiate(Object original)
 		{
-			return Serialization.Instantiate(original, null, false, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Serialization.Instantiate(original, parent, false, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Serialization.Instantiate(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
+			return Serialization.Instantiate(original, false, Vector3.zero, Quaternion.identity);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
-			return Serialization.Instantiate(original, null, false, true, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Serialization.Instantiate(original, parent, false, true, position, rotation);
+			return Serialization.Instantiate(original, true, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -116,24 +101,9 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
 		}
 
 		//---------------------------------------------------------------------
@@ -141,29 +111,14 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		public static Object FindObjectOfType(Type type)
 		{
-			Object[] found = FindObjectsOfType(type);
-			return found.Length > 0 ? found[0] : null;
+			List<Object> found = new List<Object>();
+			Engine.FindObjects(type, found);
+			return found.Count > 0 ? found[0] : null;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			return (T)FindObjectOfType(typeof(T));
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> result = new List<Object>();
-			Engine.FindObjects(type, result);
-			return result.ToArray();
-		}
-
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			List<Object> found = new List<Object>();
-			Engine.FindObjects(typeof(T), found);
-			T[] result = new T[found.Count];
-			for (int i = 0; i < found.Count; i++) { result[i] = (T)found[i]; }
-			return result;
 		}
 	}
 }

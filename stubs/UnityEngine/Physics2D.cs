@@ -1,6 +1,5 @@
-// Stand-in for Unity's 2D physics: ray casts against the 2D colliders in the scene (triggers too; a ray that
-// starts inside a box or circle hits it at once, as in Unity); bodies move by their velocity under gravity.
-// There is no contact solver and no collision messages.
+// Stand-in for Unity's 2D physics: ray casts against the 2D colliders in the scene (triggers too); bodies
+// move by their velocity under gravity. There is no contact solver and no collision messages.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +7,6 @@ namespace UnityEngine
 {
 	public enum ForceMode2D
 	{
-		Force = 0,
 		Impulse = 1
 	}
 
@@ -19,8 +17,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider2D collider { get; internal set; }
 		public Rigidbody2D rigidbody { get { return (object)collider != null ? collider.attachedRigidbody : null; } }
-
-		public static implicit operator bool(RaycastHit2D hit) { return (object)hit.collider != null; }
 	}
 
 	//-------------------------------------------------------------------------
@@ -29,10 +25,8 @@ namespace UnityEngine
 		internal static readonly List<Collider2D> s_all = new List<Collider2D>();
 
 		private bool m_isTrigger;
-		private Vector2 m_offset;
 
 		public bool isTrigger { get { return m_isTrigger; } set { m_isTrigger = value; } }
-		public Vector2 offset { get { return m_offset; } set { m_offset = value; } }
 		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
 		internal override void EngineRegister(bool add)
@@ -40,8 +34,6 @@ namespace UnityEngine
 			if (add) { s_all.Add(this); }
 			else { Engine.RemoveRef(s_all, this); }
 		}
-
-		internal Vector2 World(Vector2 local) { return transform.TransformPoint(local + m_offset); }
 
 		// The outline in world space, as a line through the points.
 		internal virtual List<Vector2> Outline() { return new List<Vector2>(); }
@@ -79,59 +71,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class BoxCollider2D : Collider2D
-	{
-		private Vector2 m_size = Vector2.one;
-
-		public Vector2 size { get { return m_size; } set { m_size = value; } }
-
-		internal override List<Vector2> Outline()
-		{
-			Vector2 h = m_size * 0.5f;
-			return new List<Vector2>
-			{
-				World(new Vector2(-h.x, -h.y)), World(new Vector2(h.x, -h.y)), World(new Vector2(h.x, h.y)),
-				World(new Vector2(-h.x, h.y)), World(new Vector2(-h.x, -h.y))
-			};
-		}
-
-		internal override bool Raycast(Vector2 origin, Vector2 dir, float distance, out float t, out Vector2 normal)
-		{
-			Vector3 local = transform.InverseTransformPoint(origin) - (Vector3)offset;
-			if (Mathf.Abs(local.x) <= m_size.x * 0.5f && Mathf.Abs(local.y) <= m_size.y * 0.5f)
-			{
-				t = 0f;
-				normal = -dir;
-				return true;
-			}
-			return base.Raycast(origin, dir, distance, out t, out normal);
-		}
-	}
-
-	public sealed class CircleCollider2D : Collider2D
-	{
-		private float m_radius = 0.5f;
-
-		public float radius { get { return m_radius; } set { m_radius = value; } }
-
-		internal override bool Raycast(Vector2 origin, Vector2 dir, float distance, out float t, out Vector2 normal)
-		{
-			Vector2 c = World(Vector2.zero);
-			Vector3 s = transform.lossyScale;
-			float r = m_radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
-			Vector2 m = origin - c;
-			t = 0f;
-			normal = -dir;
-			if (m.sqrMagnitude <= r * r) { return true; }
-			float b = Vector2.Dot(m, dir);
-			float disc = b * b - (m.sqrMagnitude - r * r);
-			if (b > 0f || disc < 0f) { return false; }
-			t = -b - Mathf.Sqrt(disc);
-			normal = (origin + dir * t - c).normalized;
-			return t <= distance;
-		}
-	}
-
 	public sealed class EdgeCollider2D : Collider2D
 	{
 		private Vector2[] m_points = new Vector2[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
@@ -141,7 +80,7 @@ namespace UnityEngine
 		internal override List<Vector2> Outline()
 		{
 			List<Vector2> o = new List<Vector2>();
-			foreach (Vector2 p in m_points) { o.Add(World(p)); }
+			foreach (Vector2 p in m_points) { o.Add(transform.TransformPoint(p)); }
 			return o;
 		}
 	}
@@ -153,10 +92,7 @@ namespace UnityEngine
 
 		private Vector2 m_velocity;
 		private float m_mass = 1f;
-		private float m_gravityScale = 1f;
 		private bool m_simulated = true;
-		private bool m_isKinematic;
-		[NonSerialized] private Vector2 m_force;
 
 		internal override void EngineRegister(bool add)
 		{
@@ -165,28 +101,19 @@ namespace UnityEngine
 		}
 
 		public Vector2 velocity { get { return m_velocity; } set { m_velocity = value; } }
-		public float mass { get { return m_mass; } set { m_mass = Mathf.Max(value, 0.0001f); } }
-		public float gravityScale { get { return m_gravityScale; } set { m_gravityScale = value; } }
+		public float mass { get { return m_mass; } }
 		public bool simulated { get { return m_simulated; } set { m_simulated = value; } }
-		public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
 
-		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-
+		// Only impulses are given.
 		public void AddForce(Vector2 force, ForceMode2D mode)
 		{
-			if (m_isKinematic) { return; }
-			if (mode == ForceMode2D.Impulse) { m_velocity += force / m_mass; }
-			else { m_force += force; }
+			m_velocity += force / m_mass;
 		}
 
 		internal void Simulate(float dt)
 		{
 			if (!m_simulated || !gameObject.activeInHierarchy) { return; }
-			if (!m_isKinematic)
-			{
-				m_velocity += (Physics2D.gravity * m_gravityScale + m_force / m_mass) * dt;
-			}
-			m_force = Vector2.zero;
+			m_velocity += Physics2D.gravity * dt;
 			Vector3 p = transform.position;
 			transform.position = new Vector3(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt, p.z);
 		}
@@ -197,13 +124,10 @@ namespace UnityEngine
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
 
-		private static readonly Vector2 DefaultGravity = new Vector2(0f, -9.81f);
-
-		public static Vector2 gravity { get; set; } = DefaultGravity;
+		public static Vector2 gravity { get { return new Vector2(0f, -9.81f); } }
 
 		internal static void Reset()
 		{
-			gravity = DefaultGravity;
 			Collider2D.s_all.Clear();
 			Rigidbody2D.s_all.Clear();
 		}

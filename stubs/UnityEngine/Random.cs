@@ -13,17 +13,7 @@ namespace UnityEngine
 
 		static Random() { Reset(); }
 
-		public static int seed
-		{
-			get { return s_seed; }
-			set { InitState(value); }
-		}
-
-		private static void InitState(int seed)
-		{
-			s_seed = seed;
-			s_random = new System.Random(seed);
-		}
+		public static int seed { get { return s_seed; } }
 
 		public static float value { get { return (float)s_random.NextDouble(); } }
 
@@ -42,7 +32,8 @@ namespace UnityEngine
 		{
 			int seed;
 			if (!int.TryParse(System.Environment.GetEnvironmentVariable(SeedVariable), out seed)) { seed = DefaultSeed; }
-			InitState(seed);
+			s_seed = seed;
+			s_random = new System.Random(seed);
 		}
 	}
 }

@@ -15,12 +15,6 @@ namespace UnityEngine
 		// Nothing is drawn, so there is no mesh: the bounds are the object's position.
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
-		public Material sharedMaterial
-		{
-			get { return m_sharedMaterial; }
-			set { m_sharedMaterial = value; m_materialIsInstance = false; }
-		}
-
 		// As in Unity, the first use of material gives this renderer its own copy of the shared material.
 		public Material material
 		{
@@ -33,7 +27,6 @@ namespace UnityEngine
 				}
 				return m_sharedMaterial;
 			}
-			set { sharedMaterial = value; }
 		}
 	}
 
@@ -51,34 +44,23 @@ namespace UnityEngine
 	//-------------------------------------------------------------------------
 	public sealed class Shader : Object
 	{
-		public static Shader Find(string name)
-		{
-			Shader s = new Shader();
-			s.name = name;
-			return s;
-		}
 	}
 
 	public class Material : Object
 	{
 		private const string MainTex = "_MainTex";
 
-		private Shader m_shader;
 		private Dictionary<string, object> m_properties = new Dictionary<string, object>();
 
 		public Material(Shader shader)
 		{
-			m_shader = shader;
 		}
 
 		public Material(Material source)
 		{
-			m_shader = source.m_shader;
 			m_properties = new Dictionary<string, object>(source.m_properties);
 			name = source.name;
 		}
-
-		public Shader shader { get { return m_shader; } set { m_shader = value; } }
 
 		public Texture mainTexture { get { return GetTexture(MainTex); } set { SetTexture(MainTex, value); } }
 		public Vector2 mainTextureOffset { get { return Get(MainTex + ".offset", Vector2.zero); } set { m_properties[MainTex + ".offset"] = value; } }
@@ -93,7 +75,6 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture texture) { m_properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetFloat(string propertyName, float value) { m_properties[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
 	}
 
 	//-------------------------------------------------------------------------

@@ -5,17 +5,15 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single = 0,
 		Additive = 1
 	}
 
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
+		// Only additive loads are asked for.
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
-			Engine.QueueSceneLoad(sceneName, mode == LoadSceneMode.Additive);
+			Engine.QueueSceneLoad(sceneName);
 		}
 
 		// The scene's root objects go at once; the operation is done.
@@ -33,8 +31,6 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
-
 		public static Object Load(string path, System.Type systemTypeInstance)
 		{
 			return EngineLoop.AssetLoader == null ? null : EngineLoop.AssetLoader(path, systemTypeInstance);

@@ -134,7 +134,8 @@ namespace UnityEngine
 		//---------------------------------------------------------------------
 		// Instantiate
 		//---------------------------------------------------------------------
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, bool hasPose, Vector3 position, Quaternion rotation)
+		// A copy at the root, where the original is in the world or at the given pose.
+		internal static Object Instantiate(Object original, bool hasPose, Vector3 position, Quaternion rotation)
 		{
 			if (!original)
 			{
@@ -160,31 +161,9 @@ namespace UnityEngine
 			copy.name = source.name + "(Clone)";
 
 			Transform ct = copy.m_transform;
-			Transform st = source.m_transform;
-			if ((object)parent != null && !parent.m_destroyed)
-			{
-				ct.m_parent = parent;
-				parent.m_children.Add(ct);
-				if (worldSpace && !hasPose)
-				{
-					ct.position = st.position;
-					ct.rotation = st.rotation;
-				}
-			}
-			else
-			{
-				Engine.AddRoot(copy);
-				if (!hasPose)
-				{
-					ct.m_localPosition = st.position;
-					ct.m_localRotation = st.rotation;
-				}
-			}
-			if (hasPose)
-			{
-				ct.position = position;
-				ct.rotation = rotation;
-			}
+			Engine.AddRoot(copy);
+			ct.m_localPosition = hasPose ? position : source.m_transform.position;
+			ct.m_localRotation = hasPose ? rotation : source.m_transform.rotation;
 			foreach (KeyValuePair<Component, Component> pair in pairs) { Engine.Register(pair.Value); }
 			Engine.RefreshHierarchy(copy);
 

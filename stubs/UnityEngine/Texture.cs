@@ -10,8 +10,7 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		RGB24 = 3,
-		RGBA32 = 4
+		RGB24 = 3
 	}
 
 	public class Texture : Object

@@ -79,9 +79,7 @@ namespace UnityEngine
 
 		public override bool keepWaiting { get { return !m_isDone; } }
 
-		public bool isDone { get { return m_isDone; } }
 		public string error { get { return m_error; } }
-		public byte[] bytes { get { return m_bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
 
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(m_bytes); }
