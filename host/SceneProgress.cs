@@ -13,7 +13,8 @@ namespace Host
 
 			// The tutorial page is dragged in UI units (a screen height is the UI root's height), springs back when
 			// let go, and is shown at its full size.
-			GUITouchInteraction page = gui.GetComponentInChildren<GUIScreen_Tutorials>(true).pageTouchInteraction;
+			GUIScreen_Tutorials tutorials = gui.GetComponentInChildren<GUIScreen_Tutorials>(true);
+			GUITouchInteraction page = tutorials.pageTouchInteraction;
 			float uiHeight = gui.GetComponent<UIRoot>().activeHeight;
 			page.dragSettings = new List<GUITouchInteraction.DragSettings> { new GUITouchInteraction.DragSettings
 			{
@@ -24,6 +25,12 @@ namespace Host
 				dragSensitivityY = uiHeight,
 			} };
 			page.zoom.defaultValue = 1f;
+
+			// The costume and equipment choices can be tapped only while they are shown.
+			tutorials.maleButton.transform.SetParent(tutorials.chooseCostumeTransition.transform, false);
+			tutorials.femaleButton.transform.SetParent(tutorials.chooseCostumeTransition.transform, false);
+			tutorials.skisButton.transform.SetParent(tutorials.chooseEquipmentTransition.transform, false);
+			tutorials.snowboardButton.transform.SetParent(tutorials.chooseEquipmentTransition.transform, false);
 		}
 	}
 }

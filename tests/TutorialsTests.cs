@@ -22,9 +22,9 @@ public class TutorialsTests
 			TapOnPage("tutorial_intro_3", "continueButtonTransition/continueButton");
 
 			Assert.True(GameHost.FramesUntil(() => tutorials.chooseCostumeTransition.IsShowing, 120));
-			GameHost.Run("tap GUIScreen_Tutorials/femaleButton");
+			GameHost.Run("tap GUIScreen_Tutorials/chooseCostumeTransition/femaleButton");
 			Assert.True(GameHost.FramesUntil(() => tutorials.chooseEquipmentTransition.IsShowing, 120));
-			GameHost.Run("tap GUIScreen_Tutorials/skisButton");
+			GameHost.Run("tap GUIScreen_Tutorials/chooseEquipmentTransition/skisButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
 			AssertFirstRunChoices();
 			Assert.Equal("COSTUME_FEMALE", SaveGameManager.LocalPlayerName);
