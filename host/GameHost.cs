@@ -1,6 +1,7 @@
 // The engine's part, for the program and the tests: a fresh world with the launcher scene, frames, and the
 // commands that stand in for the touch screen and the keys. Each change of the screen stack is printed.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -95,7 +96,7 @@ namespace Host
 		/// <summary>
 		/// One command line: tap PATH, type PATH TEXT, press, release, swipe left|right|up|down, back,
 		/// button NAME (an Input button, e.g. Photo, down for a frame), touch PATH [FINGERS], move DX DY,
-		/// pinch D, untouch, frames N, screens.
+		/// pinch D, untouch, pause, resume, notification URL, frames N, screens, show [PATH].
 		/// </summary>
 		public static void Run(string line)
 		{
@@ -117,10 +118,107 @@ namespace Host
 				case "move": Move(argument); break;
 				case "pinch": Pinch(float.Parse(argument, CultureInfo.InvariantCulture)); break;
 				case "untouch": Untouch(); break;
+				case "pause": EngineLoop.SetPaused(true); break;
+				case "resume": EngineLoop.SetPaused(false); break;
+				case "notification": OpenFromNotification(argument); break;
 				case "frames": Frames(int.Parse(argument)); break;
 				case "screens": Output.WriteLine(Screens); break;
+				case "show": Show(argument); break;
 				default: Output.WriteLine("unknown command: " + line); break;
 			}
+		}
+
+		//---------------------------------------------------------------------
+		// What the screen shows, as text: each visible label's text and each button's and input's path, on the
+		// open screens and the pieces showing with them, or under PATH.
+		private static void Show(string path)
+		{
+			if (path.Length > 0)
+			{
+				GameObject go = Find(path);
+				if (go)
+				{
+					ShowObject(go.transform, path);
+				}
+				return;
+			}
+			if (!GUIScreenManager.Instance)
+			{
+				return;
+			}
+			foreach (GUIScreen screen in GUIScreenManager.Instance.GetComponentsInChildren<GUIScreen>())
+			{
+				if (screen.IsOpen)
+				{
+					ShowObject(screen.transform, screen.name);
+				}
+			}
+			foreach (GUIPiece piece in GUIScreenManager.Instance.GetComponentsInChildren<GUIPiece>())
+			{
+				if (piece.IsShowing)
+				{
+					ShowObject(piece.transform, piece.name);
+				}
+			}
+		}
+
+		private static void ShowObject(Transform shown, string path)
+		{
+			UILabel label = shown.GetComponent<UILabel>();
+			if (label && label.enabled && label.text.Length > 0 && Alpha(shown) > 0f)
+			{
+				Output.WriteLine("label " + path + ": " + label.text.Replace("\n", " / "));
+			}
+			GUIButton button = shown.GetComponent<GUIButton>();
+			if (button)
+			{
+				Output.WriteLine("button " + path + (button.IsDisabled ? " (disabled)" : "") + (button.IsSelected ? " (selected)" : ""));
+			}
+			UIInput input = shown.GetComponent<UIInput>();
+			if (input)
+			{
+				Output.WriteLine("input " + path + ": " + input.value);
+			}
+			foreach (Transform child in shown)
+			{
+				if (child.gameObject.activeSelf)
+				{
+					ShowObject(child, path + "/" + child.name + Numbered(child));
+				}
+			}
+		}
+
+		// "#N" when siblings share the name: the N-th active one, as FindNumbered counts.
+		private static string Numbered(Transform child)
+		{
+			int count = 0;
+			int active = 0;
+			int number = 0;
+			foreach (Transform sibling in child.parent)
+			{
+				if (sibling.name == child.name)
+				{
+					count++;
+					if (sibling.gameObject.activeSelf)
+					{
+						active++;
+						number = sibling == child ? active : number;
+					}
+				}
+			}
+			return count > 1 ? "#" + number : "";
+		}
+
+		// A widget shows with its own alpha times its parents'.
+		private static float Alpha(Transform shown)
+		{
+			float alpha = 1f;
+			for (Transform t = shown; t; t = t.parent)
+			{
+				UIRect rect = t.GetComponent<UIRect>();
+				alpha *= rect ? rect.alpha : 1f;
+			}
+			return alpha;
 		}
 
 		//---------------------------------------------------------------------
@@ -264,6 +362,14 @@ namespace Host
 				UICamera.Notify(s_touched, "OnPress", false);
 			}
 			s_touched = null;
+		}
+
+		// The app goes to the background and is brought back by a tap on a notification carrying the url.
+		private static void OpenFromNotification(string url)
+		{
+			EngineLoop.SetPaused(true);
+			P31.Prime31StandIn.OpenedNotification = new Dictionary<string, object> { { "url", url } };
+			EngineLoop.SetPaused(false);
 		}
 
 		private static void Swipe(string direction)

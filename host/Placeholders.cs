@@ -26,6 +26,12 @@ namespace Host
 		public static readonly Dictionary<string, Type> ElementTypes = new Dictionary<string, Type>();
 
 		/// <summary>
+		/// The panel a widget sits in, where its script shows and hides it ("GUIScreen_GameDead.cancelButton" to
+		/// "buyPopupTransition"): a field of the same script.
+		/// </summary>
+		public static readonly Dictionary<string, string> Panels = new Dictionary<string, string>();
+
+		/// <summary>
 		/// Fills the null links of every game script under the roots.
 		/// </summary>
 		public static void Fill(params GameObject[] roots)
@@ -153,28 +159,25 @@ namespace Host
 			return component;
 		}
 
-		// A widget with a transition of the same name ("nextButton", "nextButtonTransition") sits under it, and a
-		// button with a container of its name ("buyButton", "buyContainer") sits in that container.
+		// A widget sits in its panel (Panels), under a transition of the same name ("nextButton",
+		// "nextButtonTransition"), or, a button, in a container of its name ("buyButton", "buyContainer").
 		private static Transform ParentFor(object owner, FieldInfo field, GameObject host, int depth)
 		{
-			FieldInfo transition = owner.GetType().GetField(field.Name + "Transition");
-			if (transition != null && transition.FieldType == typeof(GUITransition))
+			string panel;
+			Panels.TryGetValue(owner.GetType().Name + "." + field.Name, out panel);
+			string container = field.Name.EndsWith("Button") ? field.Name.Substring(0, field.Name.Length - 6) + "Container" : null;
+			foreach (string name in new string[] { panel, field.Name + "Transition", container })
 			{
-				FillField(owner, transition, host, depth);
-				GUITransition linked = (GUITransition)transition.GetValue(owner);
-				if (linked)
+				FieldInfo parent = name != null ? owner.GetType().GetField(name) : null;
+				if (parent != null && (parent.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(parent.FieldType)))
 				{
-					return linked.transform;
-				}
-			}
-			FieldInfo container = field.Name.EndsWith("Button") ? owner.GetType().GetField(field.Name.Substring(0, field.Name.Length - 6) + "Container") : null;
-			if (container != null && container.FieldType == typeof(GameObject))
-			{
-				FillField(owner, container, host, depth);
-				GameObject linked = (GameObject)container.GetValue(owner);
-				if (linked)
-				{
-					return linked.transform;
+					FillField(owner, parent, host, depth);
+					object linked = parent.GetValue(owner);
+					Transform transform = linked is GameObject ? ((GameObject)linked).transform : linked is Component ? ((Component)linked).transform : null;
+					if (transform)
+					{
+						return transform;
+					}
 				}
 			}
 			return host.transform;

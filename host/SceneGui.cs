@@ -47,11 +47,68 @@ namespace Host
 			{ "GUIScreen_HubVersus.missionList", "GUIElement_HubNetLobbyMission" },
 		};
 
+		// The panels the screens show and hide, each with the widgets it holds: a tap reaches them only while it shows.
+		private static readonly string[,] s_panels =
+		{
+			{ "GUIScreen_GameDead", "secondChanceTransition", "boosterList timerPivot fillSprite" },
+			{ "GUIScreen_GameDead", "buyPopupTransition", "boosterIconSprite boosterNameLabel boosterCostLabel watchVideoButton buyBoosterButton cancelButton" },
+			{ "GUIScreen_GamePhoto", "videoRecordingTransition", "stopVideoButton" },
+			{ "GUIScreen_HubSupport", "categoryTransition", "categoryList" },
+			{ "GUIScreen_HubSupport", "composeTransition", "bodyInput bodyTypePromptObject sendButton cancelButton" },
+			{ "GUIScreen_HubSupport", "failedTransition", "failedReasonLabel failedRetryButton failedCancelButton" },
+			{ "GUIScreen_Rank", "noObjectivesObject", "noObjectivesHelpObject allChallengesCompleteObject" },
+			{ "GUIScreen_Rank", "noObjectivesHelpObject", "noObjectivesChallengesButton" },
+			{ "GUITitleNotification_News", "transition", "newsCountLabel" },
+			{ "ProfileTab", "transition", "window playerRankLabel playerRankNameLabel starsObject allRanksCompleteObject easyDifficultyButton easyDifficultyLabel hardDifficultyButton hardDifficultyLabel comboTransition comboPunchPivot" },
+			{ "ProfileTab", "starsObject", "starsList" },
+			{ "ProfileTab", "comboTransition", "comboMaxLabel" },
+			{ "FriendsTab", "transition", "loadingTransition friendListTransition onlineNameButton errorTransition noFriendsTransition" },
+			{ "FriendsTab", "friendListTransition", "scrollView friendListBackground" },
+			{ "FriendsTab", "scrollView", "friendList" },
+			{ "FriendsTab", "errorTransition", "errorReasonLabel" },
+			{ "FriendsTab", "noFriendsTransition", "noFriendsAccountsButton" },
+			{ "ChallengesTab", "transition", "challengesList noChallengesObject allChallengesCompleteObject itemList itemListBackground starRef" },
+			{ "GUIElement_HubMainMissionOverlay", "transition", "button iconSprite nameLabel" },
+			{ "InfoTab", "transition", "descriptionLabel starContainer collectionContainer buttonContainerPivot selectedContainer background" },
+			{ "InfoTab", "starContainer", "starRef" },
+			{ "InfoTab", "buttonContainerPivot", "buyContainer buyDiscountedContainer selectContainer" },
+			{ "InfoTab", "buyContainer", "buyCostLabel" },
+			{ "InfoTab", "buyDiscountedContainer", "buyDiscountedCostLabel buyDiscountedNormalCostLabel" },
+			{ "InfoTab", "collectionContainer", "collectionIconSprite collectionNameLabel collectionDiscountedObject" },
+			{ "SettingsTab", "transition", "startingMountTitle startingMountSignModel" },
+			{ "SettingsTab", "musicTrackObject", "musicTrackLabel" },
+			{ "GUIShopItemPedestal", "nameTransition", "nameLabel" },
+			{ "GUIShopItemPedestal", "descriptionTransition", "descriptionLabel descriptionBackground" },
+			{ "GUIShopItemPedestal", "buyContainer", "costLabel" },
+			{ "GUIShopItemPedestal", "buyDiscountedContainer", "costDiscountedLabel costNormalLabel" },
+			{ "GUIShopItemPedestal", "lockedContainer", "lockedDefaultContainer lockedRankContainer lockedItemContainer" },
+			{ "GUIShopItemPedestal", "lockedRankContainer", "lockedRankLabel" },
+			{ "GUIShopItemPedestal", "lockedItemContainer", "lockedItemSprite" },
+			{ "GUIShopItemPedestal", "buyProductContainer", "buyProductDefaultContainer buyProductCostContainer" },
+			{ "GUIShopItemPedestal", "buyProductCostContainer", "buyProductCostLabel buyProductCurrencyLabel" },
+			{ "GUIShopItemPedestal", "buyDiscountedProductContainer", "buyDiscountedProductDefaultContainer buyDiscountedProductCostContainer" },
+			{ "GUIShopItemPedestal", "buyDiscountedProductCostContainer", "buyDiscountedProductCostLabel buyDiscountedProductCurrencyLabel" },
+			{ "GUIShopItemPedestal", "collectionContainer", "collectionIconSprite collectionNameLabel collectionDiscountedObject" },
+			{ "GUIShopItemPedestal", "boosterCountContainer", "boosterCountList boosterCountMaxLabel" },
+			{ "GUIShopItemPedestal", "infoTransition", "infoWindow starCountContainer lockedDetailsLabel statDetailsContainer flavourTextContainer collectionInfoContainer" },
+			{ "GUIShopItemPedestal", "starCountContainer", "starRef" },
+			{ "GUIShopItemPedestal", "statDetailsContainer", "statDetailsList" },
+			{ "GUIShopItemPedestal", "flavourTextContainer", "flavourTextLabel" },
+			{ "GUIShopItemPedestal", "collectionInfoContainer", "collectionContentsLabel collectionValueLabel collectionCoinSprite" },
+		};
+
 		private static GameObject BuildGui()
 		{
 			for (int i = 0; i < s_listElements.GetLength(0); i++)
 			{
 				Placeholders.ElementTypes[s_listElements[i, 0]] = typeof(GUIScreen).Assembly.GetType(s_listElements[i, 1], true);
+			}
+			for (int i = 0; i < s_panels.GetLength(0); i++)
+			{
+				foreach (string widget in s_panels[i, 2].Split(' '))
+				{
+					Placeholders.Panels[s_panels[i, 0] + "." + widget] = s_panels[i, 1];
+				}
 			}
 
 			GameObject root = new GameObject("UI Root");
@@ -79,6 +136,8 @@ namespace Host
 			Piece<GUIPiece_GameScore>(manager).autoShowScreens = new GUIScreen[] { game };
 			Piece<GUIPiece_GameCoinCount>(manager).autoShowScreens = new GUIScreen[] { game };
 			Piece<GUIPiece_GamePauseToggle>(manager).autoShowScreens = new GUIScreen[] { game };
+			// The hub's coins show with the screens that hide them as they close.
+			Piece<GUIPiece_HubCoinCount>(manager).autoShowScreens = new GUIScreen[] { Screen<GUIScreen_HubShop>(manager), Screen<GUIScreen_HubGift>(manager), Screen<GUIScreen_HubNews>(manager) };
 			Piece<GUIPiece_HubScreenTitle>(manager).gameObject.AddComponent<UIPanel>();
 
 			GUIScreen_Tutorials tutorials = Screen<GUIScreen_Tutorials>(manager);
@@ -108,6 +167,7 @@ namespace Host
 			}
 			FinishVersus(gui);
 			FinishRankAndTutorials(gui);
+			FinishOnlineGui(gui);
 		}
 
 		private static T Screen<T>(GUIScreenManager manager) where T : GUIScreen

@@ -24,6 +24,8 @@ namespace Host
 				HubLink(hub, "supportButton", Screen<GUIScreen_HubSupport>(manager), "news"),
 				HubLink(hub, "giftButton", Screen<GUIScreen_HubGift>(manager), "gift"),
 			};
+			// The gift plays its video in the zone the title's gift notification uses.
+			hub.links[hub.links.Length - 1].zoneId = "cabin";
 
 			GUIPiece_HubScreenBackground background = Piece<GUIPiece_HubScreenBackground>(manager);
 			background.backgrounds = new GUIPiece_HubScreenBackground.Background[s_hubBackgrounds.Length];

@@ -73,10 +73,6 @@ namespace Host
 
 			GameObject online = Add<OnlineManager>("OnlineManager", managers).gameObject;
 			online.AddComponent<OnlineClient>().serverUrl = ServerUrl;
-			OnlineAccount_Test account = Add<OnlineAccount_Test>("OnlineAccount_Test", online);
-			account.accountType = "test";
-			account.displayName = "Test";
-			account.iconName = "icon_account_test";
 
 			GameObject net = Add<NetManager>("NetManager", managers).gameObject;
 			net.AddComponent<NetServer>();

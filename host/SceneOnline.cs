@@ -1,5 +1,5 @@
-// The online accounts beside the game's test account: Facebook and Google Play Games over their sign-in
-// stand-ins, Play Games with the achievements and the platform leaderboard.
+// The online accounts: Facebook and Google Play Games over their sign-in stand-ins, Play Games with the
+// achievements and the platform leaderboard; the settings screen's tabs with the accounts.
 using UnityEngine;
 
 namespace Host
@@ -48,9 +48,24 @@ namespace Host
 		}
 
 		// The online notification (SceneHub.cs) shows from the first rank: the scene has fewer ranks than the game.
+		// The settings' tabs: a button each, and a panel each, the online one with the accounts (FinishOnlineGui).
 		private static void BuildOnlineGui(GUIScreenManager manager)
 		{
 			Screen<GUIScreen_Title>(manager).GetComponentInChildren<GUITitleNotification_Online>(true).minRankToShow = 1;
+			GUIScreen_HubSettings settings = Screen<GUIScreen_HubSettings>(manager);
+			settings.generalSettingsTab = SettingsTab(settings, "general", "SETTINGS_GENERAL_TITLE");
+			settings.onlineSettingsTab = SettingsTab(settings, "online", "SETTINGS_ONLINE_TITLE");
+		}
+
+		private static void FinishOnlineGui(GameObject gui)
+		{
+			GUIScreen_HubSettings settings = gui.GetComponentInChildren<GUIScreen_HubSettings>(true);
+			settings.accountsList.transform.SetParent(settings.onlineSettingsTab.transition.transform, false);
+		}
+
+		private static GUIScreen_HubSettings.Tab SettingsTab(GUIScreen_HubSettings settings, string name, string title)
+		{
+			return new GUIScreen_HubSettings.Tab { title = title, button = Add<GUIButton>(name + "TabButton", settings.gameObject), transition = Dialog(settings, name + "Tab") };
 		}
 
 		private static T NewAccount<T>(GameObject online, string accountType, string displayName) where T : OnlineAccount

@@ -24,6 +24,7 @@ namespace Host
 			photo.videoControlsTransitions = new GUITransition[] { videoControls };
 			photo.takeVideoButton = Add<GUIButton>("takeVideoButton", videoControls.gameObject);
 			photo.videoDurationButton = Add<GUIButton>("videoDurationButton", videoControls.gameObject);
+			photo.videoDurationLabel = Add<UILabel>("videoDurationLabel", photo.videoDurationButton.gameObject);
 			photo.videoMicButton = Add<GUIButton>("videoMicButton", videoControls.gameObject);
 
 			// Zoom stays under the album's stretch-sound threshold: the scene has no stretch sounds.

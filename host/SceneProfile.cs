@@ -13,8 +13,8 @@ namespace Host
 			ProfileTab(profile, profile.profileTab, "profile", "PROFILE_TITLE");
 			ProfileTab(profile, profile.friendsTab, "friends", "FRIENDS_TITLE");
 			ProfileTab(profile, profile.challengesTab, "challenges", "CHALLENGES_TITLE");
-			profile.profileTab.difficultyHintTransitions = new GUITransition[] { Dialog(profile, "difficultyHint") };
-			profile.profileTab.hardDifficultyTransitions = new GUITransition[] { Dialog(profile, "hardDifficultyBadge") };
+			profile.profileTab.difficultyHintTransitions = new GUITransition[] { NewTransition("difficultyHint", profile.profileTab.transition.transform) };
+			profile.profileTab.hardDifficultyTransitions = new GUITransition[] { NewTransition("hardDifficultyBadge", profile.profileTab.transition.transform) };
 			profile.profileTab.comboFillRenderers = new Renderer[3];
 			for (int i = 0; i < profile.profileTab.comboFillRenderers.Length; i++)
 			{

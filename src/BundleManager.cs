@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Counts who refers to each bundle: a bundle is loaded from its first reference and let go at
 /// its last. Inside a reference scope a bundle that loses its last reference stays until the
-/// scope ends, so swapping one reference for another keeps what both share. Here the assets are
-/// part of the scene already, so a referenced bundle is loaded at once.
+/// scope ends, so swapping one reference for another keeps what both share. The game's assets
+/// ship with its scenes, so a referenced bundle is loaded at once.
 /// </summary>
 public class BundleManager : Singleton<BundleManager>
 {
@@ -13,7 +13,7 @@ public class BundleManager : Singleton<BundleManager>
 	private List<string> m_scopes = new List<string>();
 
 	/// <summary>
-	/// immediate loads the bundles now rather than in the background; loading is immediate here.
+	/// immediate loads the bundles now rather than in the background; the game's bundles always load at once.
 	/// </summary>
 	public void AddReference(IList<Bundle> bundles, object owner, bool immediate = false)
 	{
@@ -62,8 +62,8 @@ public class BundleManager : Singleton<BundleManager>
 	}
 
 	/// <summary>
-	/// Joins the loaded bundles' assets to the objects that show them. The scene's objects hold
-	/// their assets already, so there is nothing left to join here.
+	/// Joins the loaded bundles' assets to the objects that show them. The game's scene objects hold
+	/// their assets already, so there is nothing left to join.
 	/// </summary>
 	public void ForceLink(IList<Bundle> bundles)
 	{

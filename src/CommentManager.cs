@@ -13,12 +13,6 @@ public class CommentManager : Singleton<CommentManager>
 	private CommentMessage m_currentMessage;
 	private float m_currentTimeLeft;
 
-	public int RunCount
-	{
-		get;
-		private set;
-	}
-
 	//--- Methods ---
 	/// <summary>
 	/// With interrupt the current line and the queue are dropped first; otherwise the lines wait
@@ -53,9 +47,11 @@ public class CommentManager : Singleton<CommentManager>
 		}
 	}
 
+	/// <summary>
+	/// A run begins again. No line depends on the number of runs, so there is nothing to count.
+	/// </summary>
 	public void IncrementRuns()
 	{
-		RunCount++;
 	}
 
 	private void ShowNextMessage()

@@ -22,9 +22,7 @@ public class GUIScreen : MonoBehaviour
 
 	// Raised after the matching On* hook.
 	public event Action<GUIScreen> Opening;
-	public event Action<GUIScreen> Opened;
 	public event Action<GUIScreen> Closing;
-	public event Action<GUIScreen> Closed;
 
 	private GUITransition[] m_transitions;
 	private State m_state;
@@ -139,21 +137,13 @@ public class GUIScreen : MonoBehaviour
 		{
 			m_state = State.Open;
 			OnOpened();
-			if (Opened != null)
-			{
-				Opened(this);
-			}
 		}
 		else
 		{
 			m_state = State.Closed;
 			OnClosed();
-			if (Closed != null)
-			{
-				Closed(this);
-			}
 
-			// Reopened from a Closed handler: stay active.
+			// Reopened from OnClosed: stay active.
 			if (m_state == State.Closed)
 			{
 				gameObject.SetActive(false);

@@ -13,6 +13,8 @@ public class GUIScreen_Hub : GUIScreen
 		public GUIButton button;
 		public GUIScreen screen;
 		public string backgroundName;
+		// The ad zone the gift screen plays its video for, as the title's gift notification sets it.
+		public string zoneId;
 	}
 
 	public Link[] links;
@@ -38,6 +40,10 @@ public class GUIScreen_Hub : GUIScreen
 	private void OnLinkClicked(GUIButton button)
 	{
 		Link link = Array.Find(links, l => l.button == button);
+		if (link.screen is GUIScreen_HubGift)
+		{
+			((GUIScreen_HubGift)link.screen).SetZoneId(link.zoneId);
+		}
 		GUIScreen.Get<GUIScreen_HubScreenTransition>().TransitionTo(link.screen, link.backgroundName);
 	}
 

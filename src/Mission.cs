@@ -232,7 +232,7 @@ public class Mission : Item
 	{
 		SaveGameManager.SetProperty(StartingMountKey, index);
 
-		// The mission is often a prefab here; only the live instance shows its mount
+		// The map selects on the mission's prefab; only the live instance shows its mount
 		Mission instance = Instance;
 		if (instance && instance.name == name && !instance.IsRunningOrStopped)
 		{

@@ -110,7 +110,7 @@ public class NetClient : Singleton<NetClient>
 
 			default:
 
-				// no Multipeer transport off the device
+				// the game connects over Wi-Fi alone: Multipeer has no transport
 				return false;
 		}
 
@@ -202,7 +202,7 @@ public class NetClient : Singleton<NetClient>
 		negotiationData.PlayerName = SaveGameManager.LocalPlayerName;
 		negotiationData.AvatarName = avatar ? avatar.name : string.Empty;
 
-		// the server knows a Wi-Fi connection by its address as seen from there
+		// the server knows a Wi-Fi client by the address it connects from
 		string protocolUserData = m_tcp != null ? m_tcp.localAddress : string.Empty;
 
 		Send(NetMessageType.NegotiateConnection, NetManager.PROTOCOL_VERSION, protocolUserData, LocalPlayerUID, negotiationData.ToHashtable().toJson());

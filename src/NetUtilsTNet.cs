@@ -11,8 +11,7 @@ using System.Net.Sockets;
 public static class NetUtilsTNet
 {
 	/// <summary>
-	/// Setting that names the address to play on (e.g. one of the machine's loopback addresses, so
-	/// that two copies of the game on one machine can each host).
+	/// The setting that names the address the game plays on; without it, the first local address.
 	/// </summary>
 	private const string LocalAddressSetting = "GAME_NET_ADDRESS";
 

@@ -73,7 +73,7 @@ public class SoundManager : Singleton<SoundManager>
 	}
 
 	/// <summary>
-	/// The music plays through no filter here, so there is nothing to switch.
+	/// The game's music plays through no filter, so there is nothing to switch.
 	/// </summary>
 	public void SetMusicLowpass(string requester, bool on)
 	{

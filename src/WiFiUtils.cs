@@ -1,6 +1,6 @@
 /// <summary>
-/// The device's Wi-Fi bridge. The multicast lock and the network name are Android's; off the
-/// device there is no lock to hold and no name to read.
+/// The game's Wi-Fi bridge to Android: the multicast lock discovery holds and the network's name.
+/// A plain stand-in: the game holds no lock and knows no network name.
 /// </summary>
 public static class WiFiUtils
 {

@@ -11,67 +11,43 @@ using Xunit;
 
 public class AccountsTests
 {
-	// The title's account buttons, in the scene's order: 1 Test, 2 Facebook, 3 Google Play Games.
+	// The title's account buttons, in the scene's order: 1 Facebook, 2 Google Play Games.
 	private const string LinkButton = "tap GUIScreen_Title/accountsList/accountsListElement(Clone)#{0}/linkButton";
 
 	[Fact]
-	public void LinkingTheTestAccountMakesTheServersPlayerTheGamesAndUnlinkingUndoesIt()
+	public void FacebookSignsInAsTheLocalUserOrIsCancelledLinksTheServersPlayerAgainAfterLoginAndUnlinks()
 	{
 		using (TestWorld world = new TestWorld())
 		{
 			world.BootToTitle();
-			OnlineAccount test = OnlineAccount.Instances[0];
+			OnlineAccount facebook = OnlineAccount.Instances[0];
 			GUITitleNotification_Online notification = GUIScreen.Get<GUIScreen_Title>().notifications.OfType<GUITitleNotification_Online>().Single();
 			Assert.True(notification.IsShowing);
-
-			LinkTestAccount();
-			Assert.True(GameHost.FramesUntil(() => test.IsLinked, 300));
-
-			GameServer.Server.Player player = world.Server.Players[OnlineManager.Instance.Player.id];
-			Assert.Contains(player.Accounts, a => a.Type == "test" && a.Id == "tester");
-			Assert.Equal("Tester", OnlineManager.Instance.PlayerName);
-			Assert.False(notification.ShouldShow);
-
-			GameHost.Frames(60);
-			GameHost.Run(string.Format(LinkButton, 1));
-			Assert.False(test.IsLinked);
-			Assert.False(test.IsAuthenticated);
-			Assert.True(notification.ShouldShow);
-			world.Boot();
-			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
-			Assert.False(OnlineAccount.Instances[0].IsLinked);
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
-
-	[Fact]
-	public void FacebookSignsInAsTheLocalUserOrIsCancelledAndLinksAgainByItselfAfterLogin()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			world.BootToTitle();
-			OnlineAccount facebook = OnlineAccount.Instances[1];
-			GameHost.Run(string.Format(LinkButton, 2));
+			LinkFacebook(null);
 			GameHost.Frames(10);
 			Assert.False(facebook.IsLinked);
 			Assert.True(facebook.HasError);
 			Assert.False(facebook.ShouldAutoLink);
 
-			Environment.SetEnvironmentVariable("FACEBOOK_USER", "Ann");
-			try
-			{
-				GameHost.Run(string.Format(LinkButton, 2));
-				Assert.True(GameHost.FramesUntil(() => facebook.IsLinked, 60));
-				Assert.Contains(world.Server.Players[OnlineManager.Instance.Player.id].Accounts, a => a.Type == "facebook" && a.Name == "Ann");
+			LinkFacebook("Ann");
+			Assert.True(GameHost.FramesUntil(() => facebook.IsLinked, 60));
+			Assert.Contains(world.Server.Players[OnlineManager.Instance.Player.id].Accounts, a => a.Type == "facebook" && a.Name == "Ann");
+			Assert.Equal("Ann", OnlineManager.Instance.PlayerName);
+			Assert.False(notification.ShouldShow);
+			world.Boot();
+			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
+			facebook = OnlineAccount.Instances[0];
+			Assert.True(GameHost.FramesUntil(() => facebook.IsLinked, 60));
 
-				world.Boot();
-				Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
-				Assert.True(OnlineAccount.Instances[1].IsLinked);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
-			}
+			GameHost.Frames(60);
+			GameHost.Run(string.Format(LinkButton, 1));
+			Assert.False(facebook.IsLinked);
+			Assert.False(facebook.IsAuthenticated);
+			Assert.True(GUIScreen.Get<GUIScreen_Title>().notifications.OfType<GUITitleNotification_Online>().Single().ShouldShow);
+			world.Boot();
+			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
+			Assert.False(OnlineAccount.Instances[0].IsLinked);
+			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 
@@ -89,14 +65,13 @@ public class AccountsTests
 				second.BootToTitle(first.ServerUrl);
 				SaveGameManager.AddCoins(30);
 				string secondPlayer = OnlineManager.Instance.Player.id;
-				OnlineAccount facebook = OnlineAccount.Instances[1];
-				Environment.SetEnvironmentVariable("FACEBOOK_USER", "Ann");
+				OnlineAccount playGames = OnlineAccount.Instances[1];
+				Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "Ann");
 				GameHost.Run(string.Format(LinkButton, 2));
-				Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
-				Assert.True(GameHost.FramesUntil(() => facebook.IsLinked, 60));
+				Assert.True(GameHost.FramesUntil(() => playGames.IsLinked, 60));
 				StringWriter screens = new StringWriter();
 				GameHost.Output = screens;
-				LinkTestAccount();
+				LinkFacebook("Tester");
 
 				Assert.True(second.RunUntilOpen<GUIScreen_AccountLinkConflict>(5f));
 				GUIScreen_AccountLinkConflict conflict = GUIScreen.Get<GUIScreen_AccountLinkConflict>();
@@ -116,7 +91,7 @@ public class AccountsTests
 				Assert.Equal(400, SaveGameManager.Coins);
 				Assert.Equal(1, SaveGameManager.GetItem("booster_second_chance").Count);
 				Assert.Equal(2, Singleton<RankManager>.Instance.CurrentRank);
-				Assert.False(facebook.IsLinked || facebook.IsAuthenticated);
+				Assert.False(playGames.IsLinked || playGames.IsAuthenticated);
 				Assert.Single(screens.ToString().Split('\n'), l => l.EndsWith("> GUIScreen_SaveGameConflict"));
 				Assert.Equal(secondPlayer, first.Server.Players.Keys.Single(id => id != firstPlayer));
 				Assert.Equal(0, EngineLoop.ErrorCount);
@@ -148,7 +123,7 @@ public class AccountsTests
 				second.BootToTitle(first.ServerUrl);
 				string secondPlayer = OnlineManager.Instance.Player.id;
 				SaveGameManager.AddCoins(30);
-				LinkTestAccount();
+				LinkFacebook("Tester");
 				Assert.True(second.RunUntilOpen<GUIScreen_AccountLinkConflict>(5f));
 				GameHost.Run("tap GUIScreen_AccountLinkConflict/currentPlayer/button");
 
@@ -156,7 +131,7 @@ public class AccountsTests
 				Assert.True(second.RunUntilOpen<GUIScreen_Title>(1f));
 				Assert.Equal(secondPlayer, OnlineManager.Instance.Player.id);
 				Assert.Empty(first.Server.Players[firstPlayer].Accounts);
-				Assert.Contains(first.Server.Players[secondPlayer].Accounts, a => a.Id == "tester");
+				Assert.Contains(first.Server.Players[secondPlayer].Accounts, a => a.Name == "Tester");
 				Assert.Equal(30, SaveGameManager.Coins);
 			}
 		}
@@ -170,94 +145,83 @@ public class AccountsTests
 			world.BootToTitle();
 			world.Boot("http://127.0.0.1:" + TestWorld.FreePort());
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
-			OnlineAccount test = OnlineAccount.Instances[0];
-			LinkTestAccount();
-			Assert.True(GameHost.FramesUntil(() => test.HasError, 180));
-			Assert.Equal(OnlineClient.Result.CouldNotConnect, test.LastResult);
-			Assert.False(test.IsLinked);
+			OnlineAccount facebook = OnlineAccount.Instances[0];
+			LinkFacebook("Tester");
+			Assert.True(GameHost.FramesUntil(() => facebook.HasError, 180));
+			Assert.Equal(OnlineClient.Result.CouldNotConnect, facebook.LastResult);
+			Assert.False(facebook.IsLinked);
 
 			world.Boot();
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f));
-			Assert.True(OnlineAccount.Instances[0].IsLinked);
-			Assert.Contains(world.Server.Players[OnlineManager.Instance.Player.id].Accounts, a => a.Id == "tester");
+			Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[0].IsLinked, 60));
+			Assert.Contains(world.Server.Players[OnlineManager.Instance.Player.id].Accounts, a => a.Name == "Tester");
 		}
 	}
 
 	[Fact]
 	public void PlayGamesGetsTheRankAchievementOnce()
 	{
-		Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "Bob");
-		try
+		using (TestWorld world = new TestWorld())
 		{
-			using (TestWorld world = new TestWorld())
+			Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "Bob");
+			world.BootToTitle();
+			GameHost.Run(string.Format(LinkButton, 2));
+			Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[1].IsLinked, 60));
+			foreach (Challenge challenge in MissionManager.Instance.mainMissions[0].challenges)
 			{
-				world.BootToTitle();
-				GameHost.Run(string.Format(LinkButton, 3));
-				Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[2].IsLinked, 60));
-				foreach (Challenge challenge in MissionManager.Instance.mainMissions[0].challenges)
-				{
-					SaveGameManager.SetChallengeIsFinalised(challenge.name, true);
-				}
-				SaveGameManager.Save();
-
-				world.Boot();
-				List<string> unlocked = new List<string>();
-				GPGManager.unlockAchievementSucceededEvent += (id, shown) => unlocked.Add(id);
-				Assert.True(GameHost.FramesUntil(() => unlocked.Count > 0, 60 * 20), GameHost.Screens);
-				Singleton<RankManager>.Instance.Load();
-				GameHost.Frames(2);
-				Assert.Equal(new[] { "ACH_RANK_2" }, unlocked);
-				Assert.Equal(0, EngineLoop.ErrorCount);
+				SaveGameManager.SetChallengeIsFinalised(challenge.name, true);
 			}
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", null);
+			SaveGameManager.Save();
+
+			world.Boot();
+			List<string> unlocked = new List<string>();
+			GPGManager.unlockAchievementSucceededEvent += (id, shown) => unlocked.Add(id);
+			Assert.True(GameHost.FramesUntil(() => unlocked.Count > 0, 60 * 20), GameHost.Screens);
+			Singleton<RankManager>.Instance.Load();
+			GameHost.Frames(2);
+			Assert.Equal(new[] { "ACH_RANK_2" }, unlocked);
+			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 
 	[Fact]
-	public void ARunsScoreReachesPlayGamesAndTheServersLeaderboards()
+	public void ARunsScoreReachesPlayGamesAndTheServersLeaderboardsWhichKeepThePlayersBest()
 	{
-		Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "Bob");
-		try
+		using (TestWorld world = new TestWorld())
 		{
-			using (TestWorld world = new TestWorld())
-			{
-				world.BootToTitle();
-				GameHost.Run(string.Format(LinkButton, 3));
-				Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[2].IsLinked, 60));
-				List<string> unlocked = new List<string>();
-				List<string> submitted = new List<string>();
-				GPGManager.unlockAchievementSucceededEvent += (id, shown) => unlocked.Add(id);
-				GPGManager.submitScoreSucceededEvent += (id, data) => submitted.Add(id);
+			Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "Bob");
+			world.BootToTitle();
+			GameHost.Run(string.Format(LinkButton, 2));
+			Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[1].IsLinked, 60));
+			List<string> unlocked = new List<string>();
+			List<string> submitted = new List<string>();
+			GPGManager.unlockAchievementSucceededEvent += (id, shown) => unlocked.Add(id);
+			GPGManager.submitScoreSucceededEvent += (id, data) => submitted.Add(id);
 
-				world.StartRun();
-				Assert.True(GameHost.FramesUntil(() => Mission.Instance.IsStopped, 60 * 120), GameHost.Screens);
-				GameHost.Frames(2);
-				Assert.Equal(new[] { "ACH_PLAY_MOUNTAIN" }, unlocked);
-				Assert.Equal(new[] { "LB_MOUNTAIN" }, submitted);
+			world.StartRun();
+			Assert.True(GameHost.FramesUntil(() => Mission.Instance.IsStopped, 60 * 120), GameHost.Screens);
+			GameHost.Frames(2);
+			Assert.Equal(new[] { "ACH_PLAY_MOUNTAIN" }, unlocked);
+			Assert.Equal(new[] { "LB_MOUNTAIN" }, submitted);
 
-				string player = OnlineManager.Instance.Player.id;
-				string other = OtherPlayersScore(world.Server, 999999);
-				Assert.True(GameHost.FramesUntil(() => world.Server.Scores["mission_mountain"].Count == 2, 60));
-				LeaderboardGroup group = LeaderboardManager.Instance.GetLeaderboardGroup("mission_mountain");
-				OnlineLeaderboard global = group.GetOnlineLeaderboard(LeaderboardScope.Global);
-				OnlineLeaderboard friends = group.GetOnlineLeaderboard(LeaderboardScope.Friends);
-				global.Load();
-				friends.Load();
-				Assert.True(GameHost.FramesUntil(() => global.IsLoaded && friends.IsLoaded, 60));
-				Assert.Equal(2, global.EntryCount);
-				Assert.Equal(other, global.GetEntry(0).PlayerId);
-				Assert.Equal(new object[] { player, "Bob", Mission.Instance.Score }, new object[] { global.GetEntry(1).PlayerId, global.GetEntry(1).PlayerName, global.GetEntry(1).Score });
-				Assert.Equal(1, friends.EntryCount);
-				Assert.Equal(player, friends.GetEntry(0).PlayerId);
-				Assert.Equal(0, EngineLoop.ErrorCount);
-			}
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", null);
+			// A weaker run after it leaves the best on the server.
+			string player = OnlineManager.Instance.Player.id;
+			string other = OtherPlayersScore(world.Server, 999999);
+			Assert.True(GameHost.FramesUntil(() => world.Server.Scores["mission_mountain"].Count == 2, 60));
+			SaveGameManager.AddLeaderboardEntry("mission_mountain", new SaveGameLeaderboardEntry(1, Difficulty.Easy));
+			GameHost.Frames(60);
+			LeaderboardGroup group = LeaderboardManager.Instance.GetLeaderboardGroup("mission_mountain");
+			OnlineLeaderboard global = group.GetOnlineLeaderboard(LeaderboardScope.Global);
+			OnlineLeaderboard friends = group.GetOnlineLeaderboard(LeaderboardScope.Friends);
+			global.Load();
+			friends.Load();
+			Assert.True(GameHost.FramesUntil(() => global.IsLoaded && friends.IsLoaded, 60));
+			Assert.Equal(2, global.EntryCount);
+			Assert.Equal(other, global.GetEntry(0).PlayerId);
+			Assert.Equal(new object[] { player, "Bob", Mission.Instance.Score }, new object[] { global.GetEntry(1).PlayerId, global.GetEntry(1).PlayerName, global.GetEntry(1).Score });
+			Assert.Equal(1, friends.EntryCount);
+			Assert.Equal(player, friends.GetEntry(0).PlayerId);
+			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
 
@@ -270,7 +234,7 @@ public class AccountsTests
 		return (string)login["player"]["id"];
 	}
 
-	// The first device: coins, a booster, three stars (rank 2) and the test account linked, then a restart
+	// The first device: coins, a booster, three stars (rank 2) and Facebook linked, then a restart
 	// (its login and save sent).
 	private static string FirstDeviceWithProgress(TestWorld world)
 	{
@@ -283,7 +247,7 @@ public class AccountsTests
 		}
 		ChallengeManager.Instance.GetAllUnfinalisedObjectives().ForEach(o => o.IsFinalised = true);
 		Array.ForEach(TutorialManager.Instance.pageSets, TutorialManager.Instance.MarkPageSetViewed);
-		LinkTestAccount();
+		LinkFacebook("Tester");
 		Assert.True(GameHost.FramesUntil(() => OnlineAccount.Instances[0].IsLinked, 300));
 		SaveGameManager.Save();
 		world.Boot();
@@ -291,10 +255,11 @@ public class AccountsTests
 		return OnlineManager.Instance.Player.id;
 	}
 
-	private static void LinkTestAccount()
+	// Facebook signs in as the local user (none: sign-in is cancelled); the user stays set for the world's
+	// next starts.
+	private static void LinkFacebook(string user)
 	{
-		PlayerPrefs.SetString("account_test_id_test", "tester");
-		PlayerPrefs.SetString("account_test_name_test", "Tester");
+		Environment.SetEnvironmentVariable("FACEBOOK_USER", user);
 		GameHost.Run(string.Format(LinkButton, 1));
 	}
 }

@@ -34,7 +34,7 @@ public class NewsTests
 			Assert.Equal("Second", list.GetElementAt<GUIElement_HubNewsItem>(1).titleLabel.text);
 			Assert.Equal(0, GUIScreen.Get<GUIScreen_HubNews>().NewNewsCount);
 
-			EngineLoop.SetPaused(true);
+			GameHost.Run("pause");
 			world.Boot();
 			Assert.True(world.RunUntilOpen<GUIScreen_Title>(20f), GameHost.Screens);
 			GameHost.Frames(10);
@@ -77,6 +77,9 @@ public class NewsTests
 			GUIScreen_HubSupport support = GUIScreen.Get<GUIScreen_HubSupport>();
 			Assert.True(support.failedTransition.IsShowing);
 			Assert.Equal("ONLINE_ERROR_NO_CONNECTION", support.failedReasonLabel.text);
+			// Send is hidden with the message it sent: a tap there reaches nothing.
+			GameHost.Run("tap sendButton");
+			Assert.False(support.sendingTransition.IsShowing);
 
 			world.Server.Start();
 			new Thread(world.Server.Run) { IsBackground = true }.Start();
@@ -134,14 +137,14 @@ public class NewsTests
 			world.BootToTitle();
 			string output = TestWorld.Capture(() =>
 			{
-				OpenFromNotification("game://support/general");
+				GameHost.Run("notification game://support/general");
 				Assert.True(world.RunUntilOpen<GUIScreen_HubSupport>(5f), GameHost.Screens);
 				GameHost.Frames(10);
 				Assert.True(GUIScreen.Get<GUIScreen_HubSupport>().composeTransition.IsShowing);
 				GameHost.Run("back");
 				Assert.True(world.RunUntilOpen<GUIScreen_Title>(5f), GameHost.Screens);
 
-				OpenFromNotification("game://support/general");
+				GameHost.Run("notification game://support/general");
 				GameHost.Frames(60);
 			});
 
@@ -179,13 +182,5 @@ public class NewsTests
 		GameHost.Run("tap GUIWorldHubAnchor/button");
 		Assert.True(world.RunUntilOpen<GUIScreen_Hub>(5f), GameHost.Screens);
 		GameHost.Run("tap GUIScreen_Hub/" + button);
-	}
-
-	// The app goes to the background and is brought back by a tap on a notification carrying the url.
-	private static void OpenFromNotification(string url)
-	{
-		EngineLoop.SetPaused(true);
-		Prime31StandIn.OpenedNotification = new Dictionary<string, object> { { "url", url } };
-		EngineLoop.SetPaused(false);
 	}
 }

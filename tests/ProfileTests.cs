@@ -168,7 +168,7 @@ public class ProfileTests
 			Assert.Equal(Mission.Instance.GenerateChallengeList().Count, Profile.challengesTab.challengesList.ElementCount);
 			Assert.Equal("snowboard", Profile.challengesTab.itemList.GetElementAt<GUIElement_HubItemProgress>(2).Item.name);
 
-			GameHost.Run("tap GUIScreen_HubProfile/itemList/itemListElement(Clone)#3/button");
+			GameHost.Run("tap GUIScreen_HubProfile/challengesTab/itemList/itemListElement(Clone)#3/button");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubShop>(3f), GameHost.Screens);
 			GameHost.Frames(90);
 			Assert.Equal("SNOWBOARD", GUIScreen.Get<GUIScreen_HubShop>().itemPedestal.nameLabel.text);

@@ -74,7 +74,7 @@ public class RankTests
 			Assert.Equal(0, rank.objectiveList.ElementCount);
 			Assert.True(rank.noObjectivesObject.activeSelf);
 
-			GameHost.Run("tap GUIScreen_Rank/noObjectivesChallengesButton");
+			GameHost.Run("tap GUIScreen_Rank/noObjectivesObject/noObjectivesHelpObject/noObjectivesChallengesButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubProfile>(3f), GameHost.Screens);
 			Assert.True(GUIScreen.Get<GUIScreen_HubProfile>().challengesTab.tabButton.IsSelected);
 			Assert.Equal(0, EngineLoop.ErrorCount);

@@ -8,7 +8,7 @@ using Xunit;
 public class RunTests
 {
 	private const string Booster = "booster_second_chance";
-	private const string BoosterButton = "tap GUIScreen_GameDead/boosterList/boosterListElement(Clone)/button";
+	private const string BoosterButton = "tap GUIScreen_GameDead/secondChanceTransition/boosterList/boosterListElement(Clone)/button";
 
 	[Fact]
 	public void ARunFromGoEndsWithItsScoreAndCoinsKeptOnTheRankScreenAndRestartBeginsANewRun()
@@ -135,7 +135,7 @@ public class RunTests
 
 			GameHost.Run(BoosterButton);
 			Assert.False(GUIScreen.Get<GUIScreen_GameDead>().buyBoosterButton.IsDisabled);
-			GameHost.Run("tap GUIScreen_GameDead/buyBoosterButton");
+			GameHost.Run("tap GUIScreen_GameDead/buyPopupTransition/buyBoosterButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_Game>(2f), GameHost.Screens);
 			Assert.False(Player.Instance.IsDead);
 			Assert.Equal(coins - 100, SaveGameManager.Coins);
@@ -159,12 +159,12 @@ public class RunTests
 
 			GameHost.Run(BoosterButton);
 			Assert.True(GUIScreen.Get<GUIScreen_GameDead>().buyBoosterButton.IsDisabled);
-			GameHost.Run("tap GUIScreen_GameDead/buyBoosterButton");
+			GameHost.Run("tap GUIScreen_GameDead/buyPopupTransition/buyBoosterButton");
 			GameHost.Frames(30);
 			Assert.True(GUIScreen.Get<GUIScreen_GameDead>().IsOpen);
 			Assert.Equal(coins, SaveGameManager.Coins);
 
-			GameHost.Run("tap GUIScreen_GameDead/watchVideoButton");
+			GameHost.Run("tap GUIScreen_GameDead/buyPopupTransition/watchVideoButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_Game>(10f), GameHost.Screens);
 			Assert.False(Player.Instance.IsDead);
 			Assert.Equal(coins, SaveGameManager.Coins);

@@ -103,6 +103,8 @@ public sealed class TestWorld : IDisposable
 	public void Dispose()
 	{
 		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
+		Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", null);
 		if (Server != null)
 		{
 			Server.Dispose();

@@ -261,9 +261,13 @@ namespace GameServer
 			{
 				Scores[lbId] = scores = new List<Score>();
 			}
-			scores.RemoveAll(s => s.PlayerId == player.Id);
-			// The game sends its best score, so the last one sent is kept
-			scores.Add(new Score { PlayerId = player.Id, Value = Int(body, "score"), Difficulty = Int(body, "difficulty") });
+			// The game sends every finished run: a player's best stays on the leaderboard.
+			var kept = scores.Find(s => s.PlayerId == player.Id);
+			if (kept == null || kept.Value < Int(body, "score"))
+			{
+				scores.Remove(kept);
+				scores.Add(new Score { PlayerId = player.Id, Value = Int(body, "score"), Difficulty = Int(body, "difficulty") });
+			}
 			return Result("OK");
 		}
 
