@@ -23,6 +23,11 @@ public class GUIElement_ShopItemSet : GUIElement_Base
 		itemList.ClearElements();
 		foreach (Item item in itemSet.items)
 		{
+			// A challenge star is offered only while it has a challenge of the run's list to complete
+			Item_ChallengeStar challengeStar = item as Item_ChallengeStar;
+			if (challengeStar && challengeStar.Challenge == null)
+				continue;
+
 			GUIElement_ShopItem itemElement = itemList.AddElement<GUIElement_ShopItem>();
 			itemElement.Item = item;
 			itemElement.IsEquipped = itemSet.canEquipItems && (itemSet.EquippedItem == item);

@@ -76,14 +76,26 @@ public class Item : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Whether the player can get the item now: owned, or its rank and required item are reached.
+	/// Whether the player may use the item now: unlocked, or free and not sold in a collection with
+	/// its rank and required item reached. A priced item is available only once bought.
 	/// </summary>
 	public virtual bool IsAvailable
 	{
 		get
 		{
-			return Unlocked || (Singleton<RankManager>.Instance.CurrentRank >= requirements.rank &&
-				(!requirements.item || requirements.item.Unlocked));
+			return Unlocked || (cost <= 0 && (collections == null || collections.Length == 0) && RequirementsReached);
+		}
+	}
+
+	/// <summary>
+	/// The rank reached and the required item, if any, unlocked.
+	/// </summary>
+	protected bool RequirementsReached
+	{
+		get
+		{
+			return Singleton<RankManager>.Instance.CurrentRank >= requirements.rank &&
+				(!requirements.item || requirements.item.Unlocked);
 		}
 	}
 

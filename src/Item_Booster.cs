@@ -15,6 +15,15 @@ public class Item_Booster : Item
 		get { return IsAvailable; }
 	}
 
+	/// <summary>
+	/// A booster is bought where it is used, so it is available once its rank and required item
+	/// are reached, owned or not.
+	/// </summary>
+	public override bool IsAvailable
+	{
+		get { return Unlocked || RequirementsReached; }
+	}
+
 	public override bool Purchasable
 	{
 		get { return CurrentCount < maxCount && CurrentCost > 0; }

@@ -112,6 +112,26 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void AnUnboughtPricedAvatarCannotBePickedAndABoughtOneCan()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			OpenProfile(world);
+			Tap("tap avatarEditButton");
+			Assert.Equal(new string[] { "avatar_male", "avatar_female" }, AvatarNames());
+
+			Tap("tap avatarEditButton");
+			SaveGameManager.BuyItem(0, "avatar_penguin", 1);
+			Tap("tap avatarEditButton");
+			Assert.Equal(new string[] { "avatar_male", "avatar_female", "avatar_penguin" }, AvatarNames());
+			Tap("tap avatarGrid/avatarPrefab(Clone)#3/button");
+			Assert.Equal("avatar_penguin", SaveGameManager.LocalPlayerAvatar.name);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void FriendsFoundOnTheServerAreListedAfterThePlayerAndARemovedOneStaysRemoved()
 	{
 		using (TestWorld world = new TestWorld())
@@ -213,6 +233,17 @@ public class ProfileTests
 			}
 		}
 		return 0;
+	}
+
+	private static string[] AvatarNames()
+	{
+		GUIElement_HubPlayerAvatar[] avatars = PlayerName.avatarGrid.GetComponentsInChildren<GUIElement_HubPlayerAvatar>();
+		string[] names = new string[avatars.Length];
+		for (int i = 0; i < names.Length; i++)
+		{
+			names[i] = avatars[i].Avatar.name;
+		}
+		return names;
 	}
 
 	private static string[] FriendNames()

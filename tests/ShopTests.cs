@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -113,6 +114,28 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void AStarBeyondTheRunsChallengesIsNotSold()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			// Earlier runs met all but one of the challenges the list can hold.
+			List<Challenge> challenges = Mission.Instance.GenerateChallengeList();
+			for (int i = 0; i < 3; i++)
+			{
+				challenges[i].Complete();
+				challenges[i].IsFinalised = true;
+			}
+			EnterShop(world, 100);
+			Tap("tabList/tabListElement(Clone)#2/button");
+			GUIElementList stars = Shop.itemSetList.GetElementAt<GUIElement_ShopItemSet>(1).itemList;
+			Assert.Equal(1, stars.ElementCount);
+			Assert.Equal("challenge_star_1", stars.GetElementAt<GUIElement_ShopItem>(0).Item.name);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void TheStoreRefusesAProductAndNothingIsGivenNorRestored()
 	{
 		using (TestWorld world = new TestWorld())
@@ -180,6 +203,11 @@ public class ShopTests
 	internal static void OpenShop(TestWorld world, int coins = 0)
 	{
 		world.BootToTitle();
+		EnterShop(world, coins);
+	}
+
+	private static void EnterShop(TestWorld world, int coins)
+	{
 		if (coins > 0)
 		{
 			SaveGameManager.AddCoins(coins, "test_coins");
