@@ -1,7 +1,8 @@
 // A location's scene, built when a mission loads it ("Location_<name>"): the Location with its ground (chunks of
-// 2D edge colliders on the ground layer, laid by the Location from its chunk set), coins on the chunks, the
-// tornado behind the player, and the 3D title shown over the start. The run's prefabs (player, starting mount,
-// chunks, coins, tornado) are made with the launcher's data; the starting mount is loaded through Resources.
+// 2D edge colliders on the ground layer, laid by the Location from its chunk set), coins and a versus match's
+// power-ups on the chunks, the tornado behind the player, and the 3D title shown over the start. The run's prefabs
+// (player, starting mount, chunks, coins, power-ups, tornado) are made with the launcher's data; the starting
+// mount is loaded through Resources.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,11 +58,17 @@ namespace Host
 			coins.count = 5;
 			coins.spacing = 3f;
 
+			// A power-up on each slope of a versus match, past its coins.
+			SpawnParams powerups = ScriptableObject.CreateInstance<SpawnParams>();
+			powerups.name = "powerups";
+			powerups.prefab = NewData<PowerupPickup>("PowerupPickup").gameObject;
+			powerups.offset = new Vector2(50f, 1f);
+
 			// Flat ground through the start (0, 0), then slopes with coins.
-			TerrainChunkSet slope = NewChunkSet("slope", 3, NewChunk("chunk_slope", new Vector2(100f, -30f), coins),
-				NewChunk("chunk_steep", new Vector2(80f, -40f), coins), NewChunk("chunk_flat", new Vector2(60f, -6f), null));
+			TerrainChunkSet slope = NewChunkSet("slope", 3, NewChunk("chunk_slope", new Vector2(100f, -30f), coins, powerups),
+				NewChunk("chunk_steep", new Vector2(80f, -40f), coins, powerups), NewChunk("chunk_flat", new Vector2(60f, -6f)));
 			slope.nextChunkSets.Add(slope);
-			s_chunkSet = NewChunkSet("start", 1, NewChunk("chunk_start", new Vector2(320f, 0f), null));
+			s_chunkSet = NewChunkSet("start", 1, NewChunk("chunk_start", new Vector2(320f, 0f)));
 			s_chunkSet.nextChunkSets.Add(slope);
 
 			s_tornadoPrefab = NewData<Tornado>("Tornado");
@@ -93,16 +100,13 @@ namespace Host
 			return chunkSet;
 		}
 
-		private static TerrainChunk NewChunk(string name, Vector2 endPoint, SpawnParams spawn)
+		private static TerrainChunk NewChunk(string name, Vector2 endPoint, params SpawnParams[] spawns)
 		{
 			TerrainChunk chunk = NewData<TerrainChunk>(name);
 			chunk.gameObject.layer = GroundLayer;
 			chunk.endPoint = endPoint;
 			chunk.gameObject.AddComponent<EdgeCollider2D>().points = new Vector2[] { Vector2.zero, endPoint };
-			if (spawn)
-			{
-				chunk.spawnSettings.spawnParams.Add(spawn);
-			}
+			chunk.spawnSettings.spawnParams.AddRange(spawns);
 			return chunk;
 		}
 	}

@@ -57,6 +57,11 @@ public class ClientBlackboard : Blackboard
 		Send(NetMessageType.ChallengeComplete, LocalPlayerUID, challengeName);
 	}
 
+	public void PickUpPowerup(string powerupName)
+	{
+		Send(NetMessageType.PowerupPickedUp, LocalPlayerUID, powerupName);
+	}
+
 	public void UsePowerup(int targetPlayerUID)
 	{
 		Send(NetMessageType.PowerupUsed, LocalPlayerUID, targetPlayerUID);

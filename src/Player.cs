@@ -220,6 +220,20 @@ public class Player : MonoBehaviour
 		}
 	}
 
+	private void CollectPowerups()
+	{
+		Vector3 centre = LookAtPos;
+		for (int i = PowerupPickup.ActivePickups.Count - 1; i >= 0; i--)
+		{
+			PowerupPickup pickup = PowerupPickup.ActivePickups[i];
+			float reach = pickupRadius + pickup.radius;
+			if ((pickup.transform.position - centre).sqrMagnitude <= reach * reach)
+			{
+				pickup.PickUp();
+			}
+		}
+	}
+
 	private void UpdateMovement(float deltaTime)
 	{
 		bool isOnGround = m_actor.IsOnGround;
@@ -279,6 +293,7 @@ public class Player : MonoBehaviour
 
 		UpdateTrick();
 		CollectCoins();
+		CollectPowerups();
 	}
 
 	private void FixedUpdate()

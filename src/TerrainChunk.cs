@@ -25,13 +25,13 @@ public class TerrainChunk : MonoBehaviour
 
 	/// <summary>
 	/// Places the spawn rows on the ground under them; a row whose prefab the collectable manager
-	/// holds back is skipped.
+	/// holds back, or of power-ups outside a match that has them, is skipped.
 	/// </summary>
 	public void SpawnObjects()
 	{
 		foreach (SpawnParams spawn in spawnSettings.spawnParams)
 		{
-			if (!spawn.prefab || UnityEngine.Random.value > spawn.chance)
+			if (!spawn.prefab || (spawn.prefab.GetComponent<PowerupPickup>() && !PowerupPickup.CanSpawn) || UnityEngine.Random.value > spawn.chance)
 			{
 				continue;
 			}

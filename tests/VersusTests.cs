@@ -100,18 +100,9 @@ public class VersusTests : IDisposable
 	{
 		using (TestWorld world = new TestWorld())
 		{
-			OpenVersus(world);
-			HostLobby();
+			RawPlayer other = StartMatch(world);
 			ServerBlackboard server = NetServer.Instance.ServerBlackboard;
 			int hostUid = NetManager.Instance.LocalPlayerUID;
-			RawPlayer other = new RawPlayer(102, name: "Raw");
-			other.WaitFor(NetMessageType.AcceptConnection);
-			other.Send(NetMessageType.SetPlayerState, 102, (int)BlackboardPlayer.State.Ready);
-			Assert.True(Until(() => NetClient.Instance.ClientBlackboard.Players.Count == 2 && NetClient.Instance.ClientBlackboard.Players.TrueForAll(p => p.state == BlackboardPlayer.State.Ready)));
-			TapGo(GUIScreen.Get<GUIScreen_HubVersus>());
-			Assert.True(Until(() => server.ScreenState == BlackboardScreenState.Loading, 600));
-			other.Send(NetMessageType.SetPlayerState, 102, (int)BlackboardPlayer.State.Loaded);
-			Assert.True(Until(() => Opened<GUIScreen_Game>(), 600), GameHost.Screens);
 
 			// The other player's pause pauses this copy too.
 			other.Send(NetMessageType.IsPaused, true, 102, (int)NetPauseReason.UserInput);
@@ -140,6 +131,27 @@ public class VersusTests : IDisposable
 			Assert.Equal("Raw", GUIScreen.Get<GUIScreen_GameNetPodium>().winnerLabel.text);
 			Assert.True(Until(() => Opened<GUIScreen_HubVersus>() && server.ScreenState == BlackboardScreenState.Lobby, 1500), GameHost.Screens);
 			Assert.Equal(2, server.Players.Count);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void APowerupOnTheRunIsPickedUpReachesTheServerAndIsUsedOnTheOtherPlayer()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			RawPlayer other = StartMatch(world);
+			BlackboardPlayer host = NetServer.Instance.ServerBlackboard.GetPlayer(NetManager.Instance.LocalPlayerUID);
+
+			// This copy's player rides into a power-up lying on the run: the server holds it for the player.
+			Assert.True(Until(() => host.powerupName == "powerup_snowball", 1800), GameHost.Screens);
+			Assert.True(Until(() => Opened<GUIScreen_Game>() && !GUIPiece.Get<GUIPiece_GamePowerup>().button.IsDisabled, 600), GameHost.Screens);
+
+			// Used on the other player: both copies are told, and it is spent.
+			GameHost.Run("tap GUIPiece_GamePowerup/button");
+			Assert.True(Until(() => GUIPiece.Get<GUIPiece_GameNetPoints>().FindPlayer(102).powerupSprite.spriteName == "icon_powerup_snowball"));
+			Assert.Contains(other.Blackboard().GetPlayer(102).messages, m => m.type == BlackboardMessageType.PowerupUsed && m.dataInt == 102 && m.dataString == "powerup_snowball");
+			Assert.Equal(string.Empty, host.powerupName);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
@@ -494,6 +506,24 @@ public class VersusTests : IDisposable
 			s_rawPlayers.ForEach(p => p.Poll());
 		}
 		return holds;
+	}
+
+	/// <summary>
+	/// Hosts a match on the mountain with a raw player, and steps until its run shows; the raw player.
+	/// </summary>
+	private static RawPlayer StartMatch(TestWorld world)
+	{
+		OpenVersus(world);
+		HostLobby();
+		RawPlayer other = new RawPlayer(102, name: "Raw");
+		other.WaitFor(NetMessageType.AcceptConnection);
+		other.Send(NetMessageType.SetPlayerState, 102, (int)BlackboardPlayer.State.Ready);
+		Assert.True(Until(() => NetClient.Instance.ClientBlackboard.Players.Count == 2 && NetClient.Instance.ClientBlackboard.Players.TrueForAll(p => p.state == BlackboardPlayer.State.Ready)));
+		TapGo(GUIScreen.Get<GUIScreen_HubVersus>());
+		Assert.True(Until(() => NetServer.Instance.ServerBlackboard.ScreenState == BlackboardScreenState.Loading, 600));
+		other.Send(NetMessageType.SetPlayerState, 102, (int)BlackboardPlayer.State.Loaded);
+		Assert.True(Until(() => Opened<GUIScreen_Game>(), 600), GameHost.Screens);
+		return other;
 	}
 
 	private static void HostLobby()
