@@ -25,6 +25,17 @@ public class GUIScreen_GameNetChallengeIntro : GUIScreen
 		}
 	}
 
+	public override void OnUpdate()
+	{
+		base.OnUpdate();
+
+		// A pause that came while this showed: the server goes on to it, and it opens over the game.
+		if (!IsTransitioning && Singleton<NetClient>.Instance.ClientBlackboard.ScreenState == BlackboardScreenState.Pause)
+		{
+			GUIScreenManager.SetScreens(GUIScreen.Get<GUIScreen_GamePause>(), GUIScreen.Get<GUIScreen_Game>());
+		}
+	}
+
 	public override bool OnBack()
 	{
 		return true;

@@ -157,6 +157,28 @@ public class VersusTests : IDisposable
 	}
 
 	[Fact]
+	public void APauseAsARoundStartsShowsOnBothCopiesAndResumeGoesOn()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			RawPlayer other = StartMatch(world);
+			ServerBlackboard server = NetServer.Instance.ServerBlackboard;
+
+			// Back, in the frame the server starts a round: the round's intro shows first, then the pause.
+			Assert.True(Until(() => server.ScreenState == BlackboardScreenState.Challenge, 900), GameHost.Screens);
+			GameHost.Run("back");
+			Assert.True(Until(() => server.IsPaused && Opened<GUIScreen_GameNetChallengeIntro>()), GameHost.Screens);
+			Assert.True(Until(() => Opened<GUIScreen_GamePause>(), 600), GameHost.Screens);
+			Assert.Equal(BlackboardScreenState.Pause, other.Blackboard().ScreenState);
+
+			GameHost.Run("back");
+			Assert.True(Until(() => Opened<GUIScreen_Game>()), GameHost.Screens);
+			Assert.Equal(BlackboardScreenState.Game, other.Blackboard().ScreenState);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void LobbyPlayersAreKeptAsFriendsAndPokesShowAsSpeechOnTheOtherCopy()
 	{
 		using (TestWorld world = new TestWorld())
