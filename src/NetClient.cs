@@ -22,6 +22,7 @@ public class NetClient : Singleton<NetClient>
 	private NetState m_state = NetState.None;
 	private NetCommType m_commType = NetCommType.None;
 	private string m_gameCode = string.Empty;
+	private string m_address = string.Empty;
 	private TcpProtocol m_tcp;
 	private bool m_hasSentNegotiation;
 	private float m_connectStartTime;
@@ -114,6 +115,7 @@ public class NetClient : Singleton<NetClient>
 				return false;
 		}
 
+		m_address = address;
 		m_commType = commType;
 		m_state = NetState.Starting;
 		m_hasSentNegotiation = false;
@@ -129,6 +131,14 @@ public class NetClient : Singleton<NetClient>
 		}
 
 		return true;
+	}
+
+	/// <summary>
+	/// Connects again to the server last connected to, as after a lost connection.
+	/// </summary>
+	public bool Reconnect()
+	{
+		return Connect(m_address, m_commType);
 	}
 
 	public void Disconnect()

@@ -40,11 +40,16 @@ public class ServerBlackboard : Blackboard
 	//-------------------------------------------------------------------------
 	// Players
 	//-------------------------------------------------------------------------
+	/// <summary>
+	/// A new player, or one whose connection was lost in the match coming back to its place; false
+	/// while the id is someone's.
+	/// </summary>
 	public bool AddPlayer(int playerUID)
 	{
-		if (GetPlayer(playerUID) != null)
+		BlackboardPlayer existing = GetPlayer(playerUID);
+		if (existing != null)
 		{
-			return false;
+			return existing.connectionState == BlackboardPlayer.ConnectionState.Lost;
 		}
 
 		BlackboardPlayer player = new BlackboardPlayer();

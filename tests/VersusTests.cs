@@ -311,31 +311,14 @@ public class VersusTests : IDisposable
 	[Fact]
 	public void TwoCopiesFindEachOtherJoinAndStartAMatchAndTheHostsDropReachesTheOther()
 	{
-		string save = Path.Combine(Path.GetTempPath(), "game-versus-save-" + Guid.NewGuid().ToString("N"));
-		using (TestWorld world = new TestWorld(withServer: false))
-		{
-			world.BootToTitle();
-			CopyFolder(world.DataDir, save);
-		}
+		string save = SaveAtTitle();
 		using (Copy host = new Copy(save, HostAddress, 1))
 		using (Copy joiner = new Copy(save, s_network + "2", 2))
 		{
 			Directory.Delete(save, true);
-			Copy[] both = { host, joiner };
-			Assert.True(Play(() => host.Printed("screens: GUIScreen_Title") && joiner.Printed("screens: GUIScreen_Title"), 30, both), host.Output + joiner.Output);
-			Array.ForEach(both, c => c.Run("tap GUIWorldHubAnchor/button"));
-			Play(() => false, 1, both);
-			Array.ForEach(both, c => c.Run("tap GUIScreen_Hub/versusButton"));
-			Assert.True(Play(() => host.Printed("> GUIScreen_HubVersus") && joiner.Printed("> GUIScreen_HubVersus"), 5, both), host.Output + joiner.Output);
-			Play(() => false, 1, both);
-			host.Run("tap GUIScreen_HubVersus/hostButton");
 
-			// The joiner finds the host's game in its list, joins it, picks the mission and starts the match.
-			Assert.True(Play(() => joiner.Tapped("GUIScreen_HubVersus/serverList/serverListElement(Clone)/button"), 5, both), joiner.Output);
-			Play(() => false, 2, both);
-			joiner.Run("tap GUIScreen_HubVersus/missionList/missionListElement(Clone)/button");
-			joiner.Run("tap GUIScreen_HubVersus/goButton");
-			Assert.True(Play(() => host.Printed("screens: GUIScreen_Game") && joiner.Printed("screens: GUIScreen_Game"), 15, both), host.Output + joiner.Output);
+			// The joiner finds the host's game in its list and joins it.
+			StartMatch(host, joiner, () => Assert.True(Play(() => joiner.Tapped("GUIScreen_HubVersus/serverList/serverListElement(Clone)/button"), 5, host, joiner), joiner.Output));
 			Assert.True(host.Printed("multiplayer_started id=versus_mountain is_host=True player_count=2 comm_type=None"), host.Output);
 			Assert.True(joiner.Printed("multiplayer_started id=versus_mountain is_host=False player_count=2 comm_type=WiFi"), joiner.Output);
 
@@ -343,6 +326,117 @@ public class VersusTests : IDisposable
 			host.Kill();
 			Assert.True(Play(() => joiner.Printed("screens: GUIScreen_Game > GUIScreen_GameNetReconnect"), 5, joiner), joiner.Output);
 			Assert.True(joiner.Printed("multiplayer_disconnect reason=ConnectionLost is_host=False comm_type=WiFi"), joiner.Output);
+		}
+	}
+
+	[Fact]
+	public void AJoinerWhoseConnectionDropsReachesTheGameAgainFromTheReconnectScreen()
+	{
+		string save = SaveAtTitle();
+		using (Copy host = new Copy(save, HostAddress, 1))
+		using (Copy joiner = new Copy(save, s_network + "2", 2))
+		using (Relay wifi = new Relay(s_network + "3", HostAddress))
+		{
+			Directory.Delete(save, true);
+			StartMatch(host, joiner, () =>
+			{
+				joiner.Run("tap GUIScreen_HubVersus/enterGameCodeButton");
+				joiner.Run("type GUIScreen_HubVersus/gameCodeInput " + NetUtilsTNet.GenerateGameCode(IPAddress.Parse(s_network + "3")));
+				joiner.Run("tap GUIScreen_HubVersus/gameCodeJoinButton");
+			});
+
+			// The Wi-Fi drops for a moment: the reconnect screen connects again, and the run starts again in the match.
+			wifi.Drop();
+			Assert.True(Play(() => joiner.Printed("screens: GUIScreen_Game > GUIScreen_GameNetReconnect"), 5, host, joiner), joiner.Output);
+			Assert.True(Play(() => joiner.Times("multiplayer_started id=versus_mountain is_host=False player_count=2 comm_type=WiFi") == 2
+				&& joiner.Output.EndsWith("screens: GUIScreen_Game\n----\n"), 20, host, joiner), joiner.Output);
+			Assert.False(host.Printed("GUIScreen_GameNetPodium"), host.Output);
+		}
+	}
+
+	//-------------------------------------------------------------------------
+	/// <summary>
+	/// The Wi-Fi between a joining copy and the host, as a relay: it passes the game's packets both ways (the joiner's
+	/// address in its negotiation becomes the one the host sees) and can drop every connection, as a lost signal would.
+	/// </summary>
+	private sealed class Relay : IDisposable
+	{
+		private readonly TcpListener m_listener;
+		private readonly IPEndPoint m_host;
+		private readonly List<TNet.TcpProtocol[]> m_links = new List<TNet.TcpProtocol[]>();
+		private readonly System.Threading.Thread m_thread;
+		private volatile bool m_drop;
+		private volatile bool m_stop;
+
+		public Relay(string address, string hostAddress)
+		{
+			m_listener = new TcpListener(IPAddress.Parse(address), NetManager.TCP_PORT);
+			m_listener.Start();
+			m_host = new IPEndPoint(IPAddress.Parse(hostAddress), NetManager.TCP_PORT);
+			m_thread = new System.Threading.Thread(Run) { IsBackground = true };
+			m_thread.Start();
+		}
+
+		public void Drop()
+		{
+			m_drop = true;
+		}
+
+		public void Dispose()
+		{
+			m_stop = true;
+			m_thread.Join();
+			m_listener.Stop();
+		}
+
+		private void Run()
+		{
+			while (!m_stop)
+			{
+				while (m_listener.Pending())
+				{
+					TNet.TcpProtocol joiner = new TNet.TcpProtocol();
+					joiner.StartReceiving(m_listener.AcceptSocket());
+					TNet.TcpProtocol host = new TNet.TcpProtocol();
+					host.Connect(m_host);
+					m_links.Add(new[] { joiner, host });
+				}
+				foreach (TNet.TcpProtocol[] link in m_links)
+				{
+					Pass(link[1], link[0]);
+					Pass(link[0], link[1]);
+				}
+				// A link closed at one end (or dropped) is closed at both.
+				m_links.RemoveAll(l =>
+				{
+					bool closed = m_drop || l[0].stage == TNet.TcpProtocol.Stage.NotConnected || l[1].stage == TNet.TcpProtocol.Stage.NotConnected;
+					if (closed)
+					{
+						l[0].Disconnect();
+						l[1].Disconnect();
+					}
+					return closed;
+				});
+				m_drop = false;
+				System.Threading.Thread.Sleep(1);
+			}
+			m_links.ForEach(l => { l[0].Disconnect(); l[1].Disconnect(); });
+		}
+
+		private static void Pass(TNet.TcpProtocol from, TNet.TcpProtocol to)
+		{
+			TNet.Buffer packet;
+			while (to.isConnected && from.ReceivePacket(out packet))
+			{
+				NetMessageType type;
+				object[] args;
+				NetUtils.ReadPacket(packet.ToArray(), out type, out args);
+				if (type == NetMessageType.NegotiateConnection)
+				{
+					args[1] = to.localAddress;
+				}
+				to.SendTcpPacket(NetUtils.WritePacket(type, args));
+			}
 		}
 	}
 
@@ -389,9 +483,17 @@ public class VersusTests : IDisposable
 		/// </summary>
 		public bool Printed(string text)
 		{
+			return Times(text) > 0;
+		}
+
+		/// <summary>
+		/// How many lines ending so (or analytics lines holding it) have been printed.
+		/// </summary>
+		public int Times(string text)
+		{
 			lock (m_lines)
 			{
-				return m_lines.Exists(l => l.EndsWith(text) || (l.StartsWith("Analytics") && l.Contains(text)));
+				return m_lines.FindAll(l => l.EndsWith(text) || (l.StartsWith("Analytics") && l.Contains(text))).Count;
 			}
 		}
 
@@ -464,6 +566,41 @@ public class VersusTests : IDisposable
 			System.Threading.Tasks.Parallel.ForEach(copies, c => c.Step());
 		}
 		return holds;
+	}
+
+	/// <summary>
+	/// A data folder whose save has reached the title.
+	/// </summary>
+	private static string SaveAtTitle()
+	{
+		string save = Path.Combine(Path.GetTempPath(), "game-versus-save-" + Guid.NewGuid().ToString("N"));
+		using (TestWorld world = new TestWorld(withServer: false))
+		{
+			world.BootToTitle();
+			CopyFolder(world.DataDir, save);
+		}
+		return save;
+	}
+
+	/// <summary>
+	/// Two copies from the title into a match: the host hosts, the joiner joins as given, picks the mission and
+	/// starts the match.
+	/// </summary>
+	private static void StartMatch(Copy host, Copy joiner, Action join)
+	{
+		Copy[] both = { host, joiner };
+		Assert.True(Play(() => host.Printed("screens: GUIScreen_Title") && joiner.Printed("screens: GUIScreen_Title"), 30, both), host.Output + joiner.Output);
+		Array.ForEach(both, c => c.Run("tap GUIWorldHubAnchor/button"));
+		Play(() => false, 1, both);
+		Array.ForEach(both, c => c.Run("tap GUIScreen_Hub/versusButton"));
+		Assert.True(Play(() => host.Printed("> GUIScreen_HubVersus") && joiner.Printed("> GUIScreen_HubVersus"), 5, both), host.Output + joiner.Output);
+		Play(() => false, 1, both);
+		host.Run("tap GUIScreen_HubVersus/hostButton");
+		join();
+		Play(() => false, 2, both);
+		joiner.Run("tap GUIScreen_HubVersus/missionList/missionListElement(Clone)/button");
+		joiner.Run("tap GUIScreen_HubVersus/goButton");
+		Assert.True(Play(() => host.Printed("screens: GUIScreen_Game") && joiner.Printed("screens: GUIScreen_Game"), 15, both), host.Output + joiner.Output);
 	}
 
 	private static void CopyFolder(string from, string to)
