@@ -106,6 +106,7 @@ namespace Host
 					touch.dragSettings.Add(new GUITouchInteraction.DragSettings { name = "default", dragX = new MomentumScalar(), dragY = new MomentumScalar() });
 				}
 			}
+			FinishPlayerNames(gui);
 			FinishVersus(gui);
 			FinishRankAndTutorials(gui);
 		}

@@ -1,6 +1,6 @@
 // The profile's scene wiring: each tab's button and panel under its own name, the difficulty hints, the
 // combo gauge's fill renderers, and the player's name and avatar editor (GUIPlayerName) on the profile
-// tab, its name input wired to it as the inspector does.
+// tab; every such editor's name input wired to it as the inspector does.
 using UnityEngine;
 
 namespace Host
@@ -21,18 +21,24 @@ namespace Host
 				profile.profileTab.comboFillRenderers[i] = Add<MeshRenderer>("comboFill" + i, profile.gameObject);
 			}
 
-			GUIPlayerName playerName = Add<GUIPlayerName>("playerName", profile.profileTab.transition.gameObject);
-			playerName.avatarEditButton = Add<GUIButton>("avatarEditButton", playerName.gameObject);
-			playerName.avatarEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
-			playerName.nameEditButton = Add<GUIButton>("nameEditButton", playerName.gameObject);
-			playerName.nameEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
-			playerName.nameInput = Add<UIInput>("nameInput", playerName.gameObject);
-			playerName.nameInput.gameObject.AddComponent<GUINameInputValidator>();
-			playerName.nameInput.onChange.Add(new EventDelegate(playerName, "OnNameInputModified"));
-			playerName.nameInput.onSubmit.Add(new EventDelegate(playerName, "OnNameInputSubmitted"));
-			UIEventTrigger trigger = playerName.nameInput.gameObject.AddComponent<UIEventTrigger>();
-			trigger.onSelect.Add(new EventDelegate(playerName, "OnNameInputSelected"));
-			trigger.onDeselect.Add(new EventDelegate(playerName, "OnNameInputDeselected"));
+			Add<GUIPlayerName>("playerName", profile.profileTab.transition.gameObject);
+		}
+
+		// After the placeholders: each player name editor (the profile's, the versus screen's) has toggle buttons and
+		// its name input wired to it as the inspector does.
+		private static void FinishPlayerNames(GameObject gui)
+		{
+			foreach (GUIPlayerName playerName in gui.GetComponentsInChildren<GUIPlayerName>(true))
+			{
+				playerName.avatarEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
+				playerName.nameEditButton.toggleMode = GUIButton.ToggleMode.Toggle;
+				playerName.nameInput.gameObject.AddComponent<GUINameInputValidator>();
+				playerName.nameInput.onChange.Add(new EventDelegate(playerName, "OnNameInputModified"));
+				playerName.nameInput.onSubmit.Add(new EventDelegate(playerName, "OnNameInputSubmitted"));
+				UIEventTrigger trigger = playerName.nameInput.gameObject.AddComponent<UIEventTrigger>();
+				trigger.onSelect.Add(new EventDelegate(playerName, "OnNameInputSelected"));
+				trigger.onDeselect.Add(new EventDelegate(playerName, "OnNameInputDeselected"));
+			}
 		}
 
 		private static void ProfileTab(GUIScreen_HubProfile profile, GUIScreen_HubProfile.Tab tab, string name, string title)

@@ -183,11 +183,15 @@ public class VersusTests : IDisposable
 	{
 		using (TestWorld world = new TestWorld())
 		{
+			// The name typed on the versus screen is the one the other players see.
 			OpenVersus(world);
+			GameHost.Run("type GUIScreen_HubVersus/playerName/nameInput Zed");
+			Assert.Equal("Zed", SaveGameManager.LocalPlayerName);
 			HostLobby();
 			GUIScreen_HubVersus versus = GUIScreen.Get<GUIScreen_HubVersus>();
 			RawPlayer other = new RawPlayer(102, name: "Raw");
 			other.WaitFor(NetMessageType.AcceptConnection);
+			Assert.Equal("Zed", other.Blackboard().GetPlayer(NetManager.Instance.LocalPlayerUID).displayName);
 			other.Send(NetMessageType.SetPlayerOnlinePlayerId, 102, "P77");
 			Assert.True(Until(() => SaveGameManager.Friends.Exists(f => f.id == "P77")));
 			Assert.DoesNotContain(SaveGameManager.Friends, f => f.id == OnlineManager.Instance.LastPlayerId);
