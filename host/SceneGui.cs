@@ -165,6 +165,7 @@ namespace Host
 					touch.dragSettings.Add(new GUITouchInteraction.DragSettings { name = "default", dragX = new MomentumScalar(), dragY = new MomentumScalar() });
 				}
 			}
+			FinishPlayerNames(gui);
 			FinishVersus(gui);
 			FinishRankAndTutorials(gui);
 			FinishOnlineGui(gui);
