@@ -76,7 +76,8 @@ public class Actor : MonoBehaviour
 	{
 		Vector3 position = transform.position;
 		Vector2 velocity = Velocity;
-		float probeHeight = basePhysics.groundProbeHeight;
+		// Raised by the last step's fall too, so a fall that carried the feet through a surface finds it.
+		float probeHeight = basePhysics.groundProbeHeight + Mathf.Max(0f, -velocity.y) * Time.deltaTime;
 		float snapDistance = m_isOnGround ? basePhysics.groundSnapDistance : 0f;
 
 		Vector2 origin = new Vector2(position.x, position.y + probeHeight);

@@ -2,9 +2,10 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// A threat that rolls along the ground after the player, speeding up as it goes and never falling
-/// more than maxDistanceBehindPlayer behind. Every free destroyable that comes inside it is caught
-/// and handed to OnLiftDestroyable; a caught player is killed.
+/// A threat that rolls along the ground after the player, speeding up as it goes, never falling
+/// more than maxDistanceBehindPlayer behind and never passing it, so a player that flies over it is
+/// caught when it comes down. Every free destroyable that comes inside it is caught and handed to
+/// OnLiftDestroyable; a caught player is killed.
 /// </summary>
 public abstract class WallThreat : Threat
 {
@@ -48,7 +49,8 @@ public abstract class WallThreat : Threat
 		position.x += m_direction.x * m_currentSpeed * deltaTime;
 		if (Player.Instance && !Player.Instance.IsDead)
 		{
-			position.x = Mathf.Max(position.x, Player.Instance.transform.position.x - maxDistanceBehindPlayer);
+			float playerX = Player.Instance.transform.position.x;
+			position.x = Mathf.Clamp(position.x, playerX - maxDistanceBehindPlayer, playerX);
 		}
 
 		float groundHeight = position.y;

@@ -97,6 +97,36 @@ public class RunTests
 	}
 
 	[Fact]
+	public void AFullSpeedFallLandsAndAThreatWaitsUnderAPlayerOverItToCatchItOnLanding()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			GameHost.Frames(60);
+			Player player = Player.Instance;
+			player.transform.position += new Vector3(0f, 0.5f, 0f);
+			player.Actor.Velocity = new Vector2(0f, -player.maxSpeed);
+			GameHost.Frames(10);
+			Assert.True(player.Actor.IsOnGround);
+			float ground = 0f;
+			PhysicsManager.Instance.GetGroundHeight(player.transform.position.x, ref ground);
+			Assert.Equal(ground, player.transform.position.y, 1);
+
+			// A threat faster than the player comes while it is high over the cone.
+			WallThreat threat = (WallThreat)Threat.Instance;
+			threat.acceleration = 1000f;
+			threat.transform.position = player.transform.position - new Vector3(10f, 0f, 0f);
+			player.transform.position += new Vector3(0f, 60f, 0f);
+			player.Actor.Velocity = Vector2.zero;
+			GameHost.Frames(30);
+			Assert.Equal(player.transform.position.x, threat.transform.position.x, 1);
+			Assert.True(world.RunUntilOpen<GUIScreen_GameDead>(10f), GameHost.Screens);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void AnOwnedBoosterRevivesThePlayerAndIsUsedUp()
 	{
 		using (TestWorld world = new TestWorld())
