@@ -34,9 +34,9 @@ public class Player : MonoBehaviour
 	public static bool ReverseControls;
 
 	[Header("Movement")]
-	public float minSpeed = 10f;
+	public float minSpeed = 20f;
 	public float maxSpeed = 60f;
-	public float groundAcceleration = 10f;
+	public float groundAcceleration = 50f;
 	public float jumpSpeed = 12f;
 	public float liftAcceleration = 4f;
 

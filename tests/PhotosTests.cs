@@ -74,7 +74,7 @@ public class PhotosTests
 			world.BootToTitle();
 			TrickShotManager.Instance.automaticPhotoCombo = 1;
 			world.StartRun();
-			GameHost.Frames(120);
+			GameHost.Frames(60);
 			Trick();
 			Assert.True(GameHost.FramesUntil(() => ScreenshotManager.Instance.ScreenshotCount == 1, 60), "combo " + StuntManager.Instance.Combo);
 			Assert.False(GUIScreen.Get<GUIScreen_GamePhoto>().takePhotoButton.gameObject.activeInHierarchy);
