@@ -1,7 +1,8 @@
 // A location's scene, built when a mission loads it ("Location_<name>"): the Location with its ground (chunks of
 // 2D edge colliders on the ground layer, laid by the Location from its chunk set), coins on the chunks, the
-// tornado behind the player, and the 3D title shown over the start. The run's prefabs (player, starting mount,
-// chunks, coins, tornado) are made with the launcher's data; the starting mount is loaded through Resources.
+// tornado behind the player, and the 3D title shown over the start. The run's prefabs (player with its tricks,
+// starting mount, chunks, coins, tornado) are made with the launcher's data; the starting mount is loaded through
+// Resources.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,6 +42,13 @@ namespace Host
 		private static void BuildRunPrefabs()
 		{
 			s_playerPrefab = NewRider<Player>("Player");
+			s_playerPrefab.tricks = new Player.Trick[]
+			{
+				new Player.Trick { name = "TRICK_BACKFLIP", points = 100 },
+				new Player.Trick { name = "TRICK_FRONTFLIP", points = 100 },
+				new Player.Trick { name = "TRICK_SPIN", points = 150 },
+				new Player.Trick { name = "TRICK_BARREL_ROLL", points = 150 },
+			};
 			s_playerPrefab.deadPrefab = NewRider<Player_Dead>("Player_Dead");
 
 			StartingMount mount = NewData<StartingMount>(StartingMountAsset);

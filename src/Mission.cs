@@ -691,6 +691,19 @@ public class Mission : Item
 	}
 
 	/// <summary>
+	/// A stunt's points, times the combo it was made in; its pop-up hands them on.
+	/// </summary>
+	public void AddStuntPoints(int points, int combo)
+	{
+		if (!IsRunning)
+		{
+			return;
+		}
+
+		AddScore(points * Mathf.Max(1, combo), true);
+	}
+
+	/// <summary>
 	/// A live copy of the challenge, named as the prefab; with isPersistent its progress and
 	/// completion are kept in the save game.
 	/// </summary>

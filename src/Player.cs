@@ -17,6 +17,16 @@ public class Player : MonoBehaviour
 		Down
 	}
 
+	/// <summary>
+	/// The stunt a trick makes: its name (a term) and its points.
+	/// </summary>
+	[Serializable]
+	public class Trick
+	{
+		public string name;
+		public int points;
+	}
+
 	[Serializable]
 	public class PhotoCameraSettings
 	{
@@ -42,6 +52,10 @@ public class Player : MonoBehaviour
 
 	[Header("Tricks")]
 	public float trickDuration = 0.6f;
+	/// <summary>
+	/// The trick of each direction, in TrickDirection order.
+	/// </summary>
+	public Trick[] tricks;
 
 	[Header("Pickups")]
 	public float pickupRadius = 1f;
@@ -173,7 +187,8 @@ public class Player : MonoBehaviour
 		if (m_trickTime >= trickDuration)
 		{
 			EndTrick();
-			Singleton<StuntManager>.Instance.AddTrick();
+			Trick trick = tricks[(int)m_trickDirection];
+			Singleton<StuntManager>.Instance.AddTrick(trick.name, trick.points);
 			return;
 		}
 

@@ -52,20 +52,24 @@ public class StuntManager : Singleton<StuntManager>
 	}
 
 	/// <summary>
-	/// A trick landed: the combo grows, when the mission counts stunts.
+	/// A trick landed: it counts, and the combo grows, in every mission. Where the mission allows
+	/// stunt points, its pop-up shows on the score and hands its points, times the combo, to the run.
 	/// </summary>
-	public void AddTrick()
+	public void AddTrick(string stuntName, int points)
 	{
-		if (!Mission.Instance || !Mission.Instance.AllowStuntPoints)
-		{
-			return;
-		}
-
 		m_trickCount++;
 		m_combo++;
 		if (m_combo > MaxCombo)
 		{
 			SaveGameManager.SetProperty(MaxComboKey, m_combo);
+		}
+
+		Mission mission = Mission.Instance;
+		if (mission && mission.AllowStuntPoints)
+		{
+			FlamePowerup flame = Player.Instance ? Player.Instance.FlamePowerup : null;
+			bool ignited = flame && flame.IgnitionLevel != FlamePowerup.Level.None;
+			GUIPiece.Get<GUIPiece_GameScore>().ShowStunt(points, m_combo, stuntName, ignited, mission.AddStuntPoints);
 		}
 	}
 

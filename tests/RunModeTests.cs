@@ -45,6 +45,38 @@ public class RunModeTests
 	}
 
 	[Fact]
+	public void TricksCountInAChallengeAttackRunAndMeetItsTricksChallenge()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			SelectLocation(world, "mission_canyon");
+			world.StartRun();
+			Mission mission = Mission.Instance;
+
+			// The first challenge is met by riding on; then 3 tricks in 15 s.
+			Assert.True(GameHost.FramesUntil(() => mission.GetComponentInChildren<Challenge>() && mission.GetComponentInChildren<Challenge>().name == "canyon_tricks_3", 60 * 30));
+			int score = mission.Score;
+			for (int i = 0; i < 10 && StuntManager.Instance.TrickCount < 3; i++)
+			{
+				Assert.True(GameHost.FramesUntil(() => Player.Instance.Actor.IsOnGround, 60 * 5));
+				GameHost.Run("press");
+				GameHost.Frames(10);
+				GameHost.Run("release");
+				GameHost.Run("swipe right");
+				GameHost.Frames(40);
+			}
+			Assert.Equal(3, StuntManager.Instance.TrickCount);
+			Assert.True(GameHost.FramesUntil(() => mission.Score > score, 60));
+			Assert.InRange(mission.Score - score, 100, 100 + 1000);
+
+			// No stunt points in this mode: no pop-up.
+			Assert.Null(GUIPiece.Get<GUIPiece_GameScore>().GetComponentInChildren<GUIGameScoreStunt>());
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void ADistanceChallengeRunEndsWhenItsFailChallengeCompletes()
 	{
 		using (TestWorld world = new TestWorld())

@@ -97,6 +97,53 @@ public class RunTests
 	}
 
 	[Fact]
+	public void ALandedTrickPopsUpOnTheScoreAndItsPointsTimesTheComboReachTheScoreThroughIt()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			GameHost.Frames(60);
+			GameHost.Run("press");
+			GameHost.Frames(10);
+			GameHost.Run("release");
+			GameHost.Run("swipe left");
+			Assert.True(GameHost.FramesUntil(() => StuntManager.Instance.TrickCount == 1, 60));
+			GUIGameScoreStunt first = GUIPiece.Get<GUIPiece_GameScore>().GetComponentInChildren<GUIGameScoreStunt>();
+			Assert.Equal("TRICK_BACKFLIP", first.nameText.text);
+			Assert.Equal("+100", first.scoreText.text);
+
+			// A second trick in the same jump: combo 2, and the first pop-up moves up.
+			GameHost.Run("swipe up");
+			Assert.True(GameHost.FramesUntil(() => StuntManager.Instance.Combo == 2, 60));
+			GUIGameScoreStunt second = GUIPiece.Get<GUIPiece_GameScore>().GetComponentsInChildren<GUIGameScoreStunt>()[1];
+			Assert.Equal("TRICK_SPIN", second.nameText.text);
+			Assert.Equal("+150", second.scoreText.text);
+
+			// Each hands its points, times its combo, to the score once (with a frame's distance).
+			Assert.InRange(PointsAddedBy(first), 100, 102);
+			Assert.True(first.transform.localPosition.y > second.transform.localPosition.y);
+			Assert.InRange(PointsAddedBy(second), 300, 302);
+			Assert.Equal("+300", second.scoreText.text);
+			Assert.True(GameHost.FramesUntil(() => !second.gameObject.activeSelf, 60));
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	// The score added in the frame the pop-up hands its points on.
+	private static int PointsAddedBy(GUIGameScoreStunt stunt)
+	{
+		int score = Mission.Instance.Score;
+		for (int i = 0; i < 180 && stunt.Callback != null; i++)
+		{
+			score = Mission.Instance.Score;
+			GameHost.Frames(1);
+		}
+		Assert.Null(stunt.Callback);
+		return Mission.Instance.Score - score;
+	}
+
+	[Fact]
 	public void AFullSpeedFallLandsAndAThreatWaitsUnderAPlayerOverItToCatchItOnLanding()
 	{
 		using (TestWorld world = new TestWorld())
