@@ -27,7 +27,7 @@ namespace Host
 
 		/// <summary>
 		/// The panel a widget sits in, where its script shows and hides it ("GUIScreen_GameDead.cancelButton" to
-		/// "buyPopupTransition"): a field of the same script.
+		/// "buyPopupTransition"): a field of the same script, or its list of transitions.
 		/// </summary>
 		public static readonly Dictionary<string, string> Panels = new Dictionary<string, string>();
 
@@ -169,10 +169,13 @@ namespace Host
 			foreach (string name in new string[] { panel, field.Name + "Transition", container })
 			{
 				FieldInfo parent = name != null ? owner.GetType().GetField(name) : null;
-				if (parent != null && (parent.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(parent.FieldType)))
+				if (parent != null && (parent.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(parent.FieldType) || parent.FieldType == typeof(GUITransition[])))
 				{
 					FillField(owner, parent, host, depth);
 					object linked = parent.GetValue(owner);
+					// A list of transitions the scene made: the first holds the widgets.
+					GUITransition[] transitions = linked as GUITransition[];
+					linked = transitions != null && transitions.Length > 0 ? transitions[0] : linked;
 					Transform transform = linked is GameObject ? ((GameObject)linked).transform : linked is Component ? ((Component)linked).transform : null;
 					if (transform)
 					{

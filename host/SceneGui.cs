@@ -58,6 +58,15 @@ namespace Host
 			{ "GUIScreen_HubSupport", "failedTransition", "failedReasonLabel failedRetryButton failedCancelButton" },
 			{ "GUIScreen_Rank", "noObjectivesObject", "noObjectivesHelpObject allChallengesCompleteObject" },
 			{ "GUIScreen_Rank", "noObjectivesHelpObject", "noObjectivesChallengesButton" },
+			{ "GUIScreen_HubVersus", "overlayTransition", "overlayButton" },
+			{ "GUIScreen_HubVersus", "discoveryTransition", "enterGameCodeButton searchingForGamesNode serverList" },
+			{ "GUIScreen_HubVersus", "gameCodeTransition", "gameCodeEditButton gameCodeInput gameCodeJoinButton gameCodeCancelButton" },
+			{ "GUIScreen_HubVersus", "connectingTransition", "connectingCancelButton" },
+			{ "GUIScreen_HubVersus", "helpTransitions", "helpLabel helpShowWebsiteButton netAddressList wifiSsidLabel" },
+			{ "GUIScreen_HubVersus", "errorTransition", "errorTitleLabel errorMessageLabel" },
+			{ "GUIScreen_HubVersus", "lobbyTransitions", "playerList missionList commTypeSprite gameCodeLabel missionTransition goButton goButtonMessageTransition countdownTransition" },
+			{ "GUIScreen_HubVersus", "goButtonMessageTransition", "goButtonMessageLabel" },
+			{ "GUIScreen_HubVersus", "countdownTransition", "countdownLabel" },
 			{ "GUITitleNotification_News", "transition", "newsCountLabel" },
 			{ "ProfileTab", "transition", "window playerRankLabel playerRankNameLabel starsObject allRanksCompleteObject easyDifficultyButton easyDifficultyLabel hardDifficultyButton hardDifficultyLabel comboTransition comboPunchPivot" },
 			{ "ProfileTab", "starsObject", "starsList" },
@@ -151,6 +160,7 @@ namespace Host
 			BuildProfile(manager);
 			BuildPhotos(manager);
 			BuildHub(manager);
+			BuildVersus(manager);
 			BuildOnlineGui(manager);
 			return root;
 		}

@@ -1,5 +1,6 @@
-// Versus: the multiplayer missions with their challenge rounds, the lobby's texts and poke lines, a speech
-// bubble on each lobby player, the match's power-up, and NetManager's texts for each way a connection ends.
+// Versus: the multiplayer missions with their challenge rounds, the lobby's and the help's panels, the lobby's
+// texts and poke lines, a speech bubble on each lobby player, the match's power-up, and NetManager's texts for each
+// way a connection ends.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,6 +35,14 @@ namespace Host
 				}
 			}
 			return new List<Mission_Multiplayer> { mountain, forest };
+		}
+
+		// The lobby's and the help's panels, which the versus screen shows as lists of transitions.
+		private static void BuildVersus(GUIScreenManager manager)
+		{
+			GUIScreen_HubVersus versus = Screen<GUIScreen_HubVersus>(manager);
+			versus.lobbyTransitions = new GUITransition[] { Dialog(versus, "lobby") };
+			versus.helpTransitions = new GUITransition[] { Dialog(versus, "help") };
 		}
 
 		private static void FinishVersus(GameObject gui)

@@ -24,7 +24,7 @@ public class GUIScreen_GameNetChallengeResult : GUIScreen
 		{
 			GUIElement_GameNetPlayerPoints element = playerList.AddElement<GUIElement_GameNetPlayerPoints>();
 			element.Setup(players[i], true);
-			element.pointsLabel.text = "+" + players[i].challengePoints.ToString("N0");
+			element.pointsLabel.text = players[i].challengePoints.ToString("+#,0;-#,0;0");
 		}
 		playerList.UpdateElementPositions();
 	}

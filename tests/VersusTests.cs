@@ -211,7 +211,7 @@ public class VersusTests : IDisposable
 				}
 				number += child.gameObject.activeInHierarchy && child.name == slot.name ? 1 : 0;
 			}
-			GameHost.Run("tap GUIScreen_HubVersus/playerList/" + slot.name + "#" + number + "/button");
+			GameHost.Run("tap GUIScreen_HubVersus/lobby/playerList/" + slot.name + "#" + number + "/button");
 			Assert.True(Until(() => other.Blackboard().GetPlayer(102).messages.Exists(m => m.type == BlackboardMessageType.Speech
 				&& m.dataInt == NetManager.Instance.LocalPlayerUID && m.dataString == "MP_SPEECH_POKE_PLAYER" && m.extraDataString == "Raw")));
 			Assert.Equal(0, EngineLoop.ErrorCount);
@@ -232,9 +232,9 @@ public class VersusTests : IDisposable
 				OpenVersus(world);
 				GUIScreen_HubVersus versus = GUIScreen.Get<GUIScreen_HubVersus>();
 				GameHost.Frames(10);
-				GameHost.Run("tap GUIScreen_HubVersus/enterGameCodeButton");
-				GameHost.Run("type GUIScreen_HubVersus/gameCodeInput " + NetUtilsTNet.GenerateGameCode(hostAddress));
-				GameHost.Run("tap GUIScreen_HubVersus/gameCodeJoinButton");
+				GameHost.Run("tap GUIScreen_HubVersus/discoveryTransition/enterGameCodeButton");
+				GameHost.Run("type GUIScreen_HubVersus/gameCodeTransition/gameCodeInput " + NetUtilsTNet.GenerateGameCode(hostAddress));
+				GameHost.Run("tap GUIScreen_HubVersus/gameCodeTransition/gameCodeJoinButton");
 				Assert.True(Until(listener.Pending));
 				TNet.TcpProtocol host = new TNet.TcpProtocol();
 				host.StartReceiving(listener.AcceptSocket());
@@ -322,7 +322,7 @@ public class VersusTests : IDisposable
 			Directory.Delete(save, true);
 
 			// The joiner finds the host's game in its list and joins it.
-			StartMatch(host, joiner, () => Assert.True(Play(() => joiner.Tapped("GUIScreen_HubVersus/serverList/serverListElement(Clone)/button"), 5, host, joiner), joiner.Output));
+			StartMatch(host, joiner, () => Assert.True(Play(() => joiner.Tapped("GUIScreen_HubVersus/discoveryTransition/serverList/serverListElement(Clone)/button"), 5, host, joiner), joiner.Output));
 			Assert.True(host.Printed("multiplayer_started id=versus_mountain is_host=True player_count=2 comm_type=None"), host.Output);
 			Assert.True(joiner.Printed("multiplayer_started id=versus_mountain is_host=False player_count=2 comm_type=WiFi"), joiner.Output);
 
@@ -344,9 +344,9 @@ public class VersusTests : IDisposable
 			Directory.Delete(save, true);
 			StartMatch(host, joiner, () =>
 			{
-				joiner.Run("tap GUIScreen_HubVersus/enterGameCodeButton");
-				joiner.Run("type GUIScreen_HubVersus/gameCodeInput " + NetUtilsTNet.GenerateGameCode(IPAddress.Parse(s_network + "3")));
-				joiner.Run("tap GUIScreen_HubVersus/gameCodeJoinButton");
+				joiner.Run("tap GUIScreen_HubVersus/discoveryTransition/enterGameCodeButton");
+				joiner.Run("type GUIScreen_HubVersus/gameCodeTransition/gameCodeInput " + NetUtilsTNet.GenerateGameCode(IPAddress.Parse(s_network + "3")));
+				joiner.Run("tap GUIScreen_HubVersus/gameCodeTransition/gameCodeJoinButton");
 			});
 
 			// The Wi-Fi drops for a moment: the reconnect screen connects again, and the run starts again in the match.
@@ -602,8 +602,8 @@ public class VersusTests : IDisposable
 		host.Run("tap GUIScreen_HubVersus/hostButton");
 		join();
 		Play(() => false, 2, both);
-		joiner.Run("tap GUIScreen_HubVersus/missionList/missionListElement(Clone)/button");
-		joiner.Run("tap GUIScreen_HubVersus/goButton");
+		joiner.Run("tap GUIScreen_HubVersus/lobby/missionList/missionListElement(Clone)/button");
+		joiner.Run("tap GUIScreen_HubVersus/lobby/goButton");
 		Assert.True(Play(() => host.Printed("screens: GUIScreen_Game") && joiner.Printed("screens: GUIScreen_Game"), 15, both), host.Output + joiner.Output);
 	}
 
@@ -619,7 +619,7 @@ public class VersusTests : IDisposable
 	private static string TapGo(GUIScreen_HubVersus versus)
 	{
 		versus.goButtonMessageLabel.text = string.Empty;
-		GameHost.Run("tap GUIScreen_HubVersus/goButton");
+		GameHost.Run("tap GUIScreen_HubVersus/lobby/goButton");
 		return versus.goButtonMessageLabel.text;
 	}
 
