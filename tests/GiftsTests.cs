@@ -10,7 +10,7 @@ public class GiftsTests
 	private const string Booster = "booster_second_chance";
 
 	[Fact]
-	public void TheTitleGiftNotificationPlaysAVideoForAGiftAndBackLeavesWithNothing()
+	public void TheTitleGiftNotificationAndTheHubsGiftPlayAVideoForAGiftAndBackLeavesWithNothing()
 	{
 		using (TestWorld world = new TestWorld())
 		{
@@ -35,29 +35,19 @@ public class GiftsTests
 
 			Assert.Contains("video_complete zone_id=cabin source=AdManager shown=True", output);
 			Assert.True(SaveGameManager.Coins == coins + 25 ^ SaveGameManager.GetItem(Booster).Count == boosters + 1);
-			Assert.Equal(0, EngineLoop.ErrorCount);
-		}
-	}
 
-	[Fact]
-	public void TheHubsGiftPlaysAVideoInTheGiftZoneForAGift()
-	{
-		using (TestWorld world = new TestWorld())
-		{
-			PrepareSave(world, 3, null);
-			BootToTitle(world);
-			int coins = SaveGameManager.Coins;
-			int boosters = SaveGameManager.GetItem(Booster).Count;
+			// The hub's gift plays in the same zone.
+			coins = SaveGameManager.Coins;
+			boosters = SaveGameManager.GetItem(Booster).Count;
 			GameHost.Run("tap GUIWorldHubAnchor/button");
 			Assert.True(world.RunUntilOpen<GUIScreen_Hub>(5f), GameHost.Screens);
 			GameHost.Run("tap GUIScreen_Hub/giftButton");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubGift>(5f), GameHost.Screens);
-			string output = TestWorld.Capture(() =>
+			output = TestWorld.Capture(() =>
 			{
 				GameHost.Run("tap GUIScreen_HubGift/videoButton");
 				Assert.True(world.RunUntilOpen<GUIScreen_Hub>(15f), GameHost.Screens);
 			});
-
 			Assert.Contains("video_complete zone_id=cabin source=AdManager shown=True", output);
 			Assert.True(SaveGameManager.Coins == coins + 25 ^ SaveGameManager.GetItem(Booster).Count == boosters + 1);
 			Assert.Equal(0, EngineLoop.ErrorCount);
