@@ -4,7 +4,7 @@ using UnityEngine;
 /// Announces the multiplayer round's challenge over the game; the server keeps the round waiting
 /// for TotalShowDuration.
 /// </summary>
-public class GUIScreen_GameNetChallengeIntro : GUIScreen
+public class GUIScreen_GameNetChallengeIntro : GUIScreen_GameNetOverlay
 {
 	public UISprite iconSprite;
 	public UILabel descriptionLabel;
@@ -23,21 +23,5 @@ public class GUIScreen_GameNetChallengeIntro : GUIScreen
 			iconSprite.spriteName = challenge.IconName;
 			GUIUtils.SetTerm(descriptionLabel, challenge.Description);
 		}
-	}
-
-	public override void OnUpdate()
-	{
-		base.OnUpdate();
-
-		// A pause that came while this showed: the server goes on to it, and it opens over the game.
-		if (!IsTransitioning && Singleton<NetClient>.Instance.ClientBlackboard.ScreenState == BlackboardScreenState.Pause)
-		{
-			GUIScreenManager.SetScreens(GUIScreen.Get<GUIScreen_GamePause>(), GUIScreen.Get<GUIScreen_Game>());
-		}
-	}
-
-	public override bool OnBack()
-	{
-		return true;
 	}
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// The points each player won in the multiplayer round just played, most first; the server keeps
 /// the game waiting for TotalShowDuration.
 /// </summary>
-public class GUIScreen_GameNetChallengeResult : GUIScreen
+public class GUIScreen_GameNetChallengeResult : GUIScreen_GameNetOverlay
 {
 	public GUIElementList playerList;
 	public float showDuration = 3f;
@@ -27,21 +27,5 @@ public class GUIScreen_GameNetChallengeResult : GUIScreen
 			element.pointsLabel.text = players[i].challengePoints.ToString("+#,0;-#,0;0");
 		}
 		playerList.UpdateElementPositions();
-	}
-
-	public override void OnUpdate()
-	{
-		base.OnUpdate();
-
-		// A pause that came while this showed: the server goes on to it, and it opens over the game.
-		if (!IsTransitioning && Singleton<NetClient>.Instance.ClientBlackboard.ScreenState == BlackboardScreenState.Pause)
-		{
-			GUIScreenManager.SetScreens(GUIScreen.Get<GUIScreen_GamePause>(), GUIScreen.Get<GUIScreen_Game>());
-		}
-	}
-
-	public override bool OnBack()
-	{
-		return true;
 	}
 }
