@@ -58,6 +58,7 @@ namespace Host
 			{ "GUIScreen_HubSupport", "failedTransition", "failedReasonLabel failedRetryButton failedCancelButton" },
 			{ "GUIScreen_Rank", "noObjectivesObject", "noObjectivesHelpObject allChallengesCompleteObject" },
 			{ "GUIScreen_Rank", "noObjectivesHelpObject", "noObjectivesChallengesButton" },
+			{ "GUIScreen_HubVersus", "mainTransitions", "playerName" },
 			{ "GUIScreen_HubVersus", "overlayTransition", "overlayButton" },
 			{ "GUIScreen_HubVersus", "discoveryTransition", "enterGameCodeButton searchingForGamesNode serverList" },
 			{ "GUIScreen_HubVersus", "gameCodeTransition", "gameCodeEditButton gameCodeInput gameCodeJoinButton gameCodeCancelButton" },

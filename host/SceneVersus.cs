@@ -37,10 +37,12 @@ namespace Host
 			return new List<Mission_Multiplayer> { mountain, forest };
 		}
 
-		// The lobby's and the help's panels, which the versus screen shows as lists of transitions.
+		// The main panel (the name editor, shown while discovering), the lobby's and the help's, which the versus
+		// screen shows as lists of transitions.
 		private static void BuildVersus(GUIScreenManager manager)
 		{
 			GUIScreen_HubVersus versus = Screen<GUIScreen_HubVersus>(manager);
+			versus.mainTransitions = new GUITransition[] { Dialog(versus, "main") };
 			versus.lobbyTransitions = new GUITransition[] { Dialog(versus, "lobby") };
 			versus.helpTransitions = new GUITransition[] { Dialog(versus, "help") };
 		}

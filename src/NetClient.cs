@@ -25,6 +25,7 @@ public class NetClient : Singleton<NetClient>
 	private string m_address = string.Empty;
 	private TcpProtocol m_tcp;
 	private bool m_hasSentNegotiation;
+	private bool m_hasChallengeCleared;
 	private float m_connectStartTime;
 	private ClientBlackboard m_clientBlackboard;
 	private NetMsgRouter m_netMsgRouter = new NetMsgRouter();
@@ -220,6 +221,8 @@ public class NetClient : Singleton<NetClient>
 
 	private void Update()
 	{
+		m_hasChallengeCleared = false;
+
 		if (m_state == NetState.Starting)
 		{
 			if (!m_hasSentNegotiation && (m_commType == NetCommType.None || m_tcp.isConnected))
@@ -236,7 +239,7 @@ public class NetClient : Singleton<NetClient>
 
 		if (m_commType == NetCommType.None)
 		{
-			while (m_state != NetState.None && m_localMessages.Count > 0)
+			while (m_state != NetState.None && !m_hasChallengeCleared && m_localMessages.Count > 0)
 			{
 				KeyValuePair<NetMessageType, object[]> message = m_localMessages.Dequeue();
 				m_netMsgRouter.Route(this, message.Key, message.Value);
@@ -250,7 +253,7 @@ public class NetClient : Singleton<NetClient>
 		else if (m_tcp != null)
 		{
 			TNet.Buffer buffer;
-			while (m_tcp != null && m_tcp.ReceivePacket(out buffer))
+			while (m_tcp != null && !m_hasChallengeCleared && m_tcp.ReceivePacket(out buffer))
 			{
 				byte[] data = buffer.ToArray();
 				buffer.Recycle();
@@ -341,7 +344,11 @@ public class NetClient : Singleton<NetClient>
 			return;
 		}
 
+		// An update that ends a round is the last one read this frame, so the mission sees the round
+		// with no challenge before the next one, which may be the same challenge again.
+		bool hadChallenge = m_clientBlackboard.HasChallenge;
 		m_clientBlackboard.ApplyUpdate(data);
+		m_hasChallengeCleared = hadChallenge && !m_clientBlackboard.HasChallenge;
 
 		m_unlockedMissions.Clear();
 		foreach (BlackboardPlayer player in m_clientBlackboard.Players)

@@ -476,6 +476,10 @@ public class ServerBlackboard : Blackboard
 		}
 		ClearChallenge();
 		m_isDirty = true;
+
+		// Sent at once, apart from the next challenge the same frame may set (which may be this one
+		// again), so that every client sees the round end with no challenge.
+		SendUpdate();
 	}
 
 	//-------------------------------------------------------------------------
@@ -508,12 +512,17 @@ public class ServerBlackboard : Blackboard
 		m_server = GetComponent<NetServer>();
 	}
 
-	private void LateUpdate()
+	private void SendUpdate()
 	{
 		if (m_isDirty && m_server && m_server.IsHosting)
 		{
 			m_isDirty = false;
 			m_server.Send(NetMessageType.BlackboardUpdate, NetMessageRecipient.All, Write());
 		}
+	}
+
+	private void LateUpdate()
+	{
+		SendUpdate();
 	}
 } // ServerBlackboard

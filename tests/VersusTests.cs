@@ -179,13 +179,35 @@ public class VersusTests : IDisposable
 	}
 
 	[Fact]
+	public void ARoundWhoseChallengeIsTheOneJustPlayedIsPlayedAfresh()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			RawPlayer other = StartMatch(world);
+			ServerBlackboard server = NetServer.Instance.ServerBlackboard;
+			Mission.Instance.challenges.RemoveAll(c => c.requirement != Challenge.Requirement.Distance);
+			int hostUid = NetManager.Instance.LocalPlayerUID;
+
+			// Two distance rounds in a row: this copy's player rides the distance in each and meets both.
+			for (int round = 0; round < 2; round++)
+			{
+				Assert.True(Until(() => Opened<GUIScreen_GameNetChallengeIntro>(), 900), GameHost.Screens);
+				other.Send(NetMessageType.ChallengeComplete, 102, server.ChallengeName);
+				Assert.True(Until(() => Opened<GUIScreen_GameNetChallengeResult>(), 1500), GameHost.Screens);
+				Assert.Equal(1, server.GetPlayer(hostUid).challengePoints);
+			}
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void LobbyPlayersAreKeptAsFriendsAndPokesShowAsSpeechOnTheOtherCopy()
 	{
 		using (TestWorld world = new TestWorld())
 		{
 			// The name typed on the versus screen is the one the other players see.
 			OpenVersus(world);
-			GameHost.Run("type GUIScreen_HubVersus/playerName/nameInput Zed");
+			GameHost.Run("type GUIScreen_HubVersus/main/playerName/nameInput Zed");
 			Assert.Equal("Zed", SaveGameManager.LocalPlayerName);
 			HostLobby();
 			GUIScreen_HubVersus versus = GUIScreen.Get<GUIScreen_HubVersus>();
