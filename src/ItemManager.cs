@@ -93,10 +93,17 @@ public class ItemManager : Singleton<ItemManager>
 	//-------------------------------------------------------------------------
 	// Equipping
 	//-------------------------------------------------------------------------
+	/// <summary>
+	/// Equips the item in its set. An avatar becomes the player's avatar, as a pick on the profile does.
+	/// </summary>
 	public void EquipItem(Item item)
 	{
 		ItemSet itemSet = GetItemSet(item);
-		if (itemSet != null)
+		if (itemSet != null && itemSet.name == SaveGameManager.AvatarItemSetName)
+		{
+			SaveGameManager.LocalPlayerAvatar = item;
+		}
+		else if (itemSet != null)
 		{
 			itemSet.EquipItem(item.name);
 		}

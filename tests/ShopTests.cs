@@ -50,6 +50,16 @@ public class ShopTests
 			Assert.Equal(100, SaveGameManager.Coins);
 			Assert.True(Shop.itemPedestal.selectedContainer.activeInHierarchy);
 			Assert.Equal("avatar_penguin", ItemManager.Instance.GetItemSet("avatar").EquippedItem.name);
+
+			// The avatar equipped is the player's: the profile shows it, and a score takes it to the server.
+			GameHost.Run("back");
+			GameHost.Frames(60);
+			GameHost.Run("tap GUIScreen_Hub/profileButton");
+			Assert.True(world.RunUntilOpen<GUIScreen_HubProfile>(5f), GameHost.Screens);
+			Assert.Equal(ItemManager.Instance.GetItem("avatar", "avatar_penguin").iconName, GUIScreen.Get<GUIScreen_HubProfile>().GetComponentInChildren<GUIPlayerName>().avatarSprite.spriteName);
+			SaveGameManager.AddLeaderboardEntry("mission_mountain", new SaveGameLeaderboardEntry(1, Difficulty.Easy));
+			Assert.True(GameHost.FramesUntil(() => world.Server.Scores.ContainsKey("mission_mountain"), 120));
+			Assert.Equal("avatar_penguin", world.Server.Players[OnlineManager.Instance.Player.id].Avatar);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 
 			world.Boot();
