@@ -151,8 +151,10 @@ public abstract class AdManager : MonoBehaviour
         {
             AnalyticsManager.SendEvent ("video_request", "zone", zoneId, "network", manager ? manager.GetType ().Name : "none");
             s_lastRequestedZoneId = zoneId;
-            // Records the chosen manager for analytics even when it is null.
-            s_lastShownInstance = manager;
+            // Records the chosen manager for analytics even when it is null, but not while an ad
+            // or offer plays, whose finish reports the manager showing it.
+            if (!s_isShowingAd)
+                s_lastShownInstance = manager;
         }
         return manager != null;
     }

@@ -36,9 +36,10 @@ public class GiftsTests
 			Assert.Contains("video_complete zone_id=cabin source=AdManager shown=True", output);
 			Assert.True(SaveGameManager.Coins == coins + 25 ^ SaveGameManager.GetItem(Booster).Count == boosters + 1);
 
-			// The hub's gift plays in the same zone.
+			// The hub's gift plays in the same zone; a zone with no ad asked for while it plays changes nothing.
 			coins = SaveGameManager.Coins;
 			boosters = SaveGameManager.GetItem(Booster).Count;
+			UnityEngine.Object.FindObjectOfType<AdManager_Test>().excludedZoneIds.Add("title");
 			GameHost.Run("tap GUIWorldHubAnchor/button");
 			Assert.True(world.RunUntilOpen<GUIScreen_Hub>(5f), GameHost.Screens);
 			GameHost.Run("tap GUIScreen_Hub/giftButton");
@@ -46,6 +47,8 @@ public class GiftsTests
 			output = TestWorld.Capture(() =>
 			{
 				GameHost.Run("tap GUIScreen_HubGift/videoButton");
+				Assert.True(GameHost.FramesUntil(() => AdManager.IsShowingAd, 60));
+				Assert.False(AdManager.CanShowAd("title"));
 				Assert.True(world.RunUntilOpen<GUIScreen_Hub>(15f), GameHost.Screens);
 			});
 			Assert.Contains("video_complete zone_id=cabin source=AdManager shown=True", output);
