@@ -189,8 +189,8 @@ public abstract class AdManager : MonoBehaviour
                 manager.m_sessionViews++;
                 manager.m_cycleViews++;
                 // The session cap removes the manager from the queue for the rest of the session.
-                // Otherwise, once the cycle cap is reached, it moves to the back; the cycle count
-                // is never reset, so after that it rotates after every view.
+                // Otherwise, once the cycle cap is reached, it moves to the back and its cycle
+                // count starts again.
                 if (manager.m_sessionCap >= 0 && manager.m_sessionViews >= manager.m_sessionCap)
                 {
                     s_queue.RemoveAt (i);
@@ -198,6 +198,7 @@ public abstract class AdManager : MonoBehaviour
                 {
                     s_queue.RemoveAt (i);
                     s_queue.Add (manager);
+                    manager.m_cycleViews = 0;
                 }
                 // The queue is changed before showing, and the method returns at once, so removing
                 // during the loop never skips an entry.
