@@ -972,6 +972,8 @@ public class OnlineManager : MonoBehaviour
 
     private void HandleLoggedOut()
     {
+        this.IsLoggedIn = false;
+
         // This assumes a current task exists; it is reached from HandleRequestError while a task
         // is being processed.
         m_currentTask.Abort(OnlineClient.Result.Aborted);

@@ -23,6 +23,14 @@ public class BootTests
 			Assert.True(world.Server.Players.ContainsKey(OnlineManager.Instance.Player.id));
 			JsonObject answer = world.Server.Handle("GET", "/savegame", new NameValueCollection(), OnlineClient.Instance.SessionToken, new JsonObject());
 			Assert.Equal("OK", (string)answer["result"]);
+
+			// A session the server no longer knows (as an expired one) logs out, then in again as the same player.
+			string player = OnlineManager.Instance.Player.id;
+			OnlineClient.Instance.SessionToken = "expired";
+			OnlineManager.Instance.UpdateDevice();
+			Assert.True(Host.GameHost.FramesUntil(() => !OnlineManager.Instance.IsLoggedIn, 60));
+			Assert.True(Host.GameHost.FramesUntil(() => OnlineManager.Instance.IsLoggedIn, 300));
+			Assert.Equal(player, OnlineManager.Instance.Player.id);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
