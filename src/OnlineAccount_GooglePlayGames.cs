@@ -286,9 +286,9 @@ public class OnlineAccount_GooglePlayGames : OnlineAccount
     var transactionId = string.Empty;
 
     var questName = string.Empty;
-    // This throws if quests were never loaded (m_quests is null). The exception happens outside
-    // the try below.
-    var quest = m_quests.Find( q => q.questId == questMilestone.questId );
+    // Quests may not be loaded yet, or were cleared at sign-out; the rewards are still recorded,
+    // without the quest's name.
+    var quest = m_quests != null ? m_quests.Find( q => q.questId == questMilestone.questId ) : null;
     if ( quest != null ) questName = quest.name;
     else LocalLog( "  [ERROR] quest not found: {0}", questMilestone.questId );
 
