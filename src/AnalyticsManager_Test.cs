@@ -21,6 +21,7 @@ public class AnalyticsManager_Test : AnalyticsManager
 			{
 				builder.AppendFormat( ", {0} = {1}", keyValueParams[index], keyValueParams[index + 1] );
 			}
+			Debug.Log( builder.ToString() );
 		}
 	}
 
