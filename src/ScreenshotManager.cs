@@ -341,7 +341,7 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
 				m_recentScreenshotId = 0;
 				foreach (var s in m_screenshots)
 				{
-					m_recentScreenshotId = Mathf.Max(s.screenshotId);
+					m_recentScreenshotId = Mathf.Max(m_recentScreenshotId, s.screenshotId);
 				}
 			}
 
@@ -688,6 +688,7 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
 
 		var texture = new Texture2D(4, 4);
 		www.LoadImageIntoTexture(texture);
+		www.Dispose();
 		// Negative bias favours sharper mip levels.
 		texture.mipMapBias = -1.0f;
 		if (isThumbnail)
