@@ -389,7 +389,7 @@ public abstract class OnlineAccount : MonoBehaviour
 
   protected virtual void Awake()
   {
-    // Instances are added here and are never removed in this class.
+    // Instances are added here and removed at destroy.
     s_instances.Add( this );
 
     m_wasAuthenticatedKey = "was_auth_" + name;
@@ -425,6 +425,14 @@ public abstract class OnlineAccount : MonoBehaviour
     OnlineManager.Instance.LoggedIn += OnLoggedIn;
     OnlineManager.Instance.LoggedOut += OnLoggedOut;
     Mission.Finished += OnMissionFinished;
+  }
+
+  private void OnDestroy()
+  {
+    s_instances.Remove( this );
+    OnlineManager.Instance.LoggedIn -= OnLoggedIn;
+    OnlineManager.Instance.LoggedOut -= OnLoggedOut;
+    Mission.Finished -= OnMissionFinished;
   }
 
   private void OnLoggedIn()
