@@ -151,8 +151,10 @@ public abstract class AdManager : MonoBehaviour
         {
             AnalyticsManager.SendEvent ("video_request", "zone", zoneId, "network", manager ? manager.GetType ().Name : "none");
             s_lastRequestedZoneId = zoneId;
-            // Records the chosen manager for analytics even when it is null.
-            s_lastShownInstance = manager;
+            // Records the chosen manager for analytics even when it is null, but not while an ad
+            // or offer plays, whose finish reports the manager showing it.
+            if (!s_isShowingAd)
+                s_lastShownInstance = manager;
         }
         return manager != null;
     }
@@ -187,8 +189,8 @@ public abstract class AdManager : MonoBehaviour
                 manager.m_sessionViews++;
                 manager.m_cycleViews++;
                 // The session cap removes the manager from the queue for the rest of the session.
-                // Otherwise, once the cycle cap is reached, it moves to the back; the cycle count
-                // is never reset, so after that it rotates after every view.
+                // Otherwise, once the cycle cap is reached, it moves to the back and its cycle
+                // count starts again.
                 if (manager.m_sessionCap >= 0 && manager.m_sessionViews >= manager.m_sessionCap)
                 {
                     s_queue.RemoveAt (i);
@@ -196,6 +198,7 @@ public abstract class AdManager : MonoBehaviour
                 {
                     s_queue.RemoveAt (i);
                     s_queue.Add (manager);
+                    manager.m_cycleViews = 0;
                 }
                 // The queue is changed before showing, and the method returns at once, so removing
                 // during the loop never skips an entry.
