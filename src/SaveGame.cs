@@ -143,9 +143,11 @@ public class SaveGame
 		transaction.itemName = itemName;
 		transaction.itemCount = itemCount;
 		
-		m_transactions.Add(transaction);
-		ProcessTransaction(transaction);
-		m_modifications ++;
+		if (ProcessTransaction(transaction))
+		{
+			m_transactions.Add(transaction);
+			m_modifications ++;
+		}
 	}
 
 	public void ConsumeItem(string itemName, int itemCount)
@@ -583,8 +585,11 @@ public class SaveGame
 		if (startingMount == null)
 		{
 			startingMount = new SaveGameStartingMount(startingMountId);
-			mission.StartingMounts.Add(startingMount);
-			m_modifications ++;
+			if (mission != null)
+			{
+				mission.StartingMounts.Add(startingMount);
+				m_modifications ++;
+			}
 		}
 		return startingMount;
 	}

@@ -25,4 +25,12 @@ public class SaveGameTests
 		Assert.Equal(2, loaded.GetItem("booster_shield").Count);
 		Assert.Equal(1, loaded.GetProperty("has_shown_intro"));
 	}
+
+	[Fact]
+	public void AStartingMountOfAMissionTheSaveDoesNotHoldIsNotFinalised()
+	{
+		SaveGame save = new SaveGame();
+		save.SetStartingMountIsFinalised("mission_unknown", "startingmount_sled", true);
+		Assert.False(save.GetStartingMountIsFinalised("mission_unknown", "startingmount_sled"));
+	}
 }
