@@ -242,7 +242,7 @@ public class Mission_MultiplayerChallengeAttack : Mission_Multiplayer
     private bool SynchroniseChallenge(ClientBlackboard clientBlackboard)
     {
         // An empty name means there is no challenge. The local copy is destroyed, and the GUI
-        // piece is hidden only once someone has won.
+        // piece is hidden unless someone has won (the podium hides it then).
         if (string.IsNullOrEmpty(clientBlackboard.ChallengeName))
         {
             if (m_activeChallenge)
@@ -251,7 +251,7 @@ public class Mission_MultiplayerChallengeAttack : Mission_Multiplayer
                 m_activeChallenge = null;
 
                 // Don't hide the challenge on the last one just yet
-                if (clientBlackboard.IsAnyPlayerWinner())
+                if (!clientBlackboard.IsAnyPlayerWinner())
                 {
                     GUIPiece.Get<GUIPiece_GameNetChallenge>().Hide();
                 }

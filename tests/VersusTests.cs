@@ -118,6 +118,12 @@ public class VersusTests : IDisposable
 			Assert.True(Until(() => Opened<GUIScreen_Game>() || Opened<GUIScreen_GameNetChallengeIntro>(), 600), GameHost.Screens);
 			Assert.Equal(((Mission_Multiplayer)Mission.Instance).startingPoints + 1, server.GetPlayer(102).points);
 
+			// With no challenge ready to follow, the round's challenge leaves the screen with its round.
+			Mission.Instance.challenges.ForEach(c => c.multiplayerRequirements.startTime = 1000f);
+			other.Send(NetMessageType.ChallengeComplete, 102, server.ChallengeName);
+			Assert.True(Until(() => server.ScreenState == BlackboardScreenState.Game && !server.HasChallenge, 1500), GameHost.Screens);
+			Assert.True(Until(() => !GUIPiece.Get<GUIPiece_GameNetChallenge>().IsShowing), GameHost.Screens);
+
 			// A power-up used on this player reaches its points piece; a death is kept.
 			other.Send(NetMessageType.PowerupPickedUp, 102, "powerup_snowball");
 			other.Send(NetMessageType.PowerupUsed, 102, hostUid);
