@@ -91,14 +91,13 @@ public class ModelPhysics_Ski : ModelPhysics
             else
                 m_suspensionDistance = newSuspensionDistance;
 
-            // update pitch (no limit)
-            m_skiRotation = Mathf.Lerp(m_skiRotation, newSkiRotation, skiRotationFilter * deltaTime);
+            // update pitch, limited to the allowed range
+            m_skiRotation = Mathf.Clamp(Mathf.Lerp(m_skiRotation, newSkiRotation, skiRotationFilter * deltaTime), skiRotationRange.min, skiRotationRange.max);
 
             // apply transform changes
             m_suspensionAnimTransform.localPosition = m_suspensionAnimInitialLocalPos + suspensionAnimLocalDir * m_suspensionDistance;
             // The rotation is applied after the cached initial rotation, so the axis is in the
-            // node's original local frame. skiRotationRange is not applied here, so the pitch can
-            // exceed it.
+            // node's original local frame.
             m_skiAnimTransform.localRotation = m_skiAnimInitialLocalRot * Quaternion.AngleAxis (m_skiRotation, skiAnimRotationAxis);
         }
     }

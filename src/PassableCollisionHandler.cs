@@ -41,9 +41,9 @@ public class PassableCollisionHandler : CollisionHandler
         // collide if angle from normal to world up is less than max
         if (maxNormalAngle < 180f)
         {
-            // Angle of the normal from world up, made positive and then offset by this object's z
-            // rotation and wrapped to the range -180 to 180.
-            float angle = GeometryUtils.NormaliseAngle180 (Mathf.Abs (Mathf.Atan2 (contactInfo.normal.x, contactInfo.normal.y) * Mathf.Rad2Deg) + transform.eulerAngles.z);
+            // Angle of the normal from world up, offset by this object's z rotation, wrapped to
+            // the range -180 to 180 and then made positive.
+            float angle = Mathf.Abs (GeometryUtils.NormaliseAngle180 (Mathf.Atan2 (contactInfo.normal.x, contactInfo.normal.y) * Mathf.Rad2Deg + transform.eulerAngles.z));
             // With a max below 90, contacts whose normal points downward (hits from below) pass
             // through.
             if (angle > maxNormalAngle)

@@ -45,9 +45,8 @@ public class PhysicsManager : Singleton<PhysicsManager>
         m_heightRayOrigin.y = GroundRaycastStartHeight;
 
         m_heightRayOrigin.x += HeightRaycastFudgeOffsetX;
-        // A min and max depth of 0 keeps only colliders at exactly z = 0, unlike the Vector2
-        // overloads.
-        int hitCount = Physics2D.RaycastNonAlloc (m_heightRayOrigin, m_heightRayDirection, m_heightRaycastResults, Mathf.Infinity, layerMask.value, 0f, 0f);
+        // Colliders at any depth count, as in the other overloads.
+        int hitCount = Physics2D.RaycastNonAlloc (m_heightRayOrigin, m_heightRayDirection, m_heightRaycastResults, Mathf.Infinity, layerMask.value, -Mathf.Infinity, Mathf.Infinity);
 
         if (hitCount > 0)
         {

@@ -250,6 +250,73 @@ public class RunTests
 		}
 	}
 
+	[Fact]
+	public void AKickerTiltedUpIsLandedOnNotFallenThrough()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			GameHost.Frames(60);
+			Player player = Player.Instance;
+			// A kicker that lets riders through from below, tilted 30° up, and the player just above it.
+			GameObject kicker = NewGround(player.transform.position + new Vector3(0f, 5f, 0f), 30f);
+			kicker.AddComponent<PassableCollisionHandler>().maxNormalAngle = 45f;
+			player.transform.position = kicker.transform.position + new Vector3(0f, 0.5f, 0f);
+			player.Actor.Velocity = Vector2.zero;
+			GameHost.Frames(30);
+			Assert.True(player.Actor.IsOnGround);
+			Assert.Equal(kicker.transform.up.x, player.Actor.GroundNormal.x, 3);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
+	public void GroundAtAnyDepthHasItsHeightFound()
+	{
+		using (TestWorld world = new TestWorld(withServer: false))
+		{
+			world.Boot();
+			NewGround(new Vector3(-5000f, 7f, 1f), 0f);
+			float height = 0f;
+			Assert.True(PhysicsManager.Instance.GetGroundHeight(-5000f, ref height));
+			Assert.Equal(7f, height);
+		}
+	}
+
+	[Fact]
+	public void ASkiOnASlopeSteeperThanItsRangeTurnsOnlyAsFarAsItsRange()
+	{
+		using (TestWorld world = new TestWorld(withServer: false))
+		{
+			world.Boot();
+			// A ski model with its contact on a 45° slope (its forward pointing down); the ski may turn 20° down.
+			NewGround(new Vector3(-5000f, 0f, 0f), -45f);
+			ModelMesh mesh = new GameObject("snowbike").AddComponent<ModelMesh>();
+			foreach (string node in new[] { "front_contact", "front_suspension", "front_ski" })
+			{
+				new GameObject(node).transform.SetParent(mesh.transform, false);
+			}
+			mesh.transform.position = new Vector3(-5000f, 0f, 0f);
+			mesh.transform.Find("front_contact").localRotation = Quaternion.Euler(90f, 0f, 0f);
+			ModelPhysics_Ski ski = mesh.gameObject.AddComponent<ModelPhysics_Ski>();
+			GameHost.Frames(60);
+			Assert.True(ski.IsOnGround);
+			Assert.Equal(-ski.skiRotationRange.min, Vector3.Angle(Vector3.forward, mesh.transform.Find("front_ski").forward), 1);
+		}
+	}
+
+	// A stretch of ground 40 long, its middle at the position, tilted by the angle.
+	private static GameObject NewGround(Vector3 position, float angle)
+	{
+		GameObject ground = new GameObject("ground");
+		ground.layer = Scenes.GroundLayer;
+		ground.transform.position = position;
+		ground.transform.rotation = Quaternion.Euler(0f, 0f, angle);
+		ground.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-20f, 0f), new Vector2(20f, 0f) };
+		return ground;
+	}
+
 	// Runs until the threat has caught the player and the dead screen offers its boosters.
 	private static void RunUntilSecondChanceOffered(TestWorld world)
 	{
