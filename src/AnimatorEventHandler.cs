@@ -107,6 +107,11 @@ public class AnimatorEventHandler : MonoBehaviour
 
     public void PlaySound(Sound sound, float volume)
     {
+        // Without audio source settings there is no source to play on.
+        if (!m_audio)
+        {
+            return;
+        }
         // One source is reused, so a new sound cuts off the one still playing.
         m_audio.clip = sound.clip;
         m_audio.volume = volume;

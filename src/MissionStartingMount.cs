@@ -116,7 +116,7 @@ public class MissionStartingMount : Reward, IObjective
     {
         if (model)
         {
-            model.SendVOEvent2D(VOEvent.Select, true);
+            model.SendVOEvent2D(voEvent, true);
         }
     }
 }

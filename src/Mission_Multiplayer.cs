@@ -386,6 +386,7 @@ public class Mission_Multiplayer : Mission
                     if (GUIScreen.Get<GUIScreen_GameLoad>().IsOpen)
                     {
                         GUIScreenManager.SetScreen<GUIScreen_Game>();
+                        return false;
                     }
                     else
                     {

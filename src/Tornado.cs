@@ -129,6 +129,7 @@ public class Tornado : WallThreat
 		{
 			Vector3 outPosition = m_spineWorldPositions[m_spineWorldPositions.Length - 1];
 			outPosition.y = y;
+			return outPosition;
 		}
 		for(int i = 1; i < m_spineWorldPositions.Length; i++)
 		{
@@ -268,7 +269,7 @@ public class Tornado : WallThreat
 		base.OnLocationOriginChanged(offset);
 
 		this.transform.position += offset;
-		for(int i = 1; i < m_spineWorldPositions.Length; i++)
+		for(int i = 0; i < m_spineWorldPositions.Length; i++)
 		{
 			m_spineWorldPositions[i] += offset;
 		}
