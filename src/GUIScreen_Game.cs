@@ -302,9 +302,9 @@ public class GUIScreen_Game : GUIScreen
 	{
 		Vector3 vector = ((!Player.Instance) ? MainCamera.Instance.transform.position : Player.Instance.LookAtPos);
 		vector.z = 0f;
-		// The sample array is sized once from lookAheadSamples; changing that setting later does
-		// not resize it.
-		if (m_lookAheadChecks == null)
+		// The sample array is sized from lookAheadSamples, and sized again when the current
+		// location's setting differs.
+		if (m_lookAheadChecks == null || m_lookAheadChecks.Length != m_cameraSettings.lookAheadSamples)
 		{
 			m_lookAheadChecks = new LookAheadCheck[m_cameraSettings.lookAheadSamples];
 			for (int i = 0; i < m_lookAheadChecks.Length; i++)

@@ -144,6 +144,23 @@ public class RunTests
 	}
 
 	[Fact]
+	public void TheCameraFollowsOnALocationThatLooksFurtherAheadThanTheFirst()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			world.StartRun();
+			GameHost.Frames(60);
+			// As on a location whose camera settings take more look-ahead samples than the first one's.
+			Location.Instance.environmentSettings.cameraSettings.lookAheadSamples = 20;
+			float x = MainCamera.Instance.transform.position.x;
+			GameHost.Frames(60);
+			Assert.True(MainCamera.Instance.transform.position.x > x + 5f);
+			Assert.Equal(0, EngineLoop.ErrorCount);
+		}
+	}
+
+	[Fact]
 	public void AFullSpeedFallLandsAndAThreatWaitsUnderAPlayerOverItToCatchItOnLanding()
 	{
 		using (TestWorld world = new TestWorld())
