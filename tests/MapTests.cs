@@ -54,6 +54,8 @@ public class MapTests
 			GameHost.Run("tap " + Map + "introTransition/continueButton");
 			WaitForLocation(map);
 			Assert.Equal(1, SaveGameManager.GetProperty(GUIScreen_HubMainMissions.ShownIntroKey));
+			// The location's music track is loaded: its music started once, not again each frame.
+			Assert.True(map.m_musicIsLoaded);
 
 			GameHost.Run("back");
 			Assert.True(world.RunUntilOpen<GUIScreen_Hub>(3f), GameHost.Screens);
