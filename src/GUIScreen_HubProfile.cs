@@ -331,8 +331,8 @@ public class GUIScreen_HubProfile : GUIScreen
 	private void UpdateMaxCombo()
 	{
 		int maxCombo = Singleton<StuntManager>.Instance.MaxCombo;
-		// Below the minimum combo the combo transition is left as it was. It is only hidden when
-		// the profile tab is deselected.
+		// Below the minimum combo the combo transition is hidden, so another difficulty's combo
+		// is not left showing.
 		if(maxCombo >= Singleton<StuntManager>.Instance.MinCombo)
 		{
 			// Display combo label.
@@ -353,6 +353,10 @@ public class GUIScreen_HubProfile : GUIScreen
 			profileTab.comboFillRenderers[comboIndex].material.mainTexture = (d == Difficulty.Easy) ? profileTab.easyComboFillTexture : profileTab.hardComboFillTexture;
 	
 			profileTab.comboTransition.Show();
+		}
+		else
+		{
+			profileTab.comboTransition.Hide();
 		}
 	}
 	

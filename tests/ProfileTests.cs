@@ -36,10 +36,13 @@ public class ProfileTests
 		using (TestWorld world = new TestWorld())
 		{
 			world.BootToTitle();
+			SaveGameManager.SetProperty("max_combo_easy", 5);
 			OpenProfile(world);
 			Assert.True(Profile.profileTab.difficultyHintTransitions[0].IsShowing);
 			Tap("hardDifficultyButton");
 			Assert.Equal(Difficulty.Hard, RankManager.Instance.CurrentDifficulty);
+			// No best combo on hard yet: easy's is not left showing.
+			Assert.False(Profile.profileTab.comboTransition.IsShowing);
 			Assert.False(Profile.profileTab.difficultyHintTransitions[0].IsShowing);
 			Tap("easyDifficultyButton");
 			Assert.False(Profile.profileTab.difficultyHintTransitions[0].IsShowing);
