@@ -533,10 +533,14 @@ public class GUIShopItemPedestal : MonoBehaviour
 		modelExtrasScaleNode.transform.localScale = m_currentItemModelBounds.extents;
 		shadowScaleNode.transform.localScale = m_currentItemModelBounds.extents;
 
-		m_currentItemModelInstance.SetEffectsEnabled(!shouldBeLocked);
-		m_currentItemModelInstance.SetLookAtEnabled(!shouldBeLocked);
+		// An item may have no model (see SetupItemModel); then there is nothing to animate.
+		if (m_currentItemModelInstance)
+		{
+			m_currentItemModelInstance.SetEffectsEnabled(!shouldBeLocked);
+			m_currentItemModelInstance.SetLookAtEnabled(!shouldBeLocked);
+		}
 
-		if (item is Item_Collection || shouldBeLocked)
+		if (item is Item_Collection || shouldBeLocked || !m_currentItemModelInstance)
 		{
 			m_useIdleAnimations = false;
 		}
@@ -546,15 +550,18 @@ public class GUIShopItemPedestal : MonoBehaviour
 			m_useIdleAnimations = true;
 		}
 
-		m_currentItemModelInstance.SendEvents(shopEvent);
+		if (m_currentItemModelInstance)
+		{
+			m_currentItemModelInstance.SendEvents(shopEvent);
 
-		if (shouldBeLocked)
-		{
-			m_currentItemModelInstance.SendEvents(lockedEvent);
-		}
-		else
-		{
-			m_currentItemModelInstance.SendEvents(unlockedEvent);
+			if (shouldBeLocked)
+			{
+				m_currentItemModelInstance.SendEvents(lockedEvent);
+			}
+			else
+			{
+				m_currentItemModelInstance.SendEvents(unlockedEvent);
+			}
 		}
 
 		selectedContainer.SetActive(isEquipped);
@@ -685,7 +692,7 @@ public class GUIShopItemPedestal : MonoBehaviour
 			flavourTextContainer.SetActive(false);
 		}
 
-		if (item.statLines.Length > 0)
+		if (item.statLines.Length > 0 || item.negativeStatLines.Length > 0)
 		{
 			statDetailsContainer.SetActive(true);
 			statDetailsList.ClearElements();
@@ -1007,7 +1014,10 @@ public class GUIShopItemPedestal : MonoBehaviour
 			// recalculates whether it can still be bought.
 			SetupItemDetails();
 			GUIUtils.Instantiate(modelBoosterAddEffectsPrefab, modelEffectsWidget);
-			m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+			if (m_currentItemModelInstance)
+			{
+				m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+			}
 
 			ItemPurchased(item);
 
@@ -1106,7 +1116,10 @@ public class GUIShopItemPedestal : MonoBehaviour
 		if (itemSet.canEquipItems)
 		{
 			ItemManager.Instance.EquipItem(item);
-			m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+			if (m_currentItemModelInstance)
+			{
+				m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+			}
 		}
 
 		SetupItemDetails();
@@ -1217,6 +1230,7 @@ public class GUIShopItemPedestal : MonoBehaviour
 			return;
 		}
 
+		SetState(State.BuyingItem);
 		StartedProductPurchase(product);
 		Singleton<StoreManager>.Instance.PurchaseProduct(product);
 	}
@@ -1232,7 +1246,10 @@ public class GUIShopItemPedestal : MonoBehaviour
 		Item lastEquippedItem = ItemManager.Instance.GetItemSet(m_currentItem).EquippedItem;
 		ItemManager.Instance.EquipItem(m_currentItem);
 
-		m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+		if (m_currentItemModelInstance)
+		{
+			m_currentItemModelInstance.SendVOEvent2D(VOEvent.Select, true);
+		}
 
 		if (m_currentModelEffects)
 		{

@@ -8,6 +8,7 @@ public class ShopTests
 {
 	private const string Penguin = "itemSetList/itemSetListElement(Clone)#3/itemList/itemListElement(Clone)#3/button";
 	private const string Skis = "itemSetList/itemSetListElement(Clone)#1/itemList/itemListElement(Clone)#2/button";
+	private const string Snowboard = "itemSetList/itemSetListElement(Clone)#1/itemList/itemListElement(Clone)#1/button";
 	private const string Ninja = "itemSetList/itemSetListElement(Clone)#2/itemList/itemListElement(Clone)#3/button";
 	private const string CoinsSmall = "itemSetList/itemSetListElement(Clone)#1/itemList/itemListElement(Clone)#1/button";
 	private const string Collection = "itemSetList/itemSetListElement(Clone)#2/itemList/itemListElement(Clone)#1/button";
@@ -102,6 +103,13 @@ public class ShopTests
 			Assert.True(Shop.itemPedestal.selectedContainer.activeInHierarchy);
 			Assert.Contains(Mission.Instance.GenerateChallengeList(), c => c.name == "skis_distance_1000");
 			Assert.DoesNotContain(Mission.Instance.GenerateChallengeList(), c => c.name == "snowboard_tricks_5");
+
+			// An item with no model shows its details and is equipped all the same.
+			ItemManager.Instance.FindItem("snowboard").model = null;
+			Tap(Snowboard);
+			Assert.Equal("SNOWBOARD", Shop.itemPedestal.nameLabel.text);
+			Tap("selectButton");
+			Assert.Equal("snowboard", ItemManager.Instance.GetItemSet("equipment").EquippedItem.name);
 			Assert.Equal(0, EngineLoop.ErrorCount);
 		}
 	}
@@ -182,6 +190,8 @@ public class ShopTests
 			Assert.Equal(0, SaveGameManager.GetItem("collection_winter").Count);
 
 			GameHost.Run("tap collectionBuyConfirmButton");
+			// While the purchase goes on, back does not leave the shop (as for a collection bought without asking).
+			GameHost.Run("back");
 			Assert.True(world.RunUntilOpen<GUIScreen_HubGift>(5f), GameHost.Screens);
 			Assert.Equal(1, SaveGameManager.GetItem("collection_winter").Count);
 			Assert.True(ItemManager.Instance.GetItem("costume", "costume_ninja").Unlocked);
