@@ -170,7 +170,7 @@ public class GUIScreen_Rank : GUIScreen
 		this.objectivesWindow.height = this.objectivesWindowBaseHeight + (this.objectivesWindowItemSize * this.objectiveList.ElementCount);
 
 		// Set the state of custom objective ui fields
-		if (mission.AllowItemChallenges && this.objectiveList.ElementCount < this.minObjectivesForNoObjectives)
+		if (mission && mission.AllowItemChallenges && this.objectiveList.ElementCount < this.minObjectivesForNoObjectives)
 		{
 			this.noObjectivesObject.SetActive(true);
 
@@ -416,7 +416,7 @@ public class GUIScreen_Rank : GUIScreen
 
 		// Animate final ui elements
 		homeButtonTransition.Show();
-		if (Mission.Instance.IsRunningOrStopped)
+		if (Mission.Instance && Mission.Instance.IsRunningOrStopped)
 		{
 			restartButtonTransition.Show();
 		}
@@ -514,8 +514,10 @@ public class GUIScreen_Rank : GUIScreen
 			yield return null;
 		}
 
-		// Read without a null check, although the null case is handled a few lines above.
-		addStarHoverEffectInstance.transform.parent = currentStarsList.GetElementAt<GUIElement_CommonStar>(targetStarIndex).transform;
+		if (addStarHoverEffectInstance != null)
+		{
+			addStarHoverEffectInstance.transform.parent = currentStarsList.GetElementAt<GUIElement_CommonStar>(targetStarIndex).transform;
+		}
 
 		// Execute visual updates to the star display
 		UpdateStarDisplay(Singleton<RankManager>.Instance.CurrentRankDescriptor.starsToComplete, targetStarIndex + 1);
@@ -715,7 +717,7 @@ public class GUIScreen_Rank : GUIScreen
 		else if (button == this.homeButton)
 		{
 			// Check the gameplay state
-			if (Mission.Instance.IsRunningOrStopped)
+			if (Mission.Instance && Mission.Instance.IsRunningOrStopped)
 			{
 				GUIScreenManager.SetScreen<GUIScreen_GameRestart>();
 			}
