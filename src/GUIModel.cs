@@ -101,8 +101,7 @@ public class GUIModel : MonoBehaviour
     {
         foreach (ModelRenderer modelRenderer in ModelRenderers)
         {
-            // Always passes true, so the ignoreChance argument has no effect.
-            modelRenderer.SendVOEvent2D(voEvent, true);
+            modelRenderer.SendVOEvent2D(voEvent, ignoreChance);
         }
     }
 

@@ -140,9 +140,9 @@ public class GUIScreen_GameDead : GUIScreen
 				{
 					AnalyticsManager.SendEvent("video_gift", "zone", videoZoneId, "reward", string.Format("{0}+{1}", m_selectedBoosterItem.name, giftBoosterCount));
 					string transactionId = SaveGameManager.GenerateUniqueTransactionId("ad-");
-					// An ad reward adds one booster at zero cost under a unique ad transaction id,
-					// then uses it.
-					SaveGameManager.BuyItem(0, m_selectedBoosterItem.name, 1, transactionId);
+					// An ad reward adds giftBoosterCount boosters at zero cost under a unique ad
+					// transaction id, then uses one.
+					SaveGameManager.BuyItem(0, m_selectedBoosterItem.name, giftBoosterCount, transactionId);
 					UseSecondChance(m_selectedBoosterItem);
 				}
 				else

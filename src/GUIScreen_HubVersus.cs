@@ -781,17 +781,17 @@ public class GUIScreen_HubVersus : GUIScreen
 	{
 		var clientBlackboard = Singleton<NetClient>.Instance.ClientBlackboard;
 		// A match starts only when the client blackboard says it is in game, no transition is
-		// playing and no mission is loading. The played-games counter goes up before
-		// StartMultiplayerMission, so it also counts a failed start.
+		// playing and no mission is loading. The played-games counter goes up only once
+		// StartMultiplayerMission has started the match.
 		if (!IsTransitioning && clientBlackboard.IsInGame &&
 			!Singleton<MissionManager>.Instance.IsLoadingMission)
 		{
-			// Track the number of games players.
-			int gameCount = PlayerPrefs.GetInt(MultiplayerGamesPlayedPrefsKey, 0);
-			PlayerPrefs.SetInt(MultiplayerGamesPlayedPrefsKey, gameCount + 1);
-
 			if (Singleton<MissionManager>.Instance.StartMultiplayerMission(clientBlackboard.MissionName))
 			{
+				// Track the number of games players.
+				int gameCount = PlayerPrefs.GetInt(MultiplayerGamesPlayedPrefsKey, 0);
+				PlayerPrefs.SetInt(MultiplayerGamesPlayedPrefsKey, gameCount + 1);
+
 				m_stateMachine.SetState(State.Playing);
 			}
 		}
