@@ -126,39 +126,39 @@ public class GUIScreen_Game : GUIScreen
 
 	private void UpdateFilteredCameraTarget(float deltaTime)
 	{
-		if ((bool)Player.Instance)
+		if (Player.Instance)
 		{
-			Vector3 vector = Player.Instance.LookAtPos;
+			Vector3 lookAtPos = Player.Instance.LookAtPos;
 			if (m_snapNextCameraUpdate)
 			{
 				// A snap drops any pending player-change offset so the camera lands exactly on the
 				// player.
 				m_playerChangeOffset = Vector3.zero;
-				m_cameraTarget.pos = vector;
+				m_cameraTarget.pos = lookAtPos;
 			}
 			else
 			{
 				m_playerChangeOffset = Vector3.Lerp(m_playerChangeOffset, Vector3.zero, playerChangeOffsetFilter * deltaTime);
-				vector += m_playerChangeOffset;
+				lookAtPos += m_playerChangeOffset;
 				// X follows the player with no lag so the player never drifts sideways on screen;
 				// only Y is smoothed.
-				m_cameraTarget.pos.x = vector.x;
-				m_cameraTarget.pos.y = Mathf.Lerp(m_cameraTarget.pos.y, vector.y, positionYFilter * Time.deltaTime);
+				m_cameraTarget.pos.x = lookAtPos.x;
+				m_cameraTarget.pos.y = Mathf.Lerp(m_cameraTarget.pos.y, lookAtPos.y, positionYFilter * Time.deltaTime);
 			}
-			float num = m_cameraSettings.threatFarDistance;
-			if ((bool)Threat.Instance)
+			float threatDistance = m_cameraSettings.threatFarDistance;
+			if (Threat.Instance)
 			{
 				// Distance is how far the threat trails the player along X, clamped so a threat
 				// ahead of the player counts as zero.
-				num = Mathf.Max(0f, Player.Instance.transform.position.x - Threat.Instance.transform.position.x);
+				threatDistance = Mathf.Max(0f, Player.Instance.transform.position.x - Threat.Instance.transform.position.x);
 			}
 			if (m_snapNextCameraUpdate)
 			{
-				m_filteredThreatDistance = num;
+				m_filteredThreatDistance = threatDistance;
 			}
 			else
 			{
-				m_filteredThreatDistance = Mathf.Lerp(m_filteredThreatDistance, num, m_cameraSettings.threatDistanceFilter * deltaTime);
+				m_filteredThreatDistance = Mathf.Lerp(m_filteredThreatDistance, threatDistance, m_cameraSettings.threatDistanceFilter * deltaTime);
 			}
 			// Maps threat distance to 0..1 between the close and far settings, for example close
 			// 10, far 30, distance 20 gives 0.5. Equal close and far distances divide by zero.
@@ -172,14 +172,14 @@ public class GUIScreen_Game : GUIScreen
 			// fading out by introDistanceTransition.max.
 			if (currentDistance < m_cameraSettings.introDistanceTransition.max)
 			{
-				float normalisedValue2 = 1f - m_cameraSettings.introDistanceTransition.GetNormalisedValue(currentDistance);
-				m_groundTargetSettings.LerpTo(m_cameraSettings.groundIntro, normalisedValue2);
-				m_airTargetSettings.LerpTo(m_cameraSettings.airIntro, normalisedValue2);
+				float normalisedIntroValue = 1f - m_cameraSettings.introDistanceTransition.GetNormalisedValue(currentDistance);
+				m_groundTargetSettings.LerpTo(m_cameraSettings.groundIntro, normalisedIntroValue);
+				m_airTargetSettings.LerpTo(m_cameraSettings.airIntro, normalisedIntroValue);
 			}
 			// Height above the floor picks between ground and air framing; the air settings
 			// already carry the threat and intro blends, so this must come after them.
-			float normalisedValue3 = Mathf.Clamp01((m_filteredHeightAboveFloor - m_cameraSettings.terrainHeightMin) / (m_cameraSettings.terrainHeightMax - m_cameraSettings.terrainHeightMin));
-			m_groundTargetSettings.LerpTo(m_airTargetSettings, normalisedValue3);
+			float normalisedHeightValue = Mathf.Clamp01((m_filteredHeightAboveFloor - m_cameraSettings.terrainHeightMin) / (m_cameraSettings.terrainHeightMax - m_cameraSettings.terrainHeightMin));
+			m_groundTargetSettings.LerpTo(m_airTargetSettings, normalisedHeightValue);
 			// Only one UI centre offset applies, checked in this priority order.
 			if (GUIPiece.Get<GUIPiece_GameEvent>().IsShowing)
 			{
@@ -195,7 +195,7 @@ public class GUIScreen_Game : GUIScreen
 			}
 			m_cameraTarget.ApplySettings(m_groundTargetSettings);
 		}
-		else if ((bool)Mission.Instance.CurrentStartingMountNPC)
+		else if (Mission.Instance.CurrentStartingMountNPC)
 		{
 			m_cameraTarget.pos = Mission.Instance.CurrentStartingMountNPC.transform.position;
 			Singleton<PhysicsManager>.Instance.GetGroundHeight(m_cameraTarget.pos.x, ref m_cameraTarget.pos.y);
@@ -203,7 +203,7 @@ public class GUIScreen_Game : GUIScreen
 			m_groundTargetSettings.Copy(m_cameraSettings.groundThreatClose);
 			m_cameraTarget.ApplySettings(m_groundTargetSettings);
 		}
-		else if ((bool)Threat.Instance)
+		else if (Threat.Instance)
 		{
 			m_cameraTarget.pos = Threat.Instance.transform.position;
 			Singleton<PhysicsManager>.Instance.GetGroundHeight(m_cameraTarget.pos.x, ref m_cameraTarget.pos.y);
@@ -238,7 +238,7 @@ public class GUIScreen_Game : GUIScreen
 
 	public void UpdatePlayerInput()
 	{
-		if ((bool)Player.Instance)
+		if (Player.Instance)
 		{
 			UpdateJumpInput();
 			UpdateTrickInput();
@@ -300,8 +300,8 @@ public class GUIScreen_Game : GUIScreen
 
 	private void UpdateHeightAboveFloor()
 	{
-		Vector3 vector = ((!Player.Instance) ? MainCamera.Instance.transform.position : Player.Instance.LookAtPos);
-		vector.z = 0f;
+		Vector3 lookAtPos = ((!Player.Instance) ? MainCamera.Instance.transform.position : Player.Instance.LookAtPos);
+		lookAtPos.z = 0f;
 		// The sample array is sized from lookAheadSamples, and sized again when the current
 		// location's setting differs.
 		if (m_lookAheadChecks == null || m_lookAheadChecks.Length != m_cameraSettings.lookAheadSamples)
@@ -312,50 +312,50 @@ public class GUIScreen_Game : GUIScreen
 				m_lookAheadChecks[i].raycastHits = new RaycastHit2D[1];
 			}
 		}
-		Vector2 vector2 = vector;
-		if ((bool)Player.Instance)
+		Vector2 probePos = lookAtPos;
+		if (Player.Instance)
 		{
-			Vector2 vector3 = Player.Instance.Actor.Velocity;
+			Vector2 probeVelocity = Player.Instance.Actor.Velocity;
 			// Splits lookAheadTime into equal steps, for example 1 second over 10 samples gives
 			// 0.1 seconds each.
-			float num = m_cameraSettings.lookAheadTime / (float)m_cameraSettings.lookAheadSamples;
+			float stepTime = m_cameraSettings.lookAheadTime / m_cameraSettings.lookAheadSamples;
 			for (int j = 0; j < m_cameraSettings.lookAheadSamples; j++)
 			{
 				// Gravity is added before casting, so each step follows a ballistic arc from the
 				// player's velocity.
-				vector3 += Physics2D.gravity * num;
-				m_lookAheadChecks[j].startPos = vector2;
-				m_lookAheadChecks[j].velocity = vector3;
-				m_lookAheadChecks[j].stepDistance = vector3.magnitude * num;
-				m_lookAheadChecks[j].raycastHitCount = Physics2D.RaycastNonAlloc(vector2, vector3.normalized, m_lookAheadChecks[j].raycastHits, m_lookAheadChecks[j].stepDistance, (int)m_cameraSettings.terrainHeightLayerMask);
+				probeVelocity += Physics2D.gravity * stepTime;
+				m_lookAheadChecks[j].startPos = probePos;
+				m_lookAheadChecks[j].velocity = probeVelocity;
+				m_lookAheadChecks[j].stepDistance = probeVelocity.magnitude * stepTime;
+				m_lookAheadChecks[j].raycastHitCount = Physics2D.RaycastNonAlloc(probePos, probeVelocity.normalized, m_lookAheadChecks[j].raycastHits, m_lookAheadChecks[j].stepDistance, m_cameraSettings.terrainHeightLayerMask);
 				if (m_lookAheadChecks[j].raycastHitCount == 0)
 				{
-					vector2 += num * vector3;
+					probePos += stepTime * probeVelocity;
 					continue;
 				}
-				RaycastHit2D raycastHit2D = m_lookAheadChecks[j].raycastHits[0];
+				RaycastHit2D hit = m_lookAheadChecks[j].raycastHits[0];
 				// On a hit the probe restarts just off the surface and carries its speed along the
 				// slope, turned to face right so it keeps moving forward.
-				vector2 = raycastHit2D.point + raycastHit2D.normal * m_cameraSettings.lookAheadCollisionRadius;
-				Vector2 vector4 = GeometryUtils.RotateRight(raycastHit2D.normal);
-				if (Vector2.Dot(vector4, Vector2.right) < 0f)
+				probePos = hit.point + hit.normal * m_cameraSettings.lookAheadCollisionRadius;
+				Vector2 slopeDirection = GeometryUtils.RotateRight(hit.normal);
+				if (Vector2.Dot(slopeDirection, Vector2.right) < 0f)
 				{
-					vector4 = -vector4;
+					slopeDirection = -slopeDirection;
 				}
-				vector3 = vector4 * vector3.magnitude;
+				probeVelocity = slopeDirection * probeVelocity.magnitude;
 			}
 		}
-		m_heightRayStartPos = vector2;
-		float val = 0f;
-		m_heightRaycastHitCount = Physics2D.RaycastNonAlloc(vector2, -Vector2.up, m_heightRaycastHits, float.PositiveInfinity, (int)m_cameraSettings.terrainHeightLayerMask);
+		m_heightRayStartPos = probePos;
+		float heightAboveFloor = 0f;
+		m_heightRaycastHitCount = Physics2D.RaycastNonAlloc(probePos, -Vector2.up, m_heightRaycastHits, float.PositiveInfinity, m_cameraSettings.terrainHeightLayerMask);
 		if (m_heightRaycastHitCount > 0)
 		{
 			// Height is measured from a point between the player and the look-ahead end, chosen by
 			// lookAheadHeightStartRatio, and never goes below zero.
-			val = Mathf.Max(0f, Mathf.Lerp(vector.y, m_heightRayStartPos.y, m_cameraSettings.lookAheadHeightStartRatio) - m_heightRaycastHits[0].point.y);
+			heightAboveFloor = Mathf.Max(0f, Mathf.Lerp(lookAtPos.y, m_heightRayStartPos.y, m_cameraSettings.lookAheadHeightStartRatio) - m_heightRaycastHits[0].point.y);
 		}
 		// With no floor below, the target height is zero and the filtered value eases towards it.
-		m_filteredHeightAboveFloor = Mathf.Lerp(m_filteredHeightAboveFloor, val, m_cameraSettings.heightAboveFloorFilter * Time.deltaTime);
+		m_filteredHeightAboveFloor = Mathf.Lerp(m_filteredHeightAboveFloor, heightAboveFloor, m_cameraSettings.heightAboveFloorFilter * Time.deltaTime);
 	}
 
 	public override void OnOpening()
@@ -384,7 +384,7 @@ public class GUIScreen_Game : GUIScreen
 
 	public override void OnGesture(GUIGestureType gesture)
 	{
-		if ((bool)Player.Instance)
+		if (Player.Instance)
 		{
 			switch (gesture)
 			{
@@ -411,7 +411,7 @@ public class GUIScreen_Game : GUIScreen
 
 	private void OnApplicationPause(bool pause)
 	{
-		if (pause && (bool)Mission.Instance)
+		if (pause && Mission.Instance)
 		{
 			Mission.Instance.Pause();
 		}
@@ -428,8 +428,7 @@ public class GUIScreen_Game : GUIScreen
 
 	private void OnDrawGizmosSelected()
 	{
-		Player instance = Player.Instance;
-		if (!Singleton<PhysicsManager>.Instance || !instance)
+		if (!Singleton<PhysicsManager>.Instance || !Player.Instance)
 		{
 			return;
 		}
