@@ -35,22 +35,22 @@ public class GUIScreen_GameCredits : GUIScreen
 
 	public override bool UpdateCameraTarget(float deltaTime, float elapsedTime, CameraTarget initialTarget, ref CameraTarget currentTarget)
 	{
-		Vector3 a = currentTarget.pos;
-		if ((bool)Player.Instance)
+		Vector3 targetPos = currentTarget.pos;
+		if (Player.Instance)
 		{
-			a = Player.Instance.transform.position;
+			targetPos = Player.Instance.transform.position;
 		}
-		else if ((bool)Threat.Instance)
+		else if (Threat.Instance)
 		{
 			// The threat position is smoothed so the credits camera does not follow its jitter.
 			float filterConstant = 5f;
 			m_filteredThreatTargetPos = Vector3.Lerp(m_filteredThreatTargetPos, GetThreatTargetPos(), filterConstant * deltaTime);
-			a = m_filteredThreatTargetPos;
+			targetPos = m_filteredThreatTargetPos;
 		}
 		currentTarget.Copy(initialTarget);
 		currentTarget.EaseToSettings(cameraTargetSettings, cameraEaseType, elapsedTime, cameraEaseDuration);
 		// Position eases separately from the settings so it can track a moving player or threat.
-		currentTarget.pos = MathUtils.Ease(initialTarget.pos, a, cameraEaseType, elapsedTime, cameraEaseDuration);
+		currentTarget.pos = MathUtils.Ease(initialTarget.pos, targetPos, cameraEaseType, elapsedTime, cameraEaseDuration);
 		return true;
 	}
 
@@ -79,10 +79,10 @@ public class GUIScreen_GameCredits : GUIScreen
 		m_timeUntilIntroComment = timeBeforeIntroComment.GetRandomValue();
 		// The first bored comment is timed from after the intro comment.
 		m_timeUntilBoredComment = m_timeUntilIntroComment + timeBetweenBoredComments.GetRandomValue();
-		if ((bool)Threat.Instance)
+		if (Threat.Instance)
 		{
 			m_filteredThreatTargetPos = GetThreatTargetPos();
-			if ((bool)Threat.Instance.cameraShake)
+			if (Threat.Instance.cameraShake)
 			{
 				// Credits disable the threat's camera shake, and this screen also turns shake off.
 				Threat.Instance.cameraShake.enabled = false;

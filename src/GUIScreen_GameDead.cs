@@ -104,13 +104,13 @@ public class GUIScreen_GameDead : GUIScreen
 		{
 			return;
 		}
-		GUIElement_GameBooster gUIElement_GameBooster = boosterList.FindElement((GUIElement_GameBooster b) => b.button == button);
+		GUIElement_GameBooster boosterElement = boosterList.FindElement((GUIElement_GameBooster b) => b.button == button);
 		// With none owned, time is frozen and the buy popup opens; otherwise the booster is used
 		// at once.
-		if (gUIElement_GameBooster.BoosterItem.CurrentCount <= 0)
+		if (boosterElement.BoosterItem.CurrentCount <= 0)
 		{
 			TimeScaleManager.SetTimeScale("game_dead", 0f);
-			m_selectedBoosterItem = gUIElement_GameBooster.BoosterItem;
+			m_selectedBoosterItem = boosterElement.BoosterItem;
 			GUIUtils.SetTerm(boosterNameLabel, m_selectedBoosterItem.displayName);
 			boosterIconSprite.spriteName = m_selectedBoosterItem.iconName;
 			boosterCostLabel.text = m_selectedBoosterItem.CurrentCost.ToString("N0");
@@ -124,7 +124,7 @@ public class GUIScreen_GameDead : GUIScreen
 		}
 		else
 		{
-			UseSecondChance(gUIElement_GameBooster.BoosterItem);
+			UseSecondChance(boosterElement.BoosterItem);
 		}
 	}
 
@@ -194,7 +194,7 @@ public class GUIScreen_GameDead : GUIScreen
 				Mission.Instance.CommitCoinsAndTokens();
 				m_canShowAd = AdManager.CanShowAd(videoZoneId);
 				int coins = SaveGameManager.Coins;
-				bool flag = Singleton<RankManager>.Instance.CurrentRank >= minRankForSecondChance;
+				bool hasSecondChanceRank = Singleton<RankManager>.Instance.CurrentRank >= minRankForSecondChance;
 				foreach (Item_Booster secondChanceBooster in Mission.Instance.secondChanceBoosters)
 				{
 					if (!secondChanceBooster.CanUse)
@@ -205,7 +205,7 @@ public class GUIScreen_GameDead : GUIScreen
 					{
 						ShowBooster(secondChanceBooster);
 					}
-					else if (flag || !secondChanceBooster.IsNew)
+					else if (hasSecondChanceRank || !secondChanceBooster.IsNew)
 					{
 						if (m_canShowAd || secondChanceBooster.CurrentCost <= coins)
 						{
@@ -228,10 +228,10 @@ public class GUIScreen_GameDead : GUIScreen
 
 	private void ShowBooster(Item_Booster boosterItem)
 	{
-		GUIElement_GameBooster gUIElement_GameBooster = boosterList.AddElement<GUIElement_GameBooster>();
-		gUIElement_GameBooster.BoosterItem = boosterItem;
+		GUIElement_GameBooster boosterElement = boosterList.AddElement<GUIElement_GameBooster>();
+		boosterElement.BoosterItem = boosterItem;
 		// Assigned rather than added, so a reused element holds a single handler.
-		gUIElement_GameBooster.button.Clicked = OnBoosterButtonClicked;
+		boosterElement.button.Clicked = OnBoosterButtonClicked;
 	}
 
 	private void OnStateUpdated(State state, float stateRealTime, float stateGameTime)
