@@ -148,7 +148,7 @@ public class GUIElementList : MonoBehaviour
 
 	private GameObject CreateElement()
 	{
-		GameObject element = (GameObject)Instantiate(elementPrefab);
+		GameObject element = Instantiate(elementPrefab);
 		element.transform.parent = transform;
 		element.transform.localPosition = GetElementOffset(m_elements.Count);
 		element.transform.localRotation = Quaternion.identity;

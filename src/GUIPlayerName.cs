@@ -177,7 +177,7 @@ public class GUIPlayerName : MonoBehaviour
 		Item currentAvatar = SaveGameManager.LocalPlayerAvatar;
 		GUIElement_HubPlayerAvatar initialChoice = m_avatars.Find(a => a.Avatar == currentAvatar);
 		// Falls back to the first avatar when the saved one is not in the list.
-		if (!(bool)initialChoice)
+		if (!initialChoice)
 		{
 			initialChoice = m_avatars[0];
 		}

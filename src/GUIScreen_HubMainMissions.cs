@@ -453,11 +453,11 @@ public class GUIScreen_HubMainMissions : GUIScreen
     {
         // A swipe counts either by distance or by flick speed. Dragging right moves to the next
         // mission, as the right button does.
-        if (((float)touchInteraction.DragX > missionChangeDragDistance) || (touchInteraction.DragX.Speed > missionChangeDragSpeed))
+        if ((touchInteraction.DragX > missionChangeDragDistance) || (touchInteraction.DragX.Speed > missionChangeDragSpeed))
         {
             OnNavigationButtonClicked(rightButton);
         }
-        else if (((float)touchInteraction.DragX < -missionChangeDragDistance) || (touchInteraction.DragX.Speed < -missionChangeDragSpeed))
+        else if ((touchInteraction.DragX < -missionChangeDragDistance) || (touchInteraction.DragX.Speed < -missionChangeDragSpeed))
         {
             OnNavigationButtonClicked(leftButton);
         }
