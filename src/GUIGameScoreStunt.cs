@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class GUIGameScoreStunt : MonoBehaviour
 {
-    public delegate void PointsAddedCallbackDelgate(int points, int combo);
+    public delegate void PointsAddedCallbackDelegate(int points, int combo);
 
     public UILabel nameText = null;
     public UILabel scoreText = null;
@@ -31,9 +31,9 @@ public class GUIGameScoreStunt : MonoBehaviour
     public int Combo { get; private set; }
     public bool ShortAndSweet { get; set; }
 
-    public PointsAddedCallbackDelgate Callback { get; private set; }
+    public PointsAddedCallbackDelegate Callback { get; private set; }
 
-    public void Setup(int points, int combo, string stuntName, bool ignited, PointsAddedCallbackDelgate callback)
+    public void Setup(int points, int combo, string stuntName, bool ignited, PointsAddedCallbackDelegate callback)
     {
         if (string.IsNullOrEmpty(stuntName))
         {

@@ -14,7 +14,7 @@ public class GUIPiece_GameScore : GUIPiece
 
 	private List<GUIGameScoreStunt> m_stunts = new List<GUIGameScoreStunt>();
 
-	public void ShowStunt(int points, int combo, string stuntName, bool ignited, GUIGameScoreStunt.PointsAddedCallbackDelgate callback)
+	public void ShowStunt(int points, int combo, string stuntName, bool ignited, GUIGameScoreStunt.PointsAddedCallbackDelegate callback)
 	{
 		foreach (GUIGameScoreStunt shown in m_stunts)
 		{
