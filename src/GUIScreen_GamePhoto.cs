@@ -186,11 +186,11 @@ public class GUIScreen_GamePhoto : GUIScreen
 		// GetAutomaticCameraTarget at capture time.
 		if (Player.Instance && !IsAutomaticPhoto)
 		{
-			Vector3 screenPos = viewWidget.transform.position;
+			Vector3 widgetPos = viewWidget.transform.position;
 			// The view widget's position is converted to viewport space (0..1), so the framing
 			// centres on the cropped view rather than the full screen.
-			Vector3 worldPos = GUIScreenManager.Instance.uiCamera.GetComponent<Camera>().WorldToViewportPoint( screenPos );
-			UpdateCameraTarget( worldPos );
+			Vector3 viewportPos = GUIScreenManager.Instance.uiCamera.GetComponent<Camera>().WorldToViewportPoint( widgetPos );
+			UpdateCameraTarget( viewportPos );
 
 			currentTarget.Copy( initialTarget );
 			// Eases from the gameplay camera to the framed target over initialCameraEaseDuration,

@@ -128,9 +128,9 @@ public class GUIScreen_HubNews : GUIScreen
 			newsTransition.SnapHide();
 			noNewsTransition.SnapHide();
 			errorTransition.Show();
-			string result_display = OnlineClient.GetDisplayErrorMessage(result);
-			string result_display_swed = GUIUtils.GetTermTranslation(result_display);
-			GUIUtils.SetTerm(errorReasonLabel, errorLabelText, result_display_swed);
+			string errorMessage = OnlineClient.GetDisplayErrorMessage(result);
+			string translatedErrorMessage = GUIUtils.GetTermTranslation(errorMessage);
+			GUIUtils.SetTerm(errorReasonLabel, errorLabelText, translatedErrorMessage);
 		}
 	}
 
