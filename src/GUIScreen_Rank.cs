@@ -148,8 +148,8 @@ public class GUIScreen_Rank : GUIScreen
 
 		if (mission)
 		{
-			List<Challenge> m_challenges = mission.GenerateChallengeList();
-			foreach (var challenge in m_challenges)
+			List<Challenge> challenges = mission.GenerateChallengeList();
+			foreach (var challenge in challenges)
 			{
 				var objectiveElem = objectiveList.AddElement<GUIElement_RankUpObjective>();
 				objectiveElem.Setup(challenge);
@@ -409,7 +409,7 @@ public class GUIScreen_Rank : GUIScreen
 
 		// Only narrow aspect ratios such as 4:3 (1.33) show the extra button transition; 16:9
 		// (1.78) does not.
-		if (((float)Screen.width / (float)Screen.height) <= 1.35f)
+		if (((float)Screen.width / Screen.height) <= 1.35f)
 		{
 			buttonShowTransition.Show();
 		}
@@ -625,7 +625,7 @@ public class GUIScreen_Rank : GUIScreen
 			GUIElement_CommonStar star = currentStarsList.GetElementAt<GUIElement_CommonStar>(i);
 
 			// Tween the start into the rank symbol
-			tween = Go.to(star.transform, 0.25f, new GoTweenConfig().position(rankNumberLabel.transform.position, false).localRotation(new Vector3(0.0f, 0.0f, (float)UnityEngine.Random.Range(-45, 45)), false).setEaseType(GoEaseType.QuintIn));
+			tween = Go.to(star.transform, 0.25f, new GoTweenConfig().position(rankNumberLabel.transform.position, false).localRotation(new Vector3(0.0f, 0.0f, UnityEngine.Random.Range(-45, 45)), false).setEaseType(GoEaseType.QuintIn));
 			yield return StartCoroutine(tween.waitForCompletion());
 
 			// Play the star landing on rank effect
@@ -638,10 +638,10 @@ public class GUIScreen_Rank : GUIScreen
 
 			// Colour moves towards the highlight as each star lands; with 4 stars the blend is
 			// 0.25, 0.5, 0.75, then 1.
-			rankNameLabel.color = Color.Lerp(rankNameNormalColour, rankNameHighlightColour, (float)(i+1)/(float)(currentStarsList.ElementCount));
+			rankNameLabel.color = Color.Lerp(rankNameNormalColour, rankNameHighlightColour, (float)(i+1)/currentStarsList.ElementCount);
 
 			// Trigger the rank change effect when the star hits the rank target display
-			Go.to(rankWidget.transform, 0.25f, new GoTweenConfig().localPosition(new Vector3(UnityEngine.Random.Range(-50, 50), UnityEngine.Random.Range(-50, 50)), true).localRotation(new Vector3(0.0f, 0.0f, (float)UnityEngine.Random.Range(-10, 10)), false).scale(1.1f).setEaseType(GoEaseType.Punch));
+			Go.to(rankWidget.transform, 0.25f, new GoTweenConfig().localPosition(new Vector3(UnityEngine.Random.Range(-50, 50), UnityEngine.Random.Range(-50, 50)), true).localRotation(new Vector3(0.0f, 0.0f, UnityEngine.Random.Range(-10, 10)), false).scale(1.1f).setEaseType(GoEaseType.Punch));
 		}
 
 		// Hide any remaining stars over the rank symbol

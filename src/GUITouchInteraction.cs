@@ -167,7 +167,7 @@ public class GUITouchInteraction : MonoBehaviour {
 		{
 			// calc the center of all touches
 			m_touches.ForEach(t => centerPos += t);
-			centerPos /= (float)m_touches.Count;
+			centerPos /= m_touches.Count;
 
 			// Deltas are applied only on stable frames, because m_lastTouchCenter is stale
 			// otherwise.
