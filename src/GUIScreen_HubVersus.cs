@@ -873,9 +873,8 @@ public class GUIScreen_HubVersus : GUIScreen
 	}
 	private bool IsMissionUnlocked()
 	{
-		var mission = Singleton<NetClient>.Instance.ClientBlackboard.MissionName;
-		bool isLocked = Singleton<NetClient>.Instance.UnlockedMissions.Contains(mission);
-		return isLocked;
+		var missionName = Singleton<NetClient>.Instance.ClientBlackboard.MissionName;
+		return Singleton<NetClient>.Instance.UnlockedMissions.Contains(missionName);
 	}
 
 	private bool HasEnoughMultiplayerPlayers()
