@@ -771,7 +771,7 @@ public class GUIScreen_HubShop : GUIScreen
 		}
 	}
 
-	private void OnGetCoinsButtonClicked(GUIButton obj)
+	private void OnGetCoinsButtonClicked(GUIButton button)
 	{
 		if (m_stateMachine.State == State.GetCoins)
 		{
@@ -779,7 +779,7 @@ public class GUIScreen_HubShop : GUIScreen
 			getCoinsTransition.Hide();
 			m_stateMachine.SetState(State.TabVisible);
 
-			if (obj == getCoinsBuyButton)
+			if (button == getCoinsBuyButton)
 			{
 				SelectItem(getCoinsBuyCoinPack);
 			}
