@@ -179,7 +179,7 @@ public class GUIScreen_Title : GUIScreen {
 				if (!notification.IsShowing) {
 					notification.Show(notificationSpacing * m_activeNotifications.Count);
 					
-					m_activeNotifications.Add(notification);;
+					m_activeNotifications.Add(notification);
 				}
 				
 				activeNotificationCount++;

@@ -18,7 +18,7 @@ public class GUIScreen_TitleLoad : GUIScreen {
 		return InternalShouldOpenOnRestart();
 	}
 
-	public void ShowAndTranisitionToHub() {
+	public void ShowAndTransitionToHub() {
 		GUIScreenManager.SetScreen<GUIScreen_TitleLoad>();
 		// Set after SetScreen because OnOpening resets this flag to false.
 		m_shouldAutomaticallyOpenHub = true;
