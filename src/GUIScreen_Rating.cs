@@ -72,11 +72,10 @@ public class GUIScreen_Rating : GUIScreen {
 	}
 
 	private void OnMissionStarted(Mission mission) {
-		// Despite the name this is the remaining countdown; it stops at 0 rather than going
-		// negative.
-		int runsSinceLastRating = SaveGameManager.GetProperty(RunsUntilNextRating);
-		if (runsSinceLastRating > 0) {
-			SaveGameManager.SetProperty(RunsUntilNextRating, runsSinceLastRating - 1);
+		// The remaining countdown stops at 0 rather than going negative.
+		int runsUntilNextRating = SaveGameManager.GetProperty(RunsUntilNextRating);
+		if (runsUntilNextRating > 0) {
+			SaveGameManager.SetProperty(RunsUntilNextRating, runsUntilNextRating - 1);
 		}
 
 		// Counts runs this session only, so at least 2 runs must start after each launch before
