@@ -43,7 +43,7 @@ public static class GUIUtils
 	public static T Instantiate<T>(T prefab, UIWidget parent, bool isInFront = true, bool pooled = true) where T : Object
 	{
 		GameObject prefabObject = (prefab is Component) ? (prefab as Component).gameObject : prefab as GameObject;
-		GameObject instance = pooled ? Pool.Spawn(prefabObject, parent.transform.position, parent.transform.rotation) : (GameObject)Object.Instantiate(prefabObject, parent.transform.position, parent.transform.rotation);
+		GameObject instance = pooled ? Pool.Spawn(prefabObject, parent.transform.position, parent.transform.rotation) : Object.Instantiate(prefabObject, parent.transform.position, parent.transform.rotation);
 
 		instance.transform.parent = parent.transform;
 		instance.transform.localPosition = Vector3.zero;
