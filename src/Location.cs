@@ -84,7 +84,7 @@ public class Location : MonoBehaviour
 
 		float y = 0f;
 		Singleton<PhysicsManager>.Instance.GetGroundHeight(x, ref y);
-		m_threat = (Threat)Instantiate(spawnSettings.threatPrefab, new Vector3(x, y, 0f), Quaternion.identity);
+		m_threat = Instantiate(spawnSettings.threatPrefab, new Vector3(x, y, 0f), Quaternion.identity);
 	}
 
 	/// <summary>
@@ -170,7 +170,7 @@ public class Location : MonoBehaviour
 		m_chunksLeftInSet--;
 
 		TerrainChunk prefab = m_currentChunkSet.chunks[UnityEngine.Random.Range(0, m_currentChunkSet.chunks.Count)];
-		TerrainChunk chunk = (TerrainChunk)Instantiate(prefab, m_nextChunkPosition, Quaternion.identity);
+		TerrainChunk chunk = Instantiate(prefab, m_nextChunkPosition, Quaternion.identity);
 		chunk.transform.parent = transform;
 		m_chunks.Add(chunk);
 		m_nextChunkPosition += (Vector3)prefab.endPoint;

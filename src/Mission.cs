@@ -286,7 +286,7 @@ public class Mission : Item
 		StartingMount prefab = Resources.Load<StartingMount>(config.startingMountName);
 		if (prefab)
 		{
-			StartingMount startingMount = (StartingMount)Instantiate(prefab, StartPos, Quaternion.identity);
+			StartingMount startingMount = Instantiate(prefab, StartPos, Quaternion.identity);
 			startingMount.transform.parent = transform;
 		}
 	}
@@ -603,7 +603,7 @@ public class Mission : Item
 		{
 			if (startingMount.npc && !m_startingMountNPC)
 			{
-				m_startingMountNPC = (GameObject)Instantiate(startingMount.npc, StartPos + (Vector3)startingMount.npcOffset, Quaternion.identity);
+				m_startingMountNPC = Instantiate(startingMount.npc, StartPos + (Vector3)startingMount.npcOffset, Quaternion.identity);
 			}
 			delay = startingMount.playerSpawnDelay;
 		}
@@ -709,7 +709,7 @@ public class Mission : Item
 	/// </summary>
 	protected Challenge InstantiateChallenge(Challenge prefab, bool isPersistent)
 	{
-		Challenge challenge = (Challenge)Instantiate(prefab);
+		Challenge challenge = Instantiate(prefab);
 		challenge.name = prefab.name;
 		challenge.transform.parent = transform;
 		challenge.Incremented += OnChallengeIncrement;

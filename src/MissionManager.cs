@@ -202,7 +202,7 @@ public class MissionManager : Singleton<MissionManager>
             Destroy(Mission.Instance.gameObject);
         }
 
-        Mission missionInstance = (Mission)Instantiate(mission);
+        Mission missionInstance = Instantiate(mission);
         // Instantiate appends a suffix to the name, so the prefab name is restored for the
         // equality checks above and in LoadMission.
         missionInstance.name = mission.name;

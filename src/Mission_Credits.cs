@@ -201,7 +201,7 @@ public class Mission_Credits : Mission
                     Vector3 spawnPoint = new Vector3(spawnPos, height + heightOffset, depthOffset);
 
                     // Spawn entry
-                    GameObject entryInstance = Instantiate(entry.prefab, spawnPoint, spawnRot) as GameObject;
+                    GameObject entryInstance = Instantiate(entry.prefab, spawnPoint, spawnRot);
                     m_entryInstances.Add(entryInstance);
 
                     // Advance
