@@ -161,14 +161,14 @@ public class Mission_ChallengeAttack : Mission_Singleplayer
                 int challengePoints = scorePerChallenge;
 
                 float duration = m_challenge.multiplayerRequirements.activeDuration;
-                float t = duration - stateGameTime;
+                float timeLeft = duration - stateGameTime;
                 // The bonus needs at least minTimeForBonus seconds left. With defaults 5 and 100
                 // to 1000 over a 15 s limit and 10 s left, ratio is 0.5; if GetValue interpolates
                 // linearly that is 550, rounded up to the next ten and added to 100 for 650.
-                if (t >= minTimeForBonus && duration > minTimeForBonus)
+                if (timeLeft >= minTimeForBonus && duration > minTimeForBonus)
                 {
                     // duration > minTimeForBonus keeps this divisor above zero.
-                    float ratio = (t - minTimeForBonus) / (duration - minTimeForBonus);
+                    float ratio = (timeLeft - minTimeForBonus) / (duration - minTimeForBonus);
                     float bonus = timeBonusScoreRange.GetValue(ratio);
                     int bonusInt = Mathf.CeilToInt(bonus / 10) * 10;
                     challengePoints += bonusInt;

@@ -76,9 +76,9 @@ public class ModelPhysics_Wheel : ModelPhysics
                     // calculate local velocity of the wheel by comparing to last ground pos
                     Vector3 velocity = (groundPos - m_lastGroundPos) / deltaTime;
                     // calculate the speed of the wheel along the ground tangent
-                    float diameter = Vector2.Dot (velocity, GeometryUtils.RotateRight (groundNormal));
+                    float groundSpeed = Vector2.Dot (velocity, GeometryUtils.RotateRight (groundNormal));
                     // rotation speed based on rate ground is moving relative to the wheel
-                    m_rotationSpeed = diameter / radius;
+                    m_rotationSpeed = groundSpeed / radius;
 
                     isOnGround = true;
                 }
