@@ -406,8 +406,7 @@ namespace GameServer
 		//-------------------------------------------------------------------------
 		private HashSet<string> FriendSet(Player player)
 		{
-			var ids = new HashSet<string>(player.FriendIds) { player.Id };
-			return ids;
+			return new HashSet<string>(player.FriendIds) { player.Id };
 		}
 
 		private Player FindAccountOwner(string type, string accountId)

@@ -58,7 +58,7 @@ internal class GoTweenProperty
 
 	object Interpolate(object a, object b, float t)
 	{
-		if (a is float) return (float)a + ((float)Convert.ToSingle(b) - (float)a) * t;
+		if (a is float) return (float)a + (Convert.ToSingle(b) - (float)a) * t;
 		if (a is int) return (int)Math.Round((int)a + (Convert.ToInt32(b) - (int)a) * t);
 		if (a is Vector3) { Vector3 x = (Vector3)a, y = (Vector3)b; return new Vector3(x.x + (y.x - x.x) * t, x.y + (y.y - x.y) * t, x.z + (y.z - x.z) * t); }
 		if (a is Vector2) { Vector2 x = (Vector2)a, y = (Vector2)b; return new Vector2(x.x + (y.x - x.x) * t, x.y + (y.y - x.y) * t); }
