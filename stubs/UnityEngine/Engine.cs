@@ -332,16 +332,16 @@ namespace UnityEngine
 					if (co.m_stack.Count == 0) { Finish(co); return; }
 					continue;
 				}
-				object y = top.Current;
+				object yielded = top.Current;
 				co.m_waitOn = null;
-				if (y is IEnumerator)
+				if (yielded is IEnumerator)
 				{
-					co.m_stack.Add((IEnumerator)y);
+					co.m_stack.Add((IEnumerator)yielded);
 					continue;
 				}
-				if (y is Coroutine)
+				if (yielded is Coroutine)
 				{
-					Coroutine other = (Coroutine)y;
+					Coroutine other = (Coroutine)yielded;
 					if (other.m_done) { continue; }
 					co.m_wait = Coroutine.Wait.Coroutine;
 					co.m_waitOn = other;
@@ -350,25 +350,25 @@ namespace UnityEngine
 					return;
 				}
 				co.m_resumeFrame = Time.s_frameCount + 1;
-				if (y is WaitForSeconds)
+				if (yielded is WaitForSeconds)
 				{
 					co.m_wait = Coroutine.Wait.Seconds;
-					co.m_resumeTime = Time.s_time + ((WaitForSeconds)y).m_Seconds;
+					co.m_resumeTime = Time.s_time + ((WaitForSeconds)yielded).m_Seconds;
 				}
-				else if (y is WaitForFixedUpdate)
+				else if (yielded is WaitForFixedUpdate)
 				{
 					co.m_wait = Coroutine.Wait.FixedUpdate;
 					co.m_resumeFixedStep = s_fixedStep + 1;
 				}
-				else if (y is WaitForEndOfFrame)
+				else if (yielded is WaitForEndOfFrame)
 				{
 					co.m_wait = Coroutine.Wait.EndOfFrame;
 					co.m_resumeFrame = s_inEndOfFrame ? Time.s_frameCount + 1 : Time.s_frameCount;
 				}
-				else if (y is AsyncOperation)
+				else if (yielded is AsyncOperation)
 				{
 					co.m_wait = Coroutine.Wait.Operation;
-					co.m_waitOn = y;
+					co.m_waitOn = yielded;
 				}
 				else
 				{

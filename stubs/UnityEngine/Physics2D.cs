@@ -43,14 +43,14 @@ namespace UnityEngine
 		{
 			t = float.PositiveInfinity;
 			normal = Vector2.zero;
-			List<Vector2> o = Outline();
-			for (int i = 0; i + 1 < o.Count; i++)
+			List<Vector2> outline = Outline();
+			for (int i = 0; i + 1 < outline.Count; i++)
 			{
 				float s;
-				if (RaySegment(origin, dir, o[i], o[i + 1], out s) && s <= distance && s < t)
+				if (RaySegment(origin, dir, outline[i], outline[i + 1], out s) && s <= distance && s < t)
 				{
 					t = s;
-					Vector2 edge = o[i + 1] - o[i];
+					Vector2 edge = outline[i + 1] - outline[i];
 					normal = new Vector2(-edge.y, edge.x).normalized;
 					if (Vector2.Dot(normal, dir) > 0f) { normal = -normal; }
 				}
@@ -79,9 +79,9 @@ namespace UnityEngine
 
 		internal override List<Vector2> Outline()
 		{
-			List<Vector2> o = new List<Vector2>();
-			foreach (Vector2 p in m_points) { o.Add(transform.TransformPoint(p)); }
-			return o;
+			List<Vector2> outline = new List<Vector2>();
+			foreach (Vector2 p in m_points) { outline.Add(transform.TransformPoint(p)); }
+			return outline;
 		}
 	}
 
