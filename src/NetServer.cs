@@ -317,13 +317,13 @@ public class NetServer : Singleton<NetServer>
 
 	private void InitCallbacks(NetServerImpl impl)
 	{
-		impl.DataRecieved += OnDataReceived;
+		impl.DataReceived += OnDataReceived;
 		impl.PlayerDisconnected += OnPlayerDisconnected;
 	}
 
 	private void ResetCallbacks(NetServerImpl impl)
 	{
-		impl.DataRecieved -= OnDataReceived;
+		impl.DataReceived -= OnDataReceived;
 		impl.PlayerDisconnected -= OnPlayerDisconnected;
 	}
 

@@ -3,11 +3,11 @@ using UnityEngine;
 
 /// <summary>
 /// One way for NetServer to reach its remote clients. It passes on each packet received
-/// (DataRecieved) and each accepted player whose connection goes (PlayerDisconnected).
+/// (DataReceived) and each accepted player whose connection goes (PlayerDisconnected).
 /// </summary>
 public abstract class NetServerImpl : MonoBehaviour
 {
-	public Action<NetServerImpl, byte[]> DataRecieved;
+	public Action<NetServerImpl, byte[]> DataReceived;
 	public Action<int> PlayerDisconnected;
 
 	protected string m_gameCode = string.Empty;

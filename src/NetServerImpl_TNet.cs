@@ -130,9 +130,9 @@ public class NetServerImpl_TNet : NetServerImpl
 				byte[] data = buffer.ToArray();
 				buffer.Recycle();
 
-				if (DataRecieved != null)
+				if (DataReceived != null)
 				{
-					DataRecieved(this, data);
+					DataReceived(this, data);
 				}
 			}
 
