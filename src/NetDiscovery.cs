@@ -74,7 +74,7 @@ public class NetDiscovery : Singleton<NetDiscovery>
 	{
 		GameObject implGO = new GameObject(typeof(T).Name, typeof(T));
 
-		NetDiscoveryImpl impl = (NetDiscoveryImpl) implGO.GetComponent<T>();
+		NetDiscoveryImpl impl = implGO.GetComponent<T>();
 
 		if (!impl.Init())
 		{

@@ -95,8 +95,8 @@ public class NetManager : MonoBehaviour
 
 	public static int ParsePlayerUID(string playerUID)
 	{
-		int num;
-		return int.TryParse(playerUID, out num) ? num : 0;
+		int uid;
+		return int.TryParse(playerUID, out uid) ? uid : 0;
 	}
 
 	public static string WritePlayerUID(int playerUID)

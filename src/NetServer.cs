@@ -137,7 +137,7 @@ public class NetServer : Singleton<NetServer>
 	{
 		GameObject implGO = new GameObject(typeof(T).Name, typeof(T));
 
-		NetServerImpl impl = (NetServerImpl)implGO.GetComponent<T>();
+		NetServerImpl impl = implGO.GetComponent<T>();
 
 		if (!impl.Init())
 		{

@@ -472,7 +472,7 @@ public class ScreenshotManager : Singleton<ScreenshotManager>
 
 		if (coroutineData.useQualityThumbnail)
 		{
-			thumbnail = (Texture2D)UnityEngine.Object.Instantiate(image);
+			thumbnail = UnityEngine.Object.Instantiate(image);
 			TextureScale.Bilinear(thumbnail, thumbnailImageSize, thumbnailImageSize);
 		}
 		else
