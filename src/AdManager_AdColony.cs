@@ -49,8 +49,7 @@ public class AdManager_AdColony : AdManager
 		ZoneConfig zoneConfig = GetZoneConfig( zoneId );
 		if( zoneConfig != null )
 		{
-			bool isAvailable = AdColony.IsVideoAvailable( zoneConfig.apiZoneId );
-			return isAvailable;
+			return AdColony.IsVideoAvailable( zoneConfig.apiZoneId );
 		}
 		else
 		{

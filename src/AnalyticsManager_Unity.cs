@@ -23,7 +23,7 @@ public class AnalyticsManager_Unity : AnalyticsManager
 			// entry throws on ToString.
 			parameters[keyValueParams[index].ToString()] = keyValueParams[index + 1].ToString();
 		}
-		AnalyticsResult result = Analytics.CustomEvent( eventName, parameters );
+		Analytics.CustomEvent( eventName, parameters );
 	}
 
 	protected override void DoSendTransaction(string productId, string cost, string currency, string receipt, string signature)

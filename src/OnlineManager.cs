@@ -63,8 +63,8 @@ public class OnlineAdsConfig
             ManagerConfigDict[managerName] = config;
         }
         // List of zones to be ignored (this is shared between ad managers for simplicity)
-        var ignored_zones = HashtableUtils.GetArrayList(data, "ignored_zones");
-        foreach (string it in ignored_zones)
+        var ignoredZones = HashtableUtils.GetArrayList(data, "ignored_zones");
+        foreach (string it in ignoredZones)
         {
             IgnoredZones.Add(it);
         }
