@@ -137,7 +137,7 @@ public class NetServer : Singleton<NetServer>
 	{
 		GameObject implGO = new GameObject(typeof(T).Name, typeof(T));
 
-		NetServerImpl impl = (NetServerImpl)implGO.GetComponent<T>();
+		NetServerImpl impl = implGO.GetComponent<T>();
 
 		if (!impl.Init())
 		{
@@ -317,13 +317,13 @@ public class NetServer : Singleton<NetServer>
 
 	private void InitCallbacks(NetServerImpl impl)
 	{
-		impl.DataRecieved += OnDataReceived;
+		impl.DataReceived += OnDataReceived;
 		impl.PlayerDisconnected += OnPlayerDisconnected;
 	}
 
 	private void ResetCallbacks(NetServerImpl impl)
 	{
-		impl.DataRecieved -= OnDataReceived;
+		impl.DataReceived -= OnDataReceived;
 		impl.PlayerDisconnected -= OnPlayerDisconnected;
 	}
 
