@@ -36,7 +36,7 @@ public static class PlayerManager
 			position.y = groundHeight + Location.Instance.spawnSettings.playerSpawnHeightOffset;
 		}
 
-		Player player = (Player)Object.Instantiate(prefab, position, Quaternion.identity);
+		Player player = Object.Instantiate(prefab, position, Quaternion.identity);
 		player.name = prefab.name;
 		s_prefabs[type] = prefab;
 		SetPlayer(type, player);
@@ -87,7 +87,7 @@ public static class PlayerManager
 	/// </summary>
 	public static Player ReplacePlayer(Player oldPlayer, Player newPrefab)
 	{
-		Player newPlayer = (Player)Object.Instantiate(newPrefab, oldPlayer.transform.position, oldPlayer.transform.rotation);
+		Player newPlayer = Object.Instantiate(newPrefab, oldPlayer.transform.position, oldPlayer.transform.rotation);
 		newPlayer.name = newPrefab.name;
 		if (newPlayer.Actor && oldPlayer.Actor)
 		{

@@ -32,7 +32,7 @@ public static class Pool
 			}
 		}
 
-		GameObject newInstance = (GameObject)Object.Instantiate(prefab, position, rotation);
+		GameObject newInstance = Object.Instantiate(prefab, position, rotation);
 		s_prefabOfInstance[newInstance] = prefab;
 		return newInstance;
 	}

@@ -45,7 +45,7 @@ public class TerrainChunk : MonoBehaviour
 				float x = transform.position.x + spawn.offset.x + i * spawn.spacing;
 				float y = transform.position.y;
 				Singleton<PhysicsManager>.Instance.GetGroundHeight(x, ref y);
-				GameObject instance = (GameObject)Instantiate(spawn.prefab, new Vector3(x, y + spawn.offset.y, 0f), Quaternion.identity);
+				GameObject instance = Instantiate(spawn.prefab, new Vector3(x, y + spawn.offset.y, 0f), Quaternion.identity);
 				instance.transform.parent = transform;
 			}
 		}
