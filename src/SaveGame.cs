@@ -1283,10 +1283,10 @@ public class SaveGame
 		m_devices.ForEach(device => { m_coins += device.coins; m_tokens += device.tokens; } );	
 		m_transactions.ForEach(t => ProcessTransaction(t));
 		
-		int removed2 = m_pendingRewards.RemoveAll(d => string.IsNullOrEmpty(d.transactionId));			
-		if (removed2 > 0)
+		int removedRewards = m_pendingRewards.RemoveAll(d => string.IsNullOrEmpty(d.transactionId));			
+		if (removedRewards > 0)
 		{
-			m_modifications += removed2;
+			m_modifications += removedRewards;
 		}
 	}
 	

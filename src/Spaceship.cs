@@ -277,10 +277,10 @@ public class SpaceshipDebris
 		m_finalScale = m_target.localScale * spaceship.scaleTarget.GetRandomValue();
 
 		// Calculate relative position.
-		Vector2 offsetX = m_target.position - spaceship.transform.position;
+		Vector2 offset = m_target.position - spaceship.transform.position;
 		// Starting height relative to the spaceship, so the lift continues from where the object
 		// was caught.
-		m_liftVerticalOffset = offsetX.y;
+		m_liftVerticalOffset = offset.y;
 
 		// Calculate random values.
 		m_liftVerticalSpeed = spaceship.liftVerticalSpeedRange.GetRandomValue();
