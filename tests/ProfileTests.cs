@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// The profile (issue 10): reached from the title through the hub, driven by taps.
+// The profile: reached from the title through the hub, driven by taps.
 public class ProfileTests
 {
 	private static GUIScreen_HubProfile Profile { get { return GUIScreen.Get<GUIScreen_HubProfile>(); } }

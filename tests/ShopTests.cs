@@ -3,7 +3,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// The shop (issue 9): reached from the title through the hub, driven by taps.
+// The shop: reached from the title through the hub, driven by taps.
 public class ShopTests
 {
 	private const string Penguin = "itemSetList/itemSetListElement(Clone)#3/itemList/itemListElement(Clone)#3/button";
