@@ -175,13 +175,13 @@ public class PhotosTests
 			world.BootToTitle();
 			int first = TakeScreenshots(1)[0];
 			string firstPath = ScreenshotManager.Instance.GetImageFullPath(first);
-			int now = first + 1;
-			for (int id = now; id < now + 30; id++)
+			int next = first + 1;
+			for (int id = next; id < next + 30; id++)
 			{
 				File.WriteAllText(firstPath.Replace(first.ToString("D010"), id.ToString("D010")), "left");
 			}
-			Assert.True(TakeScreenshots(1)[0] >= now + 30);
-			Assert.Equal("left", File.ReadAllText(firstPath.Replace(first.ToString("D010"), now.ToString("D010"))));
+			Assert.True(TakeScreenshots(1)[0] >= next + 30);
+			Assert.Equal("left", File.ReadAllText(firstPath.Replace(first.ToString("D010"), next.ToString("D010"))));
 		}
 	}
 
