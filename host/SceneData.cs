@@ -1,4 +1,4 @@
-// The game's data as the editor's prefabs hold it, with only the fields the jobs read: item sets, locations
+// The game's data as the editor's prefabs hold it, with only the fields the game reads: item sets, locations
 // (missions) with their challenges, medals and starting mounts, an event, a multiplayer mission, the credits,
 // ranks, tutorial page sets and gifts. Data objects are prefab templates: they never run, the scene links them.
 using System.Collections.Generic;
