@@ -75,6 +75,8 @@ public class Location : MonoBehaviour
 	{
 		if (m_threat)
 		{
+			// Off at once, so the threat being replaced catches no one before it is gone.
+			m_threat.gameObject.SetActive(false);
 			Destroy(m_threat.gameObject);
 		}
 		if (!spawnSettings.threatPrefab)

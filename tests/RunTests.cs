@@ -215,6 +215,26 @@ public class RunTests
 	}
 
 	[Fact]
+	public void AnOwnedBoosterUsedWhenTheThreatHasReachedTheRevivePointStillRevives()
+	{
+		using (TestWorld world = new TestWorld())
+		{
+			world.BootToTitle();
+			SaveGameManager.BuyItem(0, Booster, 1);
+			world.StartRun();
+			RunUntilSecondChanceOffered(world);
+			Vector3 revivePoint = Player.Instance.transform.position + Vector3.right * Location.Instance.spawnSettings.playerReviveDistance;
+			Assert.True(GameHost.FramesUntil(() => Threat.Instance.Contains(revivePoint), 180));
+			Assert.True(GUIScreen.Get<GUIScreen_GameDead>().secondChanceTransition.IsShowing);
+
+			GameHost.Run(BoosterButton);
+			Assert.True(world.RunUntilOpen<GUIScreen_Game>(2f), GameHost.Screens);
+			Assert.False(GameHost.FramesUntil(() => Player.Instance.IsDead, 60));
+			Assert.True(Mission.Instance.IsRunning);
+		}
+	}
+
+	[Fact]
 	public void ABoosterBoughtOnTheDeadScreenCostsItsCoins()
 	{
 		using (TestWorld world = new TestWorld())

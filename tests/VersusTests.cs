@@ -629,8 +629,7 @@ public class VersusTests : IDisposable
 		Play(() => false, 1, both);
 		host.Run("tap GUIScreen_HubVersus/hostButton");
 		join();
-		Play(() => false, 2, both);
-		joiner.Run("tap GUIScreen_HubVersus/lobby/missionList/missionListElement(Clone)/button");
+		Assert.True(Play(() => joiner.Tapped("GUIScreen_HubVersus/lobby/missionList/missionListElement(Clone)/button"), 5, both), joiner.Output);
 		joiner.Run("tap GUIScreen_HubVersus/lobby/goButton");
 		Assert.True(Play(() => host.Printed("screens: GUIScreen_Game") && joiner.Printed("screens: GUIScreen_Game"), 15, both), host.Output + joiner.Output);
 	}
